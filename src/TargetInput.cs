@@ -1,0 +1,54 @@
+using UnityEngine;
+
+public class TargetInput : MonoBehaviourEx {
+    public LevelModel.TargetModelType targetType;
+    public UISprite icon;
+    public UILabel existingCount;
+    public UIInput neededCount;
+    public int flowerID = 0;
+
+    /// <summary>
+    /// int.Parse throws on empty or non-numeric input; reads 0 without a field.
+    /// </summary>
+    public virtual int Needed {
+        get {
+            if (neededCount != null) {
+                return int.Parse(neededCount.value);
+            }
+            return 0;
+        }
+        set {
+            if (neededCount != null) {
+                neededCount.value = value.ToString();
+            }
+        }
+    }
+
+    public virtual int Existing {
+        get {
+            if (existingCount != null) {
+                return int.Parse(existingCount.text);
+            }
+            return 0;
+        }
+        set {
+            if (existingCount != null) {
+                existingCount.text = value.ToString();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Any non-zero needed count, negative ones included, marks this as a goal.
+    /// </summary>
+    public bool IsTarget {
+        get {
+            return Needed != 0;
+        }
+    }
+
+    public virtual void Init() {
+        Needed = 0;
+        Existing = 0;
+    }
+}
