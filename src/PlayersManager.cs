@@ -417,5 +417,7 @@ public class PlayersManager : ICoreManager
 
 	public void SaveCurrentPlayer()
 	{
+		if (Players != null && Players.CurrentPlayer != null)
+			Players.CurrentPlayer.Save ();
 	}
 }

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
+
+/// <summary>
+/// Reads and writes the game's data with Newtonsoft.Json: JSON text, or BSON for the web blobs.
+/// Where a member holds a subclass of its declared type (level balls and targets, settings nodes,
+/// stored data) the type name is written with it; enums are written by name. BSON goes through
+/// Newtonsoft's BSON reader and writer.
+/// </summary>
+public static class Serialization
+{
+    /// <summary>
+    /// Lets type names resolve only to the game's own types, primitives and generic collections of
+    /// them, so data from outside cannot name any other type.
+    /// </summary>
+    private class GameTypesBinder : DefaultSerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = base.BindToType(assemblyName, typeName);
+            if (!IsAllowed(type))
+            {
+                throw new JsonSerializationException("Type not allowed in game data: " + typeName);
+            }
+            return type;
+        }
+
+        private static bool IsAllowed(Type type)
+        {
+            if (type.IsArray)
+            {
+                return IsAllowed(type.GetElementType());
+            }
+            if (type.IsGenericType)
+            {
+                foreach (Type argument in type.GetGenericArguments())
+                {
+                    if (!IsAllowed(argument))
+                    {
+                        return false;
+                    }
+                }
+                type = type.GetGenericTypeDefinition();
+            }
+            return type.Assembly == typeof(Serialization).Assembly || type.IsPrimitive || type.IsEnum || type == typeof(string)
+                || type.Namespace == "System.Collections.Generic";
+        }
+    }
+
+    public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+    {
+        TypeNameHandling = TypeNameHandling.Auto,
+        ObjectCreationHandling = ObjectCreationHandling.Replace,
+        SerializationBinder = new GameTypesBinder(),
+        Converters = { new StringEnumConverter() },
+        Formatting = Formatting.Indented
+    };
+
+    public static string SerializeToData(object obj)
+    {
+        return JsonConvert.SerializeObject(obj, Settings);
+    }
+
+    /// <summary>
+    /// JSON of obj written as a declaredType: the type name goes with it when obj is a subclass.
+    /// </summary>
+    public static string SerializeToData(object obj, Type declaredType)
+    {
+        return JsonConvert.SerializeObject(obj, declaredType, Settings);
+    }
+
+    public static void Serialize(object obj, string path)
+    {
+        File.WriteAllText(path, SerializeToData(obj));
+    }
+
+    public static T DeSerializeFromData<T>(string data)
+    {
+        return JsonConvert.DeserializeObject<T>(data, Settings);
+    }
+
+    public static T DeSerialize<T>(string path)
+    {
+        return DeSerializeFromData<T>(File.ReadAllText(path));
+    }
+
+    public static T DeSerialize<T>(Stream stream)
+    {
+        using (StreamReader reader = new StreamReader(stream))
+        using (JsonTextReader jsonReader = new JsonTextReader(reader))
+        {
+            return JsonSerializer.Create(Settings).Deserialize<T>(jsonReader);
+        }
+    }
+
+    /// <summary>
+    /// BSON of the data, in Base64, with its type name (read back by DeSerializeBSONFromData).
+    /// </summary>
+    public static string SerializeBSONToString(object data)
+    {
+        using (MemoryStream stream = new MemoryStream())
+        {
+            using (BsonDataWriter writer = new BsonDataWriter(stream))
+            {
+                JsonSerializer.Create(Settings).Serialize(writer, data, typeof(object));
+            }
+            return Convert.ToBase64String(stream.ToArray());
+        }
+    }
+
+    public static T DeSerializeBSONFromData<T>(byte[] data)
+    {
+        using (MemoryStream stream = new MemoryStream(data))
+        using (BsonDataReader reader = new BsonDataReader(stream))
+        {
+            return JsonSerializer.Create(Settings).Deserialize<T>(reader);
+        }
+    }
+}
