@@ -54,6 +54,14 @@ namespace UnityEngine
         {
             Debug.Log("Application.OpenURL: " + url);
         }
+
+        /// <summary>
+        /// Ends the player: the scripts get OnApplicationQuit and the start stops its loop (EngineHost.HasQuit).
+        /// </summary>
+        public static void Quit()
+        {
+            EngineHost.Quit();
+        }
     }
 
     /// <summary>

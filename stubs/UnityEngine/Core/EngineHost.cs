@@ -147,9 +147,17 @@ namespace UnityEngine
         /// </summary>
         public static void Quit()
         {
+            if (HasQuit)
+                return;
+            HasQuit = true;
             Broadcast("OnApplicationQuit", null);
             PlayerPrefs.Save();
         }
+
+        /// <summary>
+        /// True once the application has quit; the start ends its run.
+        /// </summary>
+        public static bool HasQuit { get; private set; }
 
         /// <summary>
         /// Destroys every object at once and sets time, Random, PlayerPrefs' cache, keys and pending work back to
@@ -161,6 +169,7 @@ namespace UnityEngine
                 if ((object)go.transform.m_Parent == null)
                     DestroyNow(go);
             gameObjects.Clear();
+            HasQuit = false;
             components.Clear();
             coroutines.Clear();
             invokes.Clear();
