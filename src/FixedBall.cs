@@ -29,7 +29,7 @@ public class FixedBall : Ball
     	
     public override List<Ball> React()
     {
-        return ReactBase();
+        return ReactBase(null);
     }
 
     public override void UpdateRotation()

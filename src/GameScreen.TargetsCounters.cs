@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using LevelModel;
+using static LevelModel;
 
 /// <summary>
 /// Shows one level goal as "shown/needed" and counts the shown value up to the real count one step

@@ -385,7 +385,7 @@ public class Gun : MonoBehaviourEx
 	{
 		// The parked ball is reused only if its type is still on the board; if not, it is dropped
 		// from tracking and a fresh flower is made.
-		if (previousBall != null && Board.Main.IsFlowerExists(previousBall.id))
+		if (previousBall != null && Board.Main.IsFlowerExists(previousBall.id, false))
 		{
 			previousBall.gameObject.SetActive(true);
 			InitNextShell(previousBall);

@@ -22,6 +22,7 @@ public class LevelInfo : System.ICloneable
     public enum ChestState : int
     {
         NotExists = 0,
+        Empty = NotExists,
         Active = 1,
         Cleared = 2
     }

@@ -445,7 +445,7 @@ public class MPGame : MonoBehaviourEx
 
         if (!LevelEditor.IsEditorMode)
         {
-            BoardsController.InitForGrow(null);
+            BoardsController.InitForGrow();
         }
 
         if (OnLevelLoaded != null)

@@ -328,7 +328,7 @@ public class MainCharacter : MonoBehaviourEx
     {
         if (MPGame.inst.shotsCount != 0)
         {
-            ViewController shopWindow = InstancesManager.WindowsManager.CreateWindow(new BonusShopStarter(BonusType.Hameleon),null).View;
+            ViewController shopWindow = InstancesManager.WindowsManager.CreateWindow(new BonusShopStarter(BonusType.Hameleon, false),null).View;
             shopWindow.OnWindowClosed += shopWindow_OnWindowClosed;
             shopWindow.Show();
         }

@@ -7,6 +7,7 @@ using UnityEngine.Purchasing.Extension;
 using UnityEngine.Purchasing.Security;
 
 using Newtonsoft.Json;
+using GameAnalyticsSDK;
 
 public class MobileProductsManager : ProductsManager, IStoreListener
 {

@@ -1107,7 +1107,7 @@ public class PlayerController
                     this.PlayerInfo.RemoveBonus(BonusType.UnlockKey, -1);
                 }
 
-                levelBlockedTimer = new Timer(model.BlockerTimerName, (float)model.BlockerModel.UnlockTimeMS)
+                levelBlockedTimer = new Timer(model.BlockerTimerName, (float)model.BlockerModel.UnlockTimeMS / 1000f)
                 {
                     TickInterval = 1000L
                 };

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LevelModel;
+using static LevelModel;
 
 /// <summary>
 /// Builds one counter per level target from the template that matches its type and lays them out in

@@ -108,7 +108,7 @@ public class UnlockLevelsView : ViewController
             if (model.BlockerModel.AchieveModel.Type == AchievementTypes.KeysCollector)
             {
                 ResourceAnalytics.Report(true, BonusType.UnlockKey, playerInfo.GetBonusCount(BonusType.UnlockKey), ResourceAnalytics.ItemType.Blocker, model.Name);
-                playerInfo.RemoveBonus(BonusType.UnlockKey);
+                playerInfo.RemoveBonus(BonusType.UnlockKey, -1);
             }
         }
 
