@@ -1,8 +1,10 @@
-// The start: plays the engine's part for the game's scripts. It boots the engine stand-in, runs frames and reads a
-// player's typed commands from standard input, printing what the screen shows.
+// The start: plays the engine's part for the game's scripts. It loads the first scene (the framework's entry,
+// GameStartUp, which opens the map), builds each scene the framework asks for, runs frames and reads a player's
+// typed commands from standard input, printing what the screen shows.
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Console start of the game (stands where the engine's player would load the first scene and run its loop).
@@ -15,6 +17,14 @@ public static class Program
             : Path.Combine(Path.GetTempPath(), "bubble-shooter-" + Environment.ProcessId);
         Directory.CreateDirectory(EngineHost.PersistentDataPath);
         Console.WriteLine("save folder: " + EngineHost.PersistentDataPath);
+
+        // The game's project has no gravity: shot balls fly straight and bounce.
+        Physics2D.gravity = Vector2.zero;
+        SceneManager.RegisterSceneBuilder("Start", () => new GameObject("GameStartUp").AddComponent<GameStartUp>());
+        SceneManager.RegisterSceneBuilder("Map", MapScene.Build);
+        SceneManager.RegisterSceneBuilder("Game", GameScene.Build);
+        SceneManager.RegisterSceneBuilder("LevelEditor", EditorScene.Build);
+        SceneManager.LoadScene("Start");
         EngineHost.Frame();
         return Commands.Run(Console.In, Console.Out);
     }

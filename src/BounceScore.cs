@@ -23,6 +23,7 @@ public class BounceScore : PoolMonoBehaviourEx
     public void Init(Ball ball)
     {
         int score = GameController.Instance.ScoresSettings.BounceScore;
+        MPGame.inst.StartScoreTransaction();
         MPGame.inst.AddScore(score);
         textMesh.text = "+" + score;
         textMesh.color = ball.model != null ? ball.model.GetFlowerColor() : Color.white;

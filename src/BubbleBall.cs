@@ -137,7 +137,7 @@ public class BubbleBall : FlowerBall
     {
         // The captured ball is found through the parent set when the bubble attached.
         Ball collisionBall = transform.parent.gameObject.GetComponent<Ball>();
-        collisionBall.DismountFromBoard(true);
+        collisionBall.DismountFromBoard(true, false);
 
         // After the ball leaves the board, detached pieces and force fields are rechecked.
         board.CheckObjectsMount();

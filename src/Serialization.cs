@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Converters;
@@ -8,7 +11,8 @@ using Newtonsoft.Json.Serialization;
 /// <summary>
 /// Reads and writes the game's data with Newtonsoft.Json: JSON text, or BSON for the web blobs.
 /// Where a member holds a subclass of its declared type (level balls and targets, settings nodes,
-/// stored data) the type name is written with it; enums are written by name. BSON goes through
+/// stored data) the type name is written with it; enums are written by name, the engine's vectors by
+/// their fields. BSON goes through
 /// Newtonsoft's BSON reader and writer.
 /// </summary>
 public static class Serialization
@@ -51,8 +55,25 @@ public static class Serialization
         }
     }
 
+    /// <summary>
+    /// Writes the engine's value types (vectors, colours, rotations) by their fields, as the engine
+    /// serialises them, not by their computed properties.
+    /// </summary>
+    private class GameContractResolver : DefaultContractResolver
+    {
+        protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+        {
+            if (objectType.IsValueType && objectType.Namespace == "UnityEngine")
+            {
+                return objectType.GetFields(BindingFlags.Public | BindingFlags.Instance).Cast<MemberInfo>().ToList();
+            }
+            return base.GetSerializableMembers(objectType);
+        }
+    }
+
     public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
     {
+        ContractResolver = new GameContractResolver(),
         TypeNameHandling = TypeNameHandling.Auto,
         ObjectCreationHandling = ObjectCreationHandling.Replace,
         SerializationBinder = new GameTypesBinder(),
@@ -75,6 +96,7 @@ public static class Serialization
 
     public static void Serialize(object obj, string path)
     {
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
         File.WriteAllText(path, SerializeToData(obj));
     }
 
