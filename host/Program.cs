@@ -13,10 +13,19 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        EngineHost.PersistentDataPath = args.Length > 0 ? Path.GetFullPath(args[0])
-            : Path.Combine(Path.GetTempPath(), "bubble-shooter-" + Environment.ProcessId);
-        Directory.CreateDirectory(EngineHost.PersistentDataPath);
+        Start(args.Length > 0 ? Path.GetFullPath(args[0])
+            : Path.Combine(Path.GetTempPath(), "bubble-shooter-" + Environment.ProcessId));
         Console.WriteLine("save folder: " + EngineHost.PersistentDataPath);
+        return Commands.Run(Console.In, Console.Out);
+    }
+
+    /// <summary>
+    /// Loads the first scene with the player's save in the folder, as the engine's player starts the game.
+    /// </summary>
+    public static void Start(string saveFolder)
+    {
+        EngineHost.PersistentDataPath = saveFolder;
+        Directory.CreateDirectory(EngineHost.PersistentDataPath);
 
         // The game's project has no gravity: shot balls fly straight and bounce.
         Physics2D.gravity = Vector2.zero;
@@ -26,6 +35,5 @@ public static class Program
         SceneManager.RegisterSceneBuilder("LevelEditor", EditorScene.Build);
         SceneManager.LoadScene("Start");
         EngineHost.Frame();
-        return Commands.Run(Console.In, Console.Out);
     }
 }
