@@ -11,10 +11,19 @@ using UnityEngine;
 ///   touch X Y [N]    a finger goes down on the world point (X, Y) of the scene, is held N frames (5), goes up
 ///   down X Y / move X Y / up X Y   the same touch in its parts
 ///   tap NAME         a touch on the object of that name (its InputSink gets it)
-///   press WINDOW HANDLER   the open window's button ("Group/Name" or Name): its view's public handler is called;
-///                    with no such window, the scene object of that name gets the handler as a message
+///   press WINDOW HANDLER [BUTTON]   the open window's button ("Group/Name" or Name): its view's public handler is
+///                    called (given the window's object named BUTTON, NAME#N the N-th so named, when the button sends
+///                    itself; the button's own handler when the view has none); with no such window, the scene
+///                    object of that name gets the handler as a message
+///   replay           the next level loaded replays its recorded track instead of taking touches
 ///   back             the device's back button
+///   pause / resume   the application goes to the background / comes back (OnApplicationPause)
+///   network on|off   the device's network connection comes and goes
 ///   keys K1 K2 ...   the keys (Unity KeyCode names) are held down together for a frame
+///   screen W H       the device's screen is W x H pixels (720 x 1280, a phone): a tablet's squarer one (768 x 1024)
+///                    gets the in-app store; given before the map is built, its camera fits the new height
+///   type WINDOW FIELD TEXT   types the text into the open window's input field (a path of fields and array
+///                    indices, e.g. targets.0.neededCount; a toggle takes true or false)
 ///   wait N           runs N frames (a frame is 0.02 s of game time)
 ///   show             prints what the screen shows
 ///   quit             the application quits (the game saves); prints "bye"
@@ -36,7 +45,7 @@ public static class Commands
             output.WriteLine("> " + line.Trim());
             try
             {
-                if (!Do(words, output))
+                if (!Do(words, output) || EngineHost.HasQuit)
                 {
                     output.WriteLine("bye");
                     return 0;
@@ -79,13 +88,30 @@ public static class Commands
                 Tap(words[1], output);
                 break;
             case "press":
-                Press(words[1], words[2], output);
+                Press(words[1], words[2], words.Length > 3 ? words[3] : null, output);
                 break;
             case "keys":
                 Keys(words);
                 break;
+            case "type":
+                TypeText(words[1], words[2], string.Join(" ", words.Skip(3)), output);
+                break;
+            case "screen":
+                EngineHost.ScreenWidth = int.Parse(words[1]);
+                EngineHost.ScreenHeight = int.Parse(words[2]);
+                break;
+            case "replay":
+                TrackController.loadReplayMode = true;
+                break;
             case "back":
                 InstancesManager.WindowsManager.BackButton();
+                break;
+            case "pause":
+            case "resume":
+                EngineHost.Pause(words[0] == "pause");
+                break;
+            case "network":
+                EngineHost.Offline = words[1] == "off";
                 break;
             case "wait":
                 EngineHost.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1);
@@ -141,20 +167,38 @@ public static class Commands
         InstancesManager.InputManager.TouchUp(Finger, point);
     }
 
-    private static void Press(string window, string handler, TextWriter output)
+    private static ViewController FindView(string window)
     {
-        ViewController view = InstancesManager.WindowsManager.VisibleViews
+        return InstancesManager.WindowsManager.VisibleViews
             .Concat(InstancesManager.WindowsManager.GetAllWindows())
             .FirstOrDefault(v => v != null && (v.name == window || v.name.EndsWith("/" + window)));
+    }
+
+    private static void Press(string window, string handler, string sender, TextWriter output)
+    {
+        ViewController view = FindView(window);
         if (view != null)
         {
-            MethodInfo method = view.GetType().GetMethod(handler, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
-            if (method == null)
+            // A button's wiring calls the handler with its parameters' defaults, or with the button itself; a
+            // handler the view lacks is the button's own.
+            Transform button = sender == null ? null : Child(view, sender);
+            MethodInfo method = view.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .FirstOrDefault(m => m.Name == handler && (button != null ? m.GetParameters().Length == 1
+                    && (m.GetParameters()[0].ParameterType == typeof(GameObject) || typeof(Component).IsAssignableFrom(m.GetParameters()[0].ParameterType))
+                    : m.GetParameters().All(p => p.IsOptional)));
+            if (method == null && button != null)
             {
-                output.WriteLine(view.name + " has no button " + handler);
+                button.gameObject.SendMessage(handler, null, SendMessageOptions.RequireReceiver);
                 return;
             }
-            method.Invoke(view, null);
+            if (method == null)
+            {
+                output.WriteLine(view.name + " has no button " + handler + (sender != null ? " for " + sender : ""));
+                return;
+            }
+            Type type = button != null ? method.GetParameters()[0].ParameterType : null;
+            method.Invoke(view, button == null ? method.GetParameters().Select(p => p.DefaultValue).ToArray()
+                : new object[] { type == typeof(GameObject) ? button.gameObject : (object)button.gameObject.GetComponent(type) });
             return;
         }
         GameObject go = GameObject.Find(window);
@@ -164,5 +208,50 @@ public static class Commands
             return;
         }
         go.SendMessage(handler, null, SendMessageOptions.RequireReceiver);
+    }
+
+    /// <summary>
+    /// The window's object of that name; "NAME#N" is the N-th (from 0) of several so named.
+    /// </summary>
+    private static Transform Child(ViewController view, string name)
+    {
+        int hash = name.LastIndexOf('#');
+        string plain = hash > 0 ? name.Substring(0, hash) : name;
+        return view.GetComponentsInChildren<Transform>(true).Where(t => t.name == plain)
+            .ElementAtOrDefault(hash > 0 ? int.Parse(name.Substring(hash + 1)) : 0);
+    }
+
+    private static void TypeText(string window, string path, string text, TextWriter output)
+    {
+        ViewController view = FindView(window);
+        object field = view;
+        foreach (string name in path.Split('.'))
+        {
+            if (field == null)
+            {
+                break;
+            }
+            int index;
+            field = int.TryParse(name, out index) ? ((System.Collections.IList)field)[index]
+                : field.GetType().GetField(name, BindingFlags.Public | BindingFlags.Instance)?.GetValue(field);
+        }
+        Component widget = field as Component;
+        UIInput input = widget != null ? widget as UIInput ?? widget.GetComponent<UIInput>() : null;
+        if (input != null)
+        {
+            input.value = text;
+        }
+        else if (widget is UIToggle)
+        {
+            ((UIToggle)widget).value = bool.Parse(text);
+        }
+        else if (widget is UILabel)
+        {
+            ((UILabel)widget).text = text;
+        }
+        else
+        {
+            output.WriteLine("no input " + path + " in " + (view != null ? view.name : window));
+        }
     }
 }

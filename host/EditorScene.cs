@@ -29,8 +29,10 @@ public static class EditorScene
             Add<EditorSelector>(Obj("Flower" + id, palette.transform, -300f + 60f * id, 0f)).flowerId = id;
         }
         Add<EditorSelDarkSector>(Obj("DarkSector", palette.transform, 60f, 0f));
-        Add<EditorSelAttribute>(Obj("Frozen", palette.transform, 120f, 0f)).IsFrozen = true;
-        Add<EditorSelAttribute>(Obj("FrozenDouble", palette.transform, 180f, 0f)).IsFrozenDouble = true;
+        var frozen = Add<EditorSelAttribute>(Obj("Frozen", palette.transform, 120f, 0f));
+        frozen.IsFrozen = frozen.UpdateFreeze = true;
+        var frozenDouble = Add<EditorSelAttribute>(Obj("FrozenDouble", palette.transform, 180f, 0f));
+        frozenDouble.IsFrozenDouble = frozenDouble.UpdateFreeze = true;
         Add<EditorSelBonusBall>(Obj("BonusContainer", palette.transform, 240f, 0f)).bonusType = BonusType.Bomb;
         Wake();
         GameScene.AddSpellEvent();

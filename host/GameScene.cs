@@ -70,8 +70,11 @@ public static class GameScene
         game.badass = badass;
         game.topBorder = top;
         game.backgrounds = Obj("Backgrounds", root);
-        game.screenshotMaker = Screenshots(root, "ScreenshotMaker", typeof(ScreenshotMaker));
-        game.additionalInfoScreenshotMaker = Screenshots(root, "AdditionalInfoScreenshotMaker", typeof(ScreenShotAdditionalInfo));
+        game.screenshotMaker = Screenshots(root, "ScreenshotMaker", typeof(ScreenShotMainMaker), "screenshot");
+        ((ScreenShotMainMaker)game.screenshotMaker).mainCharacter = character.gameObject;
+        var photo = (ScreenShotAdditionalInfo)Screenshots(root, "AdditionalInfoScreenshotMaker", typeof(ScreenShotAdditionalInfo), "photo");
+        photo.alphaScreen = Screenshots(root, "AlphaScreenshotMaker", typeof(ScreenshotMaker), "photo-alpha");
+        game.additionalInfoScreenshotMaker = photo;
         game.flowersColors = ScriptableObject.CreateInstance<FlowersColorsTable>();
         game.flowersColors.colors = new[] { new Color(1f, 0f, 1f), Color.yellow, Color.blue, Color.red, Color.white };
         game.flowersColors.specialFlower = Color.green;
@@ -80,7 +83,6 @@ public static class GameScene
         Add<TrackController>(track);
         Add<TutorialControllerExecuter>(track);
         Monitor<CarouselMonitor>(root, BonusType.Carousel);
-        Monitor<FreezedBallMonitor>(root, BonusType.UnfreezeSmall);
         Add<Bot>(Obj("Bot", root));
         return game;
     }
@@ -254,13 +256,20 @@ public static class GameScene
         return go;
     }
 
-    private static ScreenshotMaker Screenshots(Transform root, string name, Type type)
+    /// <summary>
+    /// A screenshot maker asleep until a shot is asked for, rendering through the camera on its own object into a
+    /// new image saved as persistentDataPath/FILE.png.
+    /// </summary>
+    private static ScreenshotMaker Screenshots(Transform root, string name, Type type, string file)
     {
         GameObject go = Obj(name, root);
+        go.SetActive(false);
         var maker = (ScreenshotMaker)Add(go, type);
-        maker.screenshotCamera = Add<Camera>(Obj("ScreenshotCamera", go.transform));
+        maker.screenshotCamera = go.AddComponent<Camera>();
         maker.screenshotCamera.targetTexture = new RenderTexture(512, 512, 24);
         maker.textureSize = new Vector2(512f, 512f);
+        maker.clearOldImage = true;
+        maker.fileName = file;
         return maker;
     }
 

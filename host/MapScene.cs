@@ -14,6 +14,11 @@ public static class MapScene
     /// </summary>
     public const float FirstLevelY = -450f, LevelStep = 150f;
 
+    /// <summary>
+    /// The level whose marker holds a treasure chest.
+    /// </summary>
+    public const int ChestLevel = 5;
+
     public static void Build()
     {
         SceneLayer scene = Layer("Scene", 0);
@@ -50,13 +55,18 @@ public static class MapScene
 
     /// <summary>
     /// A level's marker, named by its number: icon, stars, number, lock, the friend's avatar in its frame, the
-    /// villain's stench and the bubbles of bubble levels. No treasure chest stands on this map.
+    /// villain's stench and the bubbles of bubble levels; a treasure chest on ChestLevel's marker only.
     /// </summary>
     private static void Level(Transform root, int number, float x, float y)
     {
         GameObject go = Obj(number.ToString(), root, x, y);
         Sink(go, 100f, 100f);
-        var level = Add<LevelSelector>(go, "{'values':{'chest':null}}");
+        var level = Add<LevelSelector>(go, number == ChestLevel ? null : "{'values':{'chest':null}}");
+        if (number == ChestLevel)
+        {
+            level.chest = Obj("Chest", go.transform, 50f, -40f);
+            Add<tk2dSprite>(level.chest);
+        }
         level.icon = Add<tk2dSprite>(Obj("Icon", go.transform));
         Add<VisibilityTrigger>(level.icon.gameObject);
         level.avatar = Add<tk2dSprite>(Obj("Avatar", Obj("AvatarFrame", go.transform).transform));

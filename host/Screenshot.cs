@@ -1,5 +1,5 @@
 // What the start prints for "show": the open windows with their labels' texts, the map's levels, and in a level
-// the score, shots, targets, the gun's shells, the balls in flight and the board's balls by kind.
+// the score, shots, targets, the gun's shells, the balls in flight and the board's balls by kind and their locks.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -66,6 +66,13 @@ public static class Screenshot
             string balls = string.Join(", ", board.balls.Where(b => b != null).GroupBy(b => Name(b))
                 .OrderBy(g => g.Key).Select(g => g.Key + " x" + g.Count()));
             output.WriteLine("  board " + board.type + ": " + board.balls.Count + " balls" + (balls.Length > 0 ? ": " + balls : ""));
+            string locks = string.Join(", ", board.balls.Where(b => b != null && (b.IsLocked || b.IsUnderFieldOfForce))
+                .GroupBy(b => (b.IsLocked ? b.Lock.ToString() : "") + (b.IsUnderFieldOfForce ? (b.IsLocked ? " " : "") + "FieldOfForce" : ""))
+                .OrderBy(g => g.Key).Select(g => g.Key + " x" + g.Count()));
+            if (locks.Length > 0)
+            {
+                output.WriteLine("  board " + board.type + " locks: " + locks);
+            }
         }
     }
 

@@ -70,7 +70,11 @@ public class ChallengeData : ICloneable
     public class ChallengeLevelInfo : ICloneable
     {
         public int Counter;
-        public bool WasChallenge;
+
+        /// <summary>
+        /// Whether the last attempt ran in Challenge mode; a level not yet tried may start in it.
+        /// </summary>
+        public bool WasChallenge = true;
 
         /// <summary>
         /// Mode of the attempts Counter counts: true for attempts started after a Challenge one.

@@ -226,6 +226,7 @@ public class FakeTopListView : ViewController
         }
         // Cleared so listeners fire once.
         OnLogged = null;
+        loginStarted = false;
         Close();
         InstancesManager.WindowsManager.UnlockOrientation();
     }

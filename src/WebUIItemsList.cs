@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A list of web items: a text file with one item address a line. Load reads the list and, when
-/// asked, each item's description; OnDataReady follows.
+/// asked, each item's description; OnDataReady follows on the next frame, as a download ends after
+/// its caller has gone on.
 /// </summary>
 public class WebUIItemsList
 {
@@ -46,6 +47,13 @@ public class WebUIItemsList
         }
         else
             Debug.Log("WebUIItemsList: " + url + ": " + list.error);
+        InstancesManager.OnUpdate -= RaiseDataReady;
+        InstancesManager.OnUpdate += RaiseDataReady;
+    }
+
+    private void RaiseDataReady()
+    {
+        InstancesManager.OnUpdate -= RaiseDataReady;
         if (OnDataReady != null)
             OnDataReady();
     }

@@ -182,7 +182,9 @@ public class WindowsManager : MonoBehaviour
         view.Starter = starter;
         view.FullTypeName = fullName;
         view.Layout = orientation;
-        windows.Add(view);
+        // The loading view belongs to the scene change, not to the open windows that the game closes.
+        if (!(view is LoadingViewController))
+            windows.Add(view);
         go.SetActive(true);
         return view;
     }

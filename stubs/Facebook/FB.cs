@@ -119,10 +119,21 @@ namespace Facebook.Unity
 
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
+        /// <summary>
+        /// The SDK keeps the signed-in user's token on the device between runs: a file under EngineHost.PersistentDataPath.
+        /// </summary>
+        private const string TokenFile = "facebook-token";
+
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             IsInitialized = true;
-            Debug.Log("[Facebook] init");
+            string token = Path.Combine(EngineHost.PersistentDataPath, TokenFile);
+            if (File.Exists(token))
+            {
+                string userId = File.ReadAllText(token).Trim();
+                AccessToken.CurrentAccessToken = new AccessToken("local-token-" + userId, userId, new List<string> { "public_profile" });
+            }
+            Debug.Log("[Facebook] init" + (IsLoggedIn ? ": user " + AccessToken.CurrentAccessToken.UserId + " signed in" : ""));
             if (onInitComplete != null)
                 onInitComplete();
         }
@@ -141,6 +152,8 @@ namespace Facebook.Unity
                 string userId = (string)data["me"]["id"];
                 var granted = permissions != null ? permissions.ToList() : new List<string> { "public_profile" };
                 AccessToken.CurrentAccessToken = new AccessToken("local-token-" + userId, userId, granted);
+                Directory.CreateDirectory(EngineHost.PersistentDataPath);
+                File.WriteAllText(Path.Combine(EngineHost.PersistentDataPath, TokenFile), userId);
                 result = new Result(new JObject { { "user_id", userId }, { "access_token", AccessToken.CurrentAccessToken.TokenString },
                     { "granted_permissions", new JArray(granted) } }, null) { AccessToken = AccessToken.CurrentAccessToken };
             }
@@ -152,6 +165,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            File.Delete(Path.Combine(EngineHost.PersistentDataPath, TokenFile));
             Debug.Log("[Facebook] log out");
         }
 

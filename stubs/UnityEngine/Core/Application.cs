@@ -12,13 +12,14 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The running application: a player build (not the editor) with a network connection.
+    /// The running application: a player build (not the editor) with a network connection unless
+    /// EngineHost.Offline.
     /// </summary>
     public static class Application
     {
         public static NetworkReachability internetReachability
         {
-            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
+            get { return EngineHost.Offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
 
         public static bool isEditor

@@ -160,6 +160,11 @@ namespace UnityEngine
         public static bool HasQuit { get; private set; }
 
         /// <summary>
+        /// The device has no network connection (Application.internetReachability).
+        /// </summary>
+        public static bool Offline;
+
+        /// <summary>
         /// Destroys every object at once and sets time, Random, PlayerPrefs' cache, keys and pending work back to
         /// the start. Registered scene builders stay.
         /// </summary>
@@ -170,6 +175,7 @@ namespace UnityEngine
                     DestroyNow(go);
             gameObjects.Clear();
             HasQuit = false;
+            Offline = false;
             components.Clear();
             coroutines.Clear();
             invokes.Clear();
