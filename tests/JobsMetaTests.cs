@@ -1,0 +1,298 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// The meta jobs run from the start as a player reaches them (J03, J19-J32): videos, banners, achievements, the
+/// social login and its lists, gifts, invites, drops, options, rate me, the promo, notifications, tutorials, dialogs.
+/// </summary>
+public class JobsMetaTests
+{
+    /// <summary>The map is up; the bank's banner that covers it on a first start is closed.</summary>
+    private const string OnMap = "wait 100\npress InterstitialWindow OnCloseClicked\n";
+
+    /// <summary>Logs in from the map's options and takes the first-login reward; the map loads again.</summary>
+    private const string LogIn = "press MapInterface OnPauseClicked\nwait 30\npress OptionsWindow OnLoginClicked\nwait 60\n"
+        + "press GetReward OnGetClicked\nwait 400\n";
+
+    /// <summary>Level 2 entered, its popups closed and its five shots spent onto the board.</summary>
+    private const string Level2OutOfShots = "tap 2\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 300\n"
+        + "press BonusUnlockedPopup OnBackgroundClick\nwait 20\npress NewElementBomb OnOKClicked\nwait 20\n"
+        + "touch 300 -250\nwait 150\ntouch 0 0\nwait 100\ntouch 60 0\nwait 100\ntouch -60 0\nwait 100\ntouch 0 0\nwait 100\n";
+
+    /// <summary>Level 1's crystal reward, lying on the map as a drop (the save's "Drops").</summary>
+    private const string LeftDrop = "{'$type':'Drops, Assembly-CSharp','DropItems':[{'DropType':'Crystals','Count':5,"
+        + "'Position':{'x':-100,'y':20,'z':0},'IsRelative':true,'SourcePosition':{'x':-100,'y':20,'z':0},"
+        + "'ResourceOrigin':'LevelReward','ResourceOriginID':'Level1'}]}";
+
+    /// <summary>
+    /// A save folder as an earlier session left it: a first start that quit, then the save edited.
+    /// </summary>
+    private static string EarlierSession(Action<JObject> edit)
+    {
+        string folder = GameBoot.NewFolder();
+        HostSession.Play(folder, "quit");
+        string path = Path.Combine(folder, "Saves", "1", "game.sav");
+        JObject save = JObject.Parse(File.ReadAllText(path));
+        edit(save);
+        File.WriteAllText(path, save.ToString());
+        return folder;
+    }
+
+    private static JObject PlayerInfo(JObject save)
+    {
+        return (JObject)save["root"]["Nodes"]["Player"]["Nodes"]["PlayerInfo"];
+    }
+
+    [Fact]
+    public void J19_VideoGivesFiveShotsAndTheExitVideoPlays()
+    {
+        // Level 2 stands in for a level at MinLevelExitAutoAds (20) and beyond: the storyline has six levels.
+        string folder = EarlierSession(s =>
+        {
+            PlayerInfo(s)["MaxLevelNumber"] = 2;
+            s["root"]["Nodes"]["AdsSettings"]["MinLevelExitAutoAds"] = 2;
+        });
+        string screen = HostSession.Play(folder, OnMap + Level2OutOfShots + "press OutOfShotsWindow OnGetFreeClick\nwait 30\nshow\n"
+            + "touch 0 0\nwait 100\npress GameInterface OnPauseButtonClicked\nwait 30\npress OptionsWindow OnExitButtonPressed\nwait 30\n"
+            + "press ExitLevelWindow OnQuitClick\nwait 400\nshow\n");
+
+        Assert.Contains("[Ads] rewarded video \"Replaylevel\": watched", GameBoot.Log);
+        Assert.Contains("shots 5;", screen);
+        Assert.Contains("[Ads] video \"Returntomap\": watched", GameBoot.Log);
+        Assert.Contains("scene Map", screen.Substring(screen.LastIndexOf("> show")));
+    }
+
+    [Fact]
+    public void J20_BannerOpensTheBankOnceAndNotAgainAfterTheClick()
+    {
+        string folder = GameBoot.NewFolder();
+        string screen = HostSession.Play(folder, "wait 100\npress InterstitialWindow OnBannerClicked\nwait 30\nshow\n");
+        Assert.Contains("window CrystalShop/CrystalShopWindow", screen);
+        InterstitialData.Banner banner = ((InterstitialData)GameController.Instance.AdsSettings.GetSafeDynamicModelData(
+            InterstitialData.DataTypeName, () => new InterstitialData())).GetBanner("BankBanner");
+        Assert.True(banner.Clicked);
+        Assert.Equal(1, banner.ShowCount);
+
+        // Clicked once, never shown again.
+        Assert.DoesNotContain("Interstitial/InterstitialWindow", HostSession.Play(folder, "wait 200\nshow\n"));
+    }
+
+    [Fact]
+    public void J21_CollectorStarReachedPaysDoubleAfterTheVideo()
+    {
+        // 190 crystals held; the promo's 20 take the Collector achievement past its first star (200).
+        string folder = EarlierSession(s => PlayerInfo(s)["currency"]["currency"] = 190);
+        string screen = HostSession.Play(folder, OnMap + "press GarreTiaButton OnButtonClick\nwait 30\npress GarreTiaWindow OnLikeButtonClick\n"
+            + "wait 30\npress GetReward OnGetClicked\nwait 200\npress MapInterface OnAchievementsClicked\nwait 30\n"
+            + "type AchievementsWindow filter true\npress AchievementsWindow OnHasRewardFilterClicked\nwait 10\nshow\n"
+            + "press Collector OnRewardClicked\nwait 30\npress ShareAchieveWindow OnAdsClicked\nwait 30\n");
+
+        Assert.Contains("description \"Collect 200 crystals\", valueLabel \"210/200\", rewardLabel \"5\"", screen);
+        Assert.Contains("[Ads] rewarded video \"Achievement\": watched", GameBoot.Log);
+        Assert.Equal(220, GameBoot.Player.Crystals);
+        Assert.Equal(1, AchievementsController.Instance.GetAllSettings().Find(a => a.Name == "Collector").GetData().Star);
+    }
+
+    [Fact]
+    public void J23_FirstLoginPaysOnceAndIsSaved()
+    {
+        string folder = GameBoot.NewFolder();
+        string screen = HostSession.Play(folder, OnMap + LogIn + "show\npress MapInterface OnPauseClicked\nwait 30\n"
+            + "press OptionsWindow OnLoginClicked\nwait 60\nshow\n");
+
+        Assert.Contains("CrystalsCount \"150\"", screen);
+        // The second login pays nothing.
+        Assert.DoesNotContain("GetReward/GetReward", screen.Substring(screen.LastIndexOf("> show")));
+        Assert.Equal(150, GameBoot.Player.Crystals);
+        Assert.True((bool)PlayerInfo(JObject.Parse(File.ReadAllText(Path.Combine(folder, "Saves", "1", "game.sav"))))["GotFBLogReward"]);
+    }
+
+    [Fact]
+    public void J24_AskFriendsForALifeThenTakeTheGiftAndAnswerTheAsk()
+    {
+        string folder = EarlierSession(s => PlayerInfo(s)["livesCount"] = 3);
+        string screen = HostSession.Play(folder, OnMap + LogIn + "press CountersPanel OnAddLifes\nwait 30\n"
+            + "press BuyLifeWindow OnAskFriendClick\nwait 30\npress AskFriends OnCheckAllClicked\n"
+            + "press AskFriends OnAskButtonClicked\nwait 30\nshow\n");
+
+        Assert.Contains("window Facebook/RequestWasSentMessage", screen);
+        Assert.Contains("[Facebook] app request \"Could you send me a gift?\": 100000000000002,", GameBoot.Log);
+
+        // The gifts inbox (outside the scripts) takes Ann's life as a drop on the map and answers Bob's ask.
+        SocialManager social = InstancesManager.SocialManager;
+        PlayerController.Instance.ApplyGifts(social.GetAnswered());
+        Assert.True(DropController.Instance.HasActiveDrops);
+        PlayerController.Instance.SendGifts(social.GetRequests(), null);
+        Assert.Matches("app request .*: 100000000000003\\n", GameBoot.Log.Replace("\r", ""));
+        Assert.Empty(social.GetRequests());
+    }
+
+    [Fact]
+    public void J27_OptionsToggleMusicAndLeavingALevelCostsALife()
+    {
+        string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
+        string screen = HostSession.Play(folder, OnMap + "press MapInterface OnPauseClicked\nwait 30\ntype OptionsWindow music false\n"
+            + "press OptionsWindow OnMusicButtonPressed\npress OptionsWindow OnCloseButtonPressed\nwait 30\n"
+            + Level2OutOfShots.Substring(0, Level2OutOfShots.IndexOf("touch 0 0")) + "press GameInterface OnPauseButtonClicked\nwait 30\npress OptionsWindow OnExitButtonPressed\nwait 30\nshow\n"
+            + "press ExitLevelWindow OnQuitClick\nwait 400\nshow\npress MapInterface OnPauseClicked\nwait 30\n"
+            + "press OptionsWindow OnExitGameButtonPressed\nwait 30\npress ExitGame OnOkClicked\nshow\n");
+
+        Assert.Contains("message \"Leave the level? You will lose a life. Lives: 5\"", screen);
+        Assert.Contains("LifesCountLabel \"4\"", screen.Substring(screen.LastIndexOf("> show")));
+        // The game quits itself, saving the toggled music.
+        Assert.EndsWith("> press ExitGame OnOkClicked\nbye\n", screen.Replace("\r", ""));
+        JObject save = JObject.Parse(File.ReadAllText(Path.Combine(folder, "Saves", "1", "game.sav")));
+        Assert.False((bool)save["root"]["Nodes"]["Settings"]["Nodes"]["AudioSettings"]["MusicEnabled"]);
+    }
+
+    [Fact]
+    public void J22_TopListRanksThePlayerBesideTheFailedLevel()
+    {
+        string folder = EarlierSession(s =>
+        {
+            PlayerInfo(s)["MaxLevelNumber"] = 2;
+            s["genericDataStorage"]["Storage"]["LevelsInfoStorage"] = JObject.Parse("{'$type':'LevelsInfoStorage, Assembly-CSharp',"
+                + "'Levels':{'2':{'score':120,'starsCount':1,'acquiredRewards':[],'curChestState':'Empty','curLockTimerState':'Empty'}}}");
+        });
+        string screen = HostSession.Play(folder, OnMap + LogIn + Level2OutOfShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n");
+
+        Assert.Contains("window Facebook/TopList: nameText \"Sam Local\", playerPosition \"1\", score \"120\"", screen);
+        Assert.Contains("window Game/LevelFailedWindow", screen);
+    }
+
+    [Fact]
+    public void J22_LoginTeaserOnATabletLogsIn()
+    {
+        string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
+        string screen = HostSession.Play(folder, "screen 768 1024\n" + OnMap + Level2OutOfShots
+            + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\npress FakeTopList OnLoginClicked\nwait 60\n"
+            + "press GetReward OnGetClicked\nwait 100\nshow\n");
+
+        Assert.Contains("window Facebook/FakeTopList", screen);
+        Assert.True(InstancesManager.SocialManager.Logged);
+        Assert.DoesNotContain("FakeTopList", screen.Substring(screen.LastIndexOf("> show")));
+    }
+
+    [Fact]
+    public void J25_InviteFriendsFromTheMap()
+    {
+        HostSession.Play(OnMap + LogIn + "press MapInterface OnInviteClicked\nwait 30\npress InviteFriends OnCheckAllClicked\n"
+            + "press InviteFriends OnInviteButtonClicked\nwait 30\n");
+
+        Assert.Contains("[Facebook] app request \"Come and play Magic Petals with me!\": invitable-token-0001,invitable-token-0002", GameBoot.Log);
+    }
+
+    [Fact]
+    public void J26_RewardLeftOnTheMapFliesToTheCounter()
+    {
+        // The last session quit while level 1's reward was still lying on the map.
+        string folder = EarlierSession(s => s["genericDataStorage"]["Storage"]["Drops"] = JObject.Parse(LeftDrop));
+        string screen = HostSession.Play(folder, "wait 70\nshow\nwait 200\nshow\n");
+
+        string[] shows = screen.Split("> show");
+        Assert.Contains("window Map/MapInterface: Label \"x5\"", shows[1]);
+        Assert.Contains("CrystalsCount \"100\"", shows[1]);
+        Assert.Contains("CrystalsCount \"105\"", shows[2]);
+        Assert.False(DropController.Instance.HasActiveDrops);
+    }
+
+    [Fact]
+    public void J28_RateMeOnTheChosenLevelOpensTheStore()
+    {
+        // A crystal drop left on the map by the last session holds back the tap on level 4 until it lands.
+        string folder = EarlierSession(s =>
+        {
+            PlayerInfo(s)["MaxLevelNumber"] = 4;
+            s["genericDataStorage"]["Storage"]["Drops"] = JObject.Parse(LeftDrop);
+        });
+        string screen = HostSession.Play(folder, OnMap + "tap 4\nwait 300\nshow\npress RateMeWindow OnRateClicked\nwait 60\n");
+
+        Assert.Contains("window RateMe/RateMeWindow", screen);
+        Assert.Contains("Application.OpenURL: market://details?id=", GameBoot.Log);
+        Assert.True(GameBoot.Player.WasRated);
+    }
+
+    [Fact]
+    public void J29_LikeThePromoForCrystalsOnce()
+    {
+        string screen = HostSession.Play(OnMap + "press GarreTiaButton OnButtonClick\nwait 30\npress GarreTiaWindow OnLikeButtonClick\nwait 30\n"
+            + "show\npress GetReward OnGetClicked\nwait 200\npress GarreTiaButton OnButtonClick\nwait 30\nshow\n");
+
+        Assert.Contains("window GetReward/GetReward: countLabel \"x20\"", screen);
+        Assert.Equal(120, GameBoot.Player.Crystals);
+        Assert.True(GameBoot.Player.GarreTiaLiked);
+        Assert.DoesNotContain("GarreTia/GarreTiaWindow", screen.Substring(screen.LastIndexOf("> show")));
+    }
+
+    [Fact]
+    public void J30_NotificationsScheduledOnPauseAndPushedToAskedFriends()
+    {
+        string folder = EarlierSession(s => PlayerInfo(s)["livesCount"] = 3);
+        HostSession.Play(folder, OnMap + "pause\nwait 5\nresume\nwait 5\n" + LogIn + "press CountersPanel OnAddLifes\nwait 30\n"
+            + "press BuyLifeWindow OnAskFriendClick\nwait 30\npress AskFriends OnCheckAllClicked\npress AskFriends OnAskButtonClicked\nwait 30\n");
+
+        // Two lives to come: the one on its timer and one more period.
+        Assert.Matches("notification 1 in 3[56]\\d\\d s: Magic Petals / Your lives are full again", GameBoot.Log);
+        Assert.Contains("[Android] cancel all notifications (3)", GameBoot.Log);
+        Assert.Contains("Push Data: {\"group_id\":\"Gifts\",\"recipients\":{\"custom_ids\": [\"100000000000002\"]}", GameBoot.Log);
+    }
+
+    [Fact]
+    public void J31_NewBoosterAndNewElementPopupsOnTheirLevel()
+    {
+        string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
+        string screen = HostSession.Play(folder, OnMap + "tap 2\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 300\nshow\n"
+            + "press BonusUnlockedPopup OnBackgroundClick\nwait 20\nshow\npress NewElementBomb OnOKClicked\nwait 20\nshow\n");
+
+        string[] shows = screen.Split("> show");
+        Assert.Contains("window NewElementsPopups/BonusUnlockedPopup: itemName \"Bomb\"", shows[1]);
+        Assert.Contains("window NewElementsPopups/NewElementBomb", shows[2]);
+        Assert.DoesNotContain("NewElementsPopups/", shows[3]);
+    }
+
+    [Fact]
+    public void J32_NoInternetNoticeAndTheEditorsInputAndMessageBoxes()
+    {
+        string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
+        string screen = HostSession.Play(folder, OnMap + "network off\npress MapInterface OnInviteClicked\nwait 30\nshow\npress NoInternetWindow Close\n"
+            + "network on\n" + Level2OutOfShots.Substring(0, Level2OutOfShots.IndexOf("touch")) + "keys LeftControl LeftShift E\nwait 300\n"
+            + "press LevelEditorInterface LoadAs\nwait 30\nshow\ntype InputBox inputLabel 3\npress InputBox OkButtonPress\nwait 300\n"
+            + "press LevelEditorInterface OnResetClicked\nwait 30\nshow\n");
+
+        string[] shows = screen.Split("> show");
+        Assert.Contains("window Common/NoInternetWindow", shows[1]);
+        Assert.DoesNotContain("Facebook/", shows[1]);
+        Assert.Contains("window Common/InputBox", shows[2]);
+        Assert.Contains("Loading level: Level3", GameBoot.Log);
+        Assert.Contains("window Common/MessageBox: messageLabel \"Reset All?\"", shows[3]);
+    }
+
+    [Fact]
+    public void J03_SaveGoesToTheServerAndASignedInDeviceTakesItBack()
+    {
+        string first = GameBoot.NewFolder();
+        HostSession.Play(first, OnMap + LogIn + "quit\n");
+        string server = Path.Combine(first, "es2web");
+        Assert.True(File.Exists(Path.Combine(server, "mp.savehost.example", "100000000000001.sav")));
+
+        // Another device, last played by someone else, takes the signed-in player's shared save.
+        string second = EarlierSession(s =>
+        {
+            PlayerInfo(s)["currency"]["currency"] = 300;
+            s["genericDataStorage"]["Storage"]["PlayerInfo"] = "another-player";
+        });
+        foreach (string file in Directory.GetFiles(server, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(second, "es2web", Path.GetRelativePath(server, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy, true);
+        }
+        HostSession.Play(second, OnMap + LogIn);
+        string screen = HostSession.Play(second, "wait 60\nshow\n");
+
+        Assert.Contains("[Facebook] init: user 100000000000001 signed in", GameBoot.Log);
+        Assert.Contains("CrystalsCount \"150\"", screen);
+    }
+}
