@@ -82,6 +82,9 @@ public static class GameScene
         GameObject track = Obj("TrackController", root);
         Add<TrackController>(track);
         Add<TutorialControllerExecuter>(track);
+        // The stages after the welcome: a shot ends the aiming one, a swap the swapping one.
+        Tutorial(gun.gameObject, "Aim", done => gun.OnShoot += ball => done());
+        Tutorial(gun.swapBallsInputSink.gameObject, "Swap", done => gun.OnSwap += () => done());
         Monitor<CarouselMonitor>(root, BonusType.Carousel);
         Add<Bot>(Obj("Bot", root));
         return game;

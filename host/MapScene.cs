@@ -1,5 +1,6 @@
 // The map scene's objects as the scene file would hold them: the map's controller, a marker per level of the
-// storyline, the characters, the clouds, the promo and free-crystals buttons and the tutorial's executer.
+// storyline (level 1's with the first tutorial stage), the characters, the clouds, the promo and free-crystals
+// buttons and the tutorial's executer.
 using Spine.Unity;
 using UnityEngine;
 using static SceneKit;
@@ -74,6 +75,11 @@ public static class MapScene
         level.stench = Prefab("Stench" + number);
         level.bubbles = Obj("Bubbles", go.transform);
         Add<SkeletonAnimation>(level.bubbles);
+        if (number == 1)
+        {
+            // A new player's first step: the arrow shows level 1, whose tap ends it.
+            Tutorial(go, "Welcome", done => go.GetComponent<InputSink>().OnUp += sender => done());
+        }
         var unlock = Add<UnlockAnimation>(go);
         unlock.lockIcon = Obj("Lock", go.transform);
         unlock.lockIcon.SetActive(false);

@@ -87,6 +87,25 @@ public static class SceneKit
     }
 
     /// <summary>
+    /// The target of a tutorial stage on the object, which its arrow points at; the stage ends when the player does
+    /// what the arrow shows (the caller passes that event's subscription).
+    /// </summary>
+    public static TutorialTarget Tutorial(GameObject go, string stage, Action<Action> onDone)
+    {
+        var target = go.AddComponent<TutorialTarget>();
+        target.Name = stage;
+        target.ArrowAttentedObject = go;
+        onDone(() =>
+        {
+            if (target.Active)
+            {
+                target.Finish();
+            }
+        });
+        return target;
+    }
+
+    /// <summary>
     /// The scene's own layer with its camera (world units are the reference screen's pixels).
     /// </summary>
     public static SceneLayer Layer(string name, int layer)

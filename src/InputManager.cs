@@ -132,11 +132,22 @@ public class InputManager : MonoBehaviour
 
     private void Send(GameObject go, SinkEvent e)
     {
-        if (go == null || BlockInputManager)
+        if (go == null || (BlockInputManager && !IsArrowTarget(go)))
             return;
         InputSink sink = go.GetComponent<InputSink>();
         if (sink != null)
             sink.Raise(e);
+    }
+
+    /// <summary>
+    /// A blocking tutorial arrow blocks everything but the object it points at (unless another
+    /// window blocks too).
+    /// </summary>
+    private static bool IsArrowTarget(GameObject go)
+    {
+        List<ViewController> views = InstancesManager.WindowsManager.VisibleViews;
+        return views.Exists(v => v is TutorialArrowWindow && ((TutorialArrowWindow)v).ArrowProxy != null && ((TutorialArrowWindow)v).ArrowProxy.gobject == go)
+            && !views.Exists(v => v.InputBlockNeeded && !(v is TutorialArrowWindow));
     }
 
     /// <summary>

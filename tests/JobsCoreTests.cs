@@ -19,9 +19,10 @@ public class JobsCoreTests : IDisposable
     }
 
     /// <summary>
-    /// From the map into level 1: the board is up, the gun loaded, the new booster's popup shows.
+    /// From the map into level 1 (the first tap ends the tutorial's welcome): the board is up, the gun loaded, the
+    /// new booster's popup shows.
     /// </summary>
-    private const string IntoLevel1 = "wait 100\npress InterstitialWindow OnCloseClicked\ntap 1\nwait 20\n"
+    private const string IntoLevel1 = "wait 100\npress InterstitialWindow OnCloseClicked\ntap 1\nwait 20\ntap 1\nwait 20\n"
         + "press LevelEntryWindow OnPlayClicked\nwait 300\n";
 
     /// <summary>
@@ -83,9 +84,10 @@ public class JobsCoreTests : IDisposable
     [Fact]
     public void J34_ShotBouncesOffTheSideWallAndNoShotIsLeftAfterTheLast()
     {
-        // An earlier session opened level 2 (five shots).
+        // An earlier session opened level 2 (five shots), past the tutorial's guided steps.
         string folder = GameBoot.Start();
         GameBoot.Player.MaxLevelNumber = 2;
+        TutorialController.Tutorials.ForEach(stage => stage.Complete = true);
         GameBoot.Quit();
 
         string screen = HostSession.Play(folder, "wait 100\npress InterstitialWindow OnCloseClicked\ntap 2\nwait 20\n"

@@ -11,7 +11,8 @@ public class JobsLevelTests
     private static string template;
 
     /// <summary>
-    /// A save folder as an earlier session leaves it: levels open up to maxLevel, the boosters in stock.
+    /// A save folder as an earlier session leaves it: levels open up to maxLevel, the boosters in stock, the tutorial's
+    /// guided steps done.
     /// </summary>
     private static string Save(int maxLevel, int boosters = 0, int crystals = 100)
     {
@@ -29,6 +30,8 @@ public class JobsLevelTests
         }
         string path = Path.Combine(folder, "Saves", "1", "game.sav");
         JObject save = JObject.Parse(File.ReadAllText(path));
+        foreach (JValue done in save.SelectToken("root.Nodes.Tutorials").SelectTokens("..Complete"))
+            done.Value = true;
         JObject info = (JObject)save["root"]["Nodes"]["Player"]["Nodes"]["PlayerInfo"];
         info["MaxLevelNumber"] = maxLevel;
         info["currency"]["currency"] = crystals;
@@ -81,6 +84,9 @@ public class JobsLevelTests
         // The dandelion opens when a shot lands beside it; double ice loses one layer to a match beside it.
         Assert.Equal(new[] { "  board Main locks: Dandelion x1, Frozen x1, FrozenDouble x1", "  board Main locks: Frozen x1, FrozenDouble x1",
             "  board Main locks: Frozen x2" }, locks);
+        // Level 4: a match drops the left pieces; the mushroom goal flies to its counter, the bonus container loads its bomb.
+        screen = HostSession.Play(Save(4), Enter(4) + "back\nwait 30\ntouch -80 0\nwait 150\nshow\n");
+        Assert.True(screen.Contains("Flowers #10 1/1 done") && Gun.inst.shell is Bomb, screen);
     }
 
     [Fact]

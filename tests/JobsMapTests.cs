@@ -13,7 +13,8 @@ using Xunit;
 public class JobsMapTests
 {
     /// <summary>
-    /// A save folder after a first short session, its player edited (PlayerInfo, and the whole save).
+    /// A save folder after a first short session, its player edited (PlayerInfo, and the whole save); the tutorial's
+    /// guided steps are done.
     /// </summary>
     private static string Prepared(Action<JObject, JObject> edit)
     {
@@ -21,6 +22,8 @@ public class JobsMapTests
         HostSession.Play(folder, "wait 100\nquit");
         string path = GameBoot.SavePath;
         JObject save = JObject.Parse(File.ReadAllText(path));
+        foreach (JValue done in save.SelectToken("root.Nodes.Tutorials").SelectTokens("..Complete"))
+            done.Value = true;
         edit((JObject)save.SelectToken("root.Nodes.Player.Nodes.PlayerInfo"), save);
         File.WriteAllText(path, save.ToString());
         return folder;
@@ -54,7 +57,7 @@ public class JobsMapTests
     [Fact]
     public void J05_LoadingViewCoversTheSceneChangeThenHides()
     {
-        string screen = HostSession.Play("wait 100\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 5\nshow\nwait 300\nshow");
+        string screen = HostSession.Play("wait 100\ntap 1\nwait 20\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 5\nshow\nwait 300\nshow");
 
         Assert.Contains("scene Map", Shown(screen, 1));
         Assert.Contains("window Common/Loading", Shown(screen, 1));

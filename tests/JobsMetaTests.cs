@@ -27,7 +27,8 @@ public class JobsMetaTests
         + "'ResourceOrigin':'LevelReward','ResourceOriginID':'Level1'}]}";
 
     /// <summary>
-    /// A save folder as an earlier session left it: a first start that quit, then the save edited.
+    /// A save folder as an earlier session left it: a first start that quit, then the save edited (the tutorial's
+    /// guided steps done).
     /// </summary>
     private static string EarlierSession(Action<JObject> edit)
     {
@@ -35,6 +36,8 @@ public class JobsMetaTests
         HostSession.Play(folder, "quit");
         string path = Path.Combine(folder, "Saves", "1", "game.sav");
         JObject save = JObject.Parse(File.ReadAllText(path));
+        foreach (JValue done in save.SelectToken("root.Nodes.Tutorials").SelectTokens("..Complete"))
+            done.Value = true;
         edit(save);
         File.WriteAllText(path, save.ToString());
         return folder;
@@ -250,6 +253,18 @@ public class JobsMetaTests
         Assert.Contains("window NewElementsPopups/BonusUnlockedPopup: itemName \"Bomb\"", shows[1]);
         Assert.Contains("window NewElementsPopups/NewElementBomb", shows[2]);
         Assert.DoesNotContain("NewElementsPopups/", shows[3]);
+    }
+
+    [Fact]
+    public void J31_NewPlayersWelcomeStepPointsAtLevel1AndEndsOnItsTap()
+    {
+        string screen = HostSession.Play("wait 100\nshow\ntap 1\nwait 20\nshow\n");
+
+        string[] shows = screen.Split("> show");
+        Assert.Contains("window Tutorial/TutorialArrow", shows[1]);
+        Assert.Contains("window Common/MessageBox: messageLabel \"Welcome to Magic Petals!\"", shows[1]);
+        Assert.DoesNotContain("Tutorial/TutorialArrow", shows[2]);
+        Assert.True(TutorialController.FindByName("Welcome").Complete);
     }
 
     [Fact]

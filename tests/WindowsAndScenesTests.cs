@@ -1,11 +1,13 @@
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
 /// Windows opened by their starters (J13, J17), scene changes under the loading view, and the tutorial's stages
-/// run on the map in their order (J31).
+/// run in the start's scenes in their order (J31).
 /// </summary>
 public class WindowsAndScenesTests
 {
@@ -13,25 +15,12 @@ public class WindowsAndScenesTests
 
     /// <summary>
     /// Registers the first scene (GameStartUp, as the start does) and stand-in map and game scenes that only note
-    /// that they were built; the map holds the tutorial's executer and a target per stage.
+    /// that they were built.
     /// </summary>
     private static void StartFromFirstScene(string folder, System.Action subscribe = null)
     {
         SceneManager.RegisterSceneBuilder("Start", () => new GameObject("GameStartUp").AddComponent<GameStartUp>());
-        SceneManager.RegisterSceneBuilder("Map", () =>
-        {
-            sceneLog.Add("built Map");
-            new GameObject("Tutorial").AddComponent<TutorialControllerExecuter>();
-            foreach (string stage in new[] { "Welcome", "Aim", "Swap", "FirstBonusBuy" })
-            {
-                // Set up inactive, as a scene's object has its fields before Awake.
-                GameObject target = new GameObject(stage);
-                target.SetActive(false);
-                TutorialTarget component = stage == "FirstBonusBuy" ? target.AddComponent<FirstBonusBuyTarget>() : target.AddComponent<TutorialTarget>();
-                component.Name = stage;
-                target.SetActive(true);
-            }
-        });
+        SceneManager.RegisterSceneBuilder("Map", () => sceneLog.Add("built Map"));
         SceneManager.RegisterSceneBuilder("Game", () => sceneLog.Add("built Game"));
         sceneLog.Clear();
         GameBoot.NewProcess(folder);
@@ -90,45 +79,44 @@ public class WindowsAndScenesTests
     [Fact]
     public void TutorialStagesRunInTheirOrderAndResumeAfterRestart()
     {
+        // The start's own scenes, one session a run: the welcome on level 1's marker, aiming on the gun, swapping on
+        // the rabbit, the first booster on the HUD's chameleon.
+        const string IntoLevel1 = "wait 100\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 300\n";
         string folder = GameBoot.NewFolder();
-        StartFromFirstScene(folder);
+        string screen = HostSession.Play(folder, "wait 100\nshow\n");
         Assert.Equal("Welcome", CurrentStage);
-        ViewController message = InstancesManager.WindowsManager.GetWindow("Common/MessageBox", 0);
-        Assert.Equal("Welcome to Magic Petals!", ((MessageBoxViewController)message).messageLabel.text);
+        Assert.Contains("window Common/MessageBox: messageLabel \"Welcome to Magic Petals!\"", screen);
 
-        TutorialTarget welcome = TutorialController.CurrentTarget;
-        welcome.Finish();
+        HostSession.Play(folder, "wait 100\ntap 1\nwait 20\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 300\n");
         Assert.True(TutorialController.FindByName("Welcome").Complete);
-        welcome.LaunchNext();
         Assert.Equal("Aim", CurrentStage);
-        TutorialController.CurrentTarget.Finish();
-        welcome.LaunchNext();
-        Assert.Equal("Swap", CurrentStage);
-        Assert.True(GameBoot.RunUntil(() => GameBoot.Windows("Common/MessageBox") == 1, 200));
 
         // A restart goes on with the first stage not done.
-        GameBoot.Quit();
-        StartFromFirstScene(folder);
+        screen = HostSession.Play(folder, "wait 100\nshow\n" + IntoLevel1.Substring(9) + "show\npress BonusUnlockedPopup OnBackgroundClick\nwait 20\ntouch 0 0\nwait 25\n");
+        Assert.DoesNotContain("Tutorial/TutorialArrow", screen.Split("> show")[1]);
+        Assert.Contains("window Common/MessageBox: messageLabel \"Touch the screen to aim and let go to shoot.\"", screen.Split("> show")[2]);
+        Assert.True(TutorialController.FindByName("Aim").Complete);
+        Assert.Null(TutorialController.CurrentTarget);
+        screen = HostSession.Play(folder, IntoLevel1 + "show\n");
         Assert.Equal("Swap", CurrentStage);
-        Assert.Null(GameObject.Find("Welcome").GetComponent<TutorialTarget>());
+        Assert.Contains("window Common/MessageBox: messageLabel \"Tap the rabbit to swap the two flowers.\"", screen);
 
         // A stage whose following stages are all done counts as done on the map.
-        TutorialController.MakeComplete(TutorialController.FindByName("Swap"));
-        TutorialController.MakeUnComplete(TutorialController.FindByName("Welcome"));
-        GameBoot.Quit();
-        StartFromFirstScene(folder);
-        Assert.True(TutorialController.FindByName("Welcome").Complete);
-        Assert.Equal("FirstBonusBuy", CurrentStage);
+        JObject save = JObject.Parse(File.ReadAllText(GameBoot.SavePath));
+        save.SelectToken("root.Nodes.Tutorials.Nodes.Welcome.Nodes.Swap")["Complete"] = true;
+        save.SelectToken("root.Nodes.Tutorials.Nodes.Welcome")["Complete"] = false;
+        File.WriteAllText(GameBoot.SavePath, save.ToString());
 
         // The first booster bought during its stage is free; the stage then ends and the next one costs.
-        BonusShopView shop = GameBoot.Open<BonusShopView>(new BonusShopStarter(BonusType.Bomb, false));
-        shop.OnBuyClick(null);
-        Assert.Equal(1, GameBoot.Player.GetBonusCount(BonusType.Bomb));
-        Assert.Equal(100, GameBoot.Player.Crystals);
-        Assert.Null(TutorialController.CurrentTarget);
+        screen = HostSession.Play(folder, IntoLevel1 + "show\npress BonusHameleon Execute\nwait 30\npress BonusShopWindow OnBuyClick items0\nwait 30\n"
+            + "show\nwait 30\npress BonusHameleon Execute\nwait 30\npress BonusHameleon Execute\nwait 30\npress BonusShopWindow OnBuyClick items0\nwait 30\n");
+        Assert.True(TutorialController.FindByName("Welcome").Complete);
+        Assert.Contains("window Common/MessageBox: messageLabel \"Your first booster is free. Try it!\"", screen);
         Assert.False(TutorialController.IsTutorialActive());
-        Assert.True(PlayerController.BuyBonus(shop, shop.model));
-        Assert.Equal(90, GameBoot.Player.Crystals);
+        // Two bought (one used between), one paid: 8 crystals.
+        Assert.Equal(2, GameBoot.Log.Split("Source Bonus 1 BuyBonus:BonusShopView").Length - 1);
+        Assert.Equal(1, GameBoot.Player.GetBonusCount(BonusType.Hameleon));
+        Assert.Equal(92, GameBoot.Player.Crystals);
         GameBoot.AssertNoExceptions();
     }
 
