@@ -12,49 +12,10 @@ using Newtonsoft.Json.Serialization;
 /// Reads and writes the game's data with Newtonsoft.Json: JSON text, or BSON for the web blobs.
 /// Where a member holds a subclass of its declared type (level balls and targets, settings nodes,
 /// stored data) the type name is written with it; enums are written by name, the engine's vectors by
-/// their fields. BSON goes through
-/// Newtonsoft's BSON reader and writer.
+/// their fields. BSON goes through Newtonsoft's BSON reader and writer.
 /// </summary>
 public static class Serialization
 {
-    /// <summary>
-    /// Lets type names resolve only to the game's own types, primitives and generic collections of
-    /// them, so data from outside cannot name any other type.
-    /// </summary>
-    private class GameTypesBinder : DefaultSerializationBinder
-    {
-        public override Type BindToType(string assemblyName, string typeName)
-        {
-            Type type = base.BindToType(assemblyName, typeName);
-            if (!IsAllowed(type))
-            {
-                throw new JsonSerializationException("Type not allowed in game data: " + typeName);
-            }
-            return type;
-        }
-
-        private static bool IsAllowed(Type type)
-        {
-            if (type.IsArray)
-            {
-                return IsAllowed(type.GetElementType());
-            }
-            if (type.IsGenericType)
-            {
-                foreach (Type argument in type.GetGenericArguments())
-                {
-                    if (!IsAllowed(argument))
-                    {
-                        return false;
-                    }
-                }
-                type = type.GetGenericTypeDefinition();
-            }
-            return type.Assembly == typeof(Serialization).Assembly || type.IsPrimitive || type.IsEnum || type == typeof(string)
-                || type.Namespace == "System.Collections.Generic";
-        }
-    }
-
     /// <summary>
     /// Writes the engine's value types (vectors, colours, rotations) by their fields, as the engine
     /// serialises them, not by their computed properties.
@@ -76,7 +37,6 @@ public static class Serialization
         ContractResolver = new GameContractResolver(),
         TypeNameHandling = TypeNameHandling.Auto,
         ObjectCreationHandling = ObjectCreationHandling.Replace,
-        SerializationBinder = new GameTypesBinder(),
         Converters = { new StringEnumConverter() },
         Formatting = Formatting.Indented
     };

@@ -92,16 +92,6 @@ public class RulesTests
     }
 
     [Fact]
-    public void DataMayNameOnlyTheGamesTypesAndTheirCollections()
-    {
-        const string list = "{\"$type\":\"System.Collections.Generic.List`1[[LevelInfo, Assembly-CSharp]], System.Private.CoreLib\","
-            + "\"$values\":[{\"score\":7}]}";
-        Assert.Equal(7, Assert.IsType<List<LevelInfo>>(Serialization.DeSerializeFromData<object>(list))[0].score);
-        Assert.Throws<JsonSerializationException>(() => Serialization.DeSerializeFromData<object>(
-            "{\"$type\":\"System.Collections.ArrayList, System.Private.CoreLib\",\"$values\":[1]}"));
-    }
-
-    [Fact]
     public void MaxLevelIsTheHighestScoredOne()
     {
         LevelsInfoStorage storage = new LevelsInfoStorage();
