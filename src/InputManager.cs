@@ -151,7 +151,15 @@ public class InputManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The object under the screen point: a 2D collider, else an InputSink's box collider, seen by
+    /// Only what takes input is touched: an InputSink, the grass, a window (not the board's balls).
+    /// </summary>
+    private static bool TakesInput(GameObject go)
+    {
+        return go.GetComponent<InputSink>() != null || go.layer == LayerMask.NameToLayer("Grass") || go.ViewController() != null;
+    }
+
+    /// <summary>
+    /// The object under the screen point: a 2D collider that takes input, else an InputSink's box collider, seen by
     /// the camera of the scene layer the object is in (top-most layer first); sets IsOverUI when it
     /// belongs to a window.
     /// </summary>
@@ -166,7 +174,7 @@ public class InputManager : MonoBehaviour
                 continue;
             Vector3 world = layer.mainCamera.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, 0f));
             Collider2D c2 = Physics2D.OverlapPoint(world, ~0);
-            if (c2 != null && c2.gameObject.SceneLayer() == layer)
+            if (c2 != null && c2.gameObject.SceneLayer() == layer && TakesInput(c2.gameObject))
                 hit = c2.gameObject;
             foreach (InputSink sink in FindObjectsOfType<InputSink>())
             {

@@ -90,10 +90,11 @@ public class JobsCoreTests : IDisposable
         TutorialController.Tutorials.ForEach(stage => stage.Complete = true);
         GameBoot.Quit();
 
+        // The fourth shot is let go over a flower of the board, which takes no touch.
         string screen = HostSession.Play(folder, "wait 100\npress InterstitialWindow OnCloseClicked\ntap 2\nwait 20\n"
             + "press LevelEntryWindow OnPlayClicked\nwait 300\npress BonusUnlockedPopup OnBackgroundClick\nwait 20\n"
             + "touch 300 -250\nwait 12\nshow\nwait 15\nshow\nwait 123\n"
-            + "touch 0 0\nwait 100\ntouch 60 0\nwait 100\ntouch -60 0\nwait 100\ntouch 0 0\nwait 100\nshow\ntouch 0 0\nwait 20\nshow\n");
+            + "touch 0 0\nwait 100\ntouch 60 0\nwait 100\ntouch -33 143\nwait 100\ntouch 0 0\nwait 100\nshow\ntouch 0 0\nwait 20\nshow\n");
 
         MatchCollection flying = Regex.Matches(screen, @"flying: FlowerBall_\d at \(-?\d+, -?\d+\) moving \((-?)\d+, \d+\)");
         Assert.Equal(new[] { "", "-" }, new[] { flying[0].Groups[1].Value, flying[1].Groups[1].Value });
