@@ -45,7 +45,7 @@ public class ViewController : MonoBehaviourEx
 
         public virtual void TakeImage(ViewController src)
         {
-            onActualSizeInit = src.OnActualSizeInit;
+            onActualSizeInit = src.actualSizeInit;
             onHideWindow = src.OnHideWindow;
             onWindowClosed = src.OnWindowClosed;
             onWindowDestroyed = src.OnWindowDestroyed;
@@ -54,7 +54,7 @@ public class ViewController : MonoBehaviourEx
 
         public virtual void RestoreImage(ViewController dst)
         {
-            dst.OnActualSizeInit = onActualSizeInit;
+            dst.actualSizeInit = onActualSizeInit;
             dst.OnHideWindow = onHideWindow;
             dst.OnWindowClosed = onWindowClosed;
             dst.OnWindowDestroyed = onWindowDestroyed;
@@ -119,7 +119,20 @@ public class ViewController : MonoBehaviourEx
     [NonSerialized]
     public ViewTransientData transientData;
 
-    public event Action<ViewController> OnActualSizeInit;
+    /// <summary>
+    /// Raised once the window's size is known; a handler added after that runs at once.
+    /// </summary>
+    public event Action<ViewController> OnActualSizeInit
+    {
+        add
+        {
+            actualSizeInit += value;
+            if (sizeInited && !destroyed)
+                value(this);
+        }
+        remove { actualSizeInit -= value; }
+    }
+
     public event Action<ViewController> OnHideWindow;
     public event Action<ViewController> OnWindowClosed;
     public event Action<ViewController> OnWindowDestroyed;
@@ -134,6 +147,7 @@ public class ViewController : MonoBehaviourEx
     private WindowState state = WindowState.Created;
     private WindowsManager.DeviceScreenOrientation layout;
     private bool sizeInited;
+    private Action<ViewController> actualSizeInit;
     private bool destroyed;
     private UIPanel cachedPanel;
 
@@ -234,8 +248,8 @@ public class ViewController : MonoBehaviourEx
         if (sizeInited || destroyed)
             return;
         sizeInited = true;
-        if (OnActualSizeInit != null)
-            OnActualSizeInit(this);
+        if (actualSizeInit != null)
+            actualSizeInit(this);
     }
 
     protected virtual void LateUpdate()
