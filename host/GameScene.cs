@@ -98,8 +98,8 @@ public static class GameScene
         foreach (BadassGuy badass in UnityEngine.Object.FindObjectsOfType<BadassGuy>())
         {
             Spine.Animation opening = badass.GetComponent<SkeletonAnimation>().Skeleton.Data.FindAnimation("opening");
-            opening.Duration = 1f;
-            opening.Events.Add(new Spine.Event(0.5f, new Spine.EventData("cast")));
+            opening.Duration = 2.5f;
+            opening.Events.Add(new Spine.Event(1.25f, new Spine.EventData("cast")));
         }
     }
 

@@ -253,6 +253,12 @@ public class JobsMetaTests
         Assert.Contains("window NewElementsPopups/BonusUnlockedPopup: itemName \"Bomb\"", shows[1]);
         Assert.Contains("window NewElementsPopups/NewElementBomb", shows[2]);
         Assert.DoesNotContain("NewElementsPopups/", shows[3]);
+        // Level 3 (swapping off): the magic ball's popup, then the character's line, after the villain's intro.
+        folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 3);
+        shows = HostSession.Play(folder, OnMap + "tap 3\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 400\nshow\n"
+            + "press BonusUnlockedPopup OnBackgroundClick\nwait 60\nshow\n").Split("> show");
+        Assert.Contains("window NewElementsPopups/BonusUnlockedPopup: itemName \"Magic ball\"", shows[1]);
+        Assert.Contains("window NewElementsPopups/MainCharacterReplicaPopup: message \"Phew, what a smell!", shows[2]);
     }
 
     [Fact]
