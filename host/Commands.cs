@@ -13,7 +13,8 @@ using UnityEngine;
 ///   tap NAME         a touch on the object of that name (its InputSink gets it)
 ///   press WINDOW HANDLER [BUTTON]   the open window's button ("Group/Name" or Name): its view's public handler is
 ///                    called (given the window's object named BUTTON, NAME#N the N-th so named, when the button sends
-///                    itself; the button's own handler when the view has none); with no such window, the scene
+///                    itself; the button's own handler when the view has none; nothing when the game has disabled
+///                    the button); with no such window, the scene
 ///                    object of that name gets the handler as a message
 ///   replay           the next level loaded replays its recorded track instead of taking touches
 ///   back             the device's back button
@@ -182,6 +183,14 @@ public static class Commands
             // A button's wiring calls the handler with its parameters' defaults, or with the button itself; a
             // handler the view lacks is the button's own.
             Transform button = sender == null ? null : Child(view, sender);
+            // A button the game has disabled (its collider or UIButton off) takes no click.
+            Collider collider = button != null ? button.GetComponent<Collider>() : null;
+            UIButton uiButton = button != null ? button.GetComponent<UIButton>() : null;
+            if ((collider != null && !collider.enabled) || (uiButton != null && !uiButton.isEnabled))
+            {
+                output.WriteLine(sender + " is disabled");
+                return;
+            }
             MethodInfo method = view.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                 .FirstOrDefault(m => m.Name == handler && (button != null ? m.GetParameters().Length == 1
                     && (m.GetParameters()[0].ParameterType == typeof(GameObject) || typeof(Component).IsAssignableFrom(m.GetParameters()[0].ParameterType))

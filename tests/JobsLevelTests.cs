@@ -87,6 +87,9 @@ public class JobsLevelTests
         // Level 4: a match drops the left pieces; the mushroom goal flies to its counter, the bonus container loads its bomb.
         screen = HostSession.Play(Save(4), Enter(4) + "back\nwait 30\ntouch -80 0\nwait 150\nshow\n");
         Assert.True(screen.Contains("Flowers #10 1/1 done") && Gun.inst.shell is Bomb, screen);
+        // Level 3: the two free flowers popped first, the spider hanging from them falls and the force field gives way.
+        screen = HostSession.Play(Save(3), Enter(3) + "touch 0 0\nwait 150\ntouch 0 0\nwait 150\nshow\n");
+        Assert.True(screen.Contains("shots 18;") && !screen.Contains("FieldOfForce"), screen);
     }
 
     [Fact]
@@ -107,11 +110,14 @@ public class JobsLevelTests
     [Fact]
     public void J41GoalMetTurnsShotsIntoFlowerRainThenResultWindowAndRewards()
     {
-        string screen = HostSession.Play(Save(1), Enter(1) + "touch 0 0\nwait 1000\nshow\npress LevelCompletedWindow OnNextButtonPressed\nwait 400\nshow\n");
+        // A booster's button pressed during the flower rain is disabled: no shop opens.
+        string screen = HostSession.Play(Save(1), Enter(1) + "touch 0 0\nwait 300\npress GameInterface Execute BonusHameleon\nwait 700\nshow\n"
+            + "press LevelCompletedWindow OnNextButtonPressed\nwait 400\nshow\n");
         Assert.Contains("window Game/LevelCompletedWindow", screen);
         Assert.Contains("shots 0; targets Flowers #1 9/3 done", screen);
         Assert.Equal(3, PlayerController.Instance.GetLevelInfoRaw(1).starsCount);
         Assert.Contains("crystals 105; levels 1 done 3 stars, 2 open", screen);
+        Assert.DoesNotContain("BonusShopWindow", screen);
     }
 
     /// <summary>
@@ -134,7 +140,7 @@ public class JobsLevelTests
     {
         string screen = HostSession.Play(Save(2), Enter(2) + FiveShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n"
             + "press LevelFailedWindow OnReplayButtonPressed\nwait 30\npress LevelEntryWindow OnPlayClicked\nwait 300\nshow\n");
-        Assert.Contains("window Game/LevelFailedWindow", screen);
+        Assert.Matches("window Game/LevelFailedWindow: title \"Level 2\", CountLabal \"\\d+/130\"", screen);
         Assert.Contains("level: score 0, stars 0, shots 5; targets Score 0/130", screen.Substring(screen.IndexOf("OnReplayButtonPressed")));
         Assert.Equal(4, GameBoot.Player.LivesCount);
     }
