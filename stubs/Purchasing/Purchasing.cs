@@ -1,6 +1,9 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a billing service that knows the configured products and pays nothing.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a billing service that knows the configured products, prices them
+// from its catalogue (store-catalogue.json) and pays nothing.
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
 using UnityEngine.Purchasing.Extension;
 
@@ -141,7 +144,7 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// Store data of a product: the stand-in's store has no prices, the title and description are the id.
+    /// Store data of a product: price and currency from the store's catalogue, the title and description are the id.
     /// </summary>
     public class ProductMetadata
     {
@@ -168,10 +171,10 @@ namespace UnityEngine.Purchasing
         public string transactionID { get; internal set; }
         public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
 
-        internal Product(ProductDefinition definition)
+        internal Product(ProductDefinition definition, decimal price, string currencyCode)
         {
             this.definition = definition;
-            metadata = new ProductMetadata(0m, definition.id, definition.id, string.Empty);
+            metadata = new ProductMetadata(price, definition.id, definition.id, currencyCode);
             availableToPurchase = true;
         }
     }
@@ -224,6 +227,15 @@ namespace UnityEngine.Purchasing
         {
         }
 
+        /// <summary>
+        /// A product's entry in the store's catalogue.
+        /// </summary>
+        private class CatalogueEntry
+        {
+            public decimal price;
+            public string currency = string.Empty;
+        }
+
         private class Controller : IStoreController
         {
             private readonly IStoreListener listener;
@@ -235,8 +247,16 @@ namespace UnityEngine.Purchasing
             {
                 this.listener = listener;
                 products = new ProductCollection();
+                // The store's catalogue, by store-specific id; a product it does not list has no price.
+                var catalogue = JsonConvert.DeserializeObject<Dictionary<string, CatalogueEntry>>(
+                    File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Purchasing", "store-catalogue.json")));
                 foreach (var definition in builder.products)
-                    products.all.Add(new Product(definition));
+                {
+                    CatalogueEntry entry;
+                    if (!catalogue.TryGetValue(definition.storeSpecificId, out entry))
+                        entry = new CatalogueEntry();
+                    products.all.Add(new Product(definition, entry.price, entry.currency));
+                }
             }
 
             /// <summary>
@@ -265,7 +285,7 @@ namespace UnityEngine.Purchasing
         }
 
         /// <summary>
-        /// Answers at once with OnInitialized and the builder's products.
+        /// Answers at once with OnInitialized and the builder's products, priced from the store's catalogue.
         /// </summary>
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
