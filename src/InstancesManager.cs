@@ -6,8 +6,8 @@ using UnityEngine;
 /// The framework's entry and service locator. Boot() (called by GameStartUp, the first scene's
 /// object) takes the game's settings from GameEntry.CreateGameSettings(), creates the managers on
 /// one object kept across scenes and initialises them in order: web storage, players (which loads
-/// the current player's game state), products (registering the store products), push, social, ads
-/// and the rest.
+/// the current player's game state), products (registering the store products; a completed
+/// transaction is applied to the player), push, social, ads and the rest.
 /// Raises OnUpdate every frame and OnPause / OnQuit from the application.
 /// </summary>
 public class InstancesManager : MonoBehaviour
@@ -83,6 +83,7 @@ public class InstancesManager : MonoBehaviour
         ProductsManager = gameObject.AddComponent<MobileProductsManager>();
         RegisterProducts();
         InitManager(ProductsManager);
+        ProductsManager.OnTransactionComplete += ApplyCompletedTransaction;
         PushManager = gameObject.AddComponent<PushManager>();
         InitManager(PushManager);
         AdsManager = new AdsManager();
@@ -106,8 +107,9 @@ public class InstancesManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Tells the products manager the game's store products: the bank's crystal packs and the paid
-    /// level unlocks.
+    /// Tells the products manager the game's store products: the bank's crystal packs and the
+    /// web packs' products (bank items of negative amount, holding no data until a pack is bought),
+    /// and the paid level unlocks.
     /// </summary>
     private static void RegisterProducts()
     {
@@ -120,6 +122,15 @@ public class InstancesManager : MonoBehaviour
             if (blocker != null && blocker.IsRealMoneyUnlock)
                 ProductsManager.AddProduct(new ProductsManager.ProductIdentity(blocker.UnlockProductSKU, blocker.UnlockProductSKU, true, level));
         }
+    }
+
+    /// <summary>
+    /// A transaction the store completed (raised after its receipt passed the check) gives the player the product.
+    /// </summary>
+    private static void ApplyCompletedTransaction(string status, string pid, ProductsManager.ProductIdentity product)
+    {
+        if (status == ProductsManager.StatusCompleted)
+            PlayerController.Instance.ApplyProduct(product);
     }
 
     private static void InitManager(ICoreManager manager)
