@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -52,6 +53,17 @@ public class JobsMapTests
     {
         string[] parts = screen.Split("> show");
         return parts[n].Split("\n> ")[0];
+    }
+
+    /// <summary>
+    /// The store code's step once a receipt has passed validation (MobileProductsManager.ProcessPurchase): the
+    /// running store adds the completed transaction and raises it. The stand-in's validator accepts no receipt.
+    /// </summary>
+    private static void CompleteTransaction(string sku)
+    {
+        ProductsManager store = InstancesManager.ProductsManager;
+        typeof(ProductsManager).GetMethod("AddNewTransaction", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(store, new object[] { ProductsManager.StatusCompleted, "order." + sku, store.GetProduct(sku), true });
     }
 
     [Fact]
@@ -172,15 +184,22 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J14_BankPurchaseIsRefusedAsUnpaid()
+    public void J14_BankShowsPricesRefusesAnUnpaidPurchaseAndCreditsACompletedOne()
     {
         string screen = HostSession.Play("screen 768 1024\nwait 100\npress CountersPanel OnAddCrystals\nwait 50\n"
             + "press CrystalShopWindow OnBuyButton items1\nwait 20\nshow");
 
         Assert.Contains("[UnityIAP] purchase crystals_120: declined", GameBoot.Log);
         Assert.Contains("Purchase:crystals_120:Failed:PaymentDeclined", GameBoot.Log);
-        Assert.Contains("window CrystalShop/CrystalShopWindow", Shown(screen, 1));
+        Assert.Contains("countLabel \"120\", costLabel \"$ 1.99\"", Shown(screen, 1));
         Assert.Equal(100, Player.Crystals);
+
+        CompleteTransaction("crystals_120");
+        Assert.True(GameBoot.RunUntil(() => Player.Crystals == 220));
+        GameBoot.RunUntil(() => false, 200);
+        Assert.Equal(220, Player.Crystals);
+        Assert.Equal(0, GameBoot.Windows("CrystalShop/CrystalShopWindow"));
+        Assert.False(Player.IsLevelExitAutoAdsEnabled);
     }
 
     [Fact]
@@ -196,16 +215,27 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J16_SpecialOfferPackPurchaseIsRefused()
+    public void J16_SpecialOfferAndMorePacksArePricedRefusedAndACompletedPackApplied()
     {
         string screen = HostSession.Play("screen 768 1024\nwait 100\npress MapInterface OnSpecialOffersClicked\nwait 50\nshow\n"
-            + "press SpecialOfferWindow OnClick BuyButton\nwait 20");
+            + "press SpecialOfferWindow OnClick BuyButton\nwait 20\npress SpecialOfferWindow OnPacksClicked\nwait 30\nshow\n"
+            + "press PacksView OnClick BuyButton#1\nwait 20");
 
-        Assert.Contains("window CrystalShop/SpecialOfferWindow: Title \"Starter pack\"", Shown(screen, 1));
-        Assert.Contains(InstancesManager.ProductsManager.TransactionsHistory.Transactions,
-            t => t.PaymentID == "-287346" && t.Status == ProductsManager.StatusInitiated && t.SKU == "crystals_50");
-        Assert.Equal(1, GameBoot.Log.Split("Purchase:crystals_50:Failed:PaymentDeclined").Length - 1);
+        Assert.Contains("window CrystalShop/SpecialOfferWindow: Title \"Starter pack\", Price \"$ 2.99\"", Shown(screen, 1));
+        Assert.Contains("window Shop/PacksView: Title \"Starter pack\", Price \"$ 2.99\", Title \"Booster pack\", Price \"$ 3.99\", "
+            + "Title \"Mega pack\", Price \"$ 7.99\"", Shown(screen, 2));
+        ProductsManager store = InstancesManager.ProductsManager;
+        Assert.Contains(store.TransactionsHistory.Transactions,
+            t => t.PaymentID == "-287346" && t.Status == ProductsManager.StatusInitiated && t.SKU == "pack_starter");
+        Assert.Equal(1, GameBoot.Log.Split("Purchase:pack_starter:Failed:PaymentDeclined").Length - 1);
+        Assert.Equal(1, GameBoot.Log.Split("Purchase:pack_booster:Failed:PaymentDeclined").Length - 1);
+        Assert.IsType<CrystalShopModel.Item>(store.GetProduct("crystals_50").Data);
         Assert.Equal(100, Player.Crystals);
+        Assert.Equal(0, Player.GetBonusCount(BonusType.Laser));
+
+        CompleteTransaction("pack_booster");
+        Assert.True(GameBoot.RunUntil(() => Player.GetBonusCount(BonusType.Laser) == 3 && Player.GetBonusCount(BonusType.MagicBall) == 3));
+        Assert.True(Player.IsInfiniteLives);
     }
 
     [Fact]
