@@ -68,12 +68,16 @@ public class JobsMapTests
     [Fact]
     public void J06_MapWindowButtonsOpenOptionsInviteAndExit()
     {
-        string screen = HostSession.Play("wait 100\npress MapInterface OnPauseClicked\nwait 20\nshow\nback\nwait 20\n"
+        string screen = HostSession.Play("wait 100\npress MapInterface OnGameServiceClicked\npress MapInterface OnPauseClicked\nwait 20\nshow\nback\nwait 20\n"
             + "press MapInterface OnFacebookLoginClicked\nwait 20\npress LoginWindow OnLoginClicked\nwait 50\npress GetReward OnGetClicked\nwait 200\n"
             + "press MapInterface OnInviteClicked\nwait 20\nshow\nback\nwait 20\nback\nwait 20\nshow");
 
         Assert.Contains("window Map/OptionsWindow", Shown(screen, 1));
-        Assert.True(UnityEngine.Object.FindObjectOfType<MapInterfaceView>().inviteButton.activeSelf);
+        MapInterfaceView view = UnityEngine.Object.FindObjectOfType<MapInterfaceView>();
+        Assert.True(view.inviteButton.activeSelf);
+        // The build's game-services button (Google Play Games on Android) opens the platform's achievements screen.
+        Assert.True(view.gameServices.Single(s => s.platform == "GooglePlay").button.activeSelf);
+        Assert.Contains("Social.ShowAchievementsUI", GameBoot.Log);
         Assert.Contains("window Facebook/InviteFriends: nameText \"Dee Invitable\"", Shown(screen, 2));
         Assert.Contains("window Map/ExitGame", Shown(screen, 3));
     }
