@@ -99,6 +99,19 @@ public class JobsMetaTests
     }
 
     [Fact]
+    public void J21_SignedInShareGoesToTheFeed()
+    {
+        // 190 crystals held; the first login's 50 take the Collector achievement past its first star (200).
+        string folder = EarlierSession(s => PlayerInfo(s)["currency"]["currency"] = 190);
+        HostSession.Play(folder, OnMap + LogIn + "press MapInterface OnAchievementsClicked\nwait 30\ntype AchievementsWindow filter true\n"
+            + "press AchievementsWindow OnHasRewardFilterClicked\nwait 10\npress Collector OnRewardClicked\nwait 30\n"
+            + "press ShareAchieveWindow OnShareButtonClicked\nwait 30\n");
+
+        Assert.Matches("graph POST me/feed\\?link=.*: ok", GameBoot.Log);
+        Assert.Equal(245, GameBoot.Player.Crystals);
+    }
+
+    [Fact]
     public void J23_FirstLoginPaysOnceAndIsSaved()
     {
         string folder = GameBoot.NewFolder();

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): one local user, friends and requests from facebook-user.json; pays nothing.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): one local user, friends and requests from facebook-user.json, sent requests and feed posts recorded; pays nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,8 +108,8 @@ namespace Facebook.Unity
     /// <summary>
     /// Facebook calls. The user, friends, invitable friends and incoming requests come from facebook-user.json:
     /// the copy under EngineHost.PersistentDataPath when there is one, else Facebook/facebook-user.json in the
-    /// program's folder. Sent requests and deleted incoming requests are written to the copy under
-    /// EngineHost.PersistentDataPath (made on the first change).
+    /// program's folder. Sent requests, posts to the feed and deleted incoming requests are written to the copy
+    /// under EngineHost.PersistentDataPath (made on the first change).
     /// </summary>
     public static class FB
     {
@@ -186,11 +186,12 @@ namespace Facebook.Unity
         }
 
         /// <summary>
-        /// Answers GET "me", "me/friends", "me/invitable_friends", "me/apprequests" and GET/DELETE of an object by its id.
+        /// Answers GET "me", "me/friends", "me/invitable_friends", "me/apprequests", "me/feed", POST "me/feed" (the post is
+        /// recorded with its form data) and GET/DELETE of an object by its id.
         /// </summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
-            var result = Graph(query ?? string.Empty, method);
+            var result = Graph(query ?? string.Empty, method, formData);
             Debug.Log("[Facebook] graph " + method + " " + query + ": " + (result.Error ?? "ok"));
             if (callback != null)
                 callback(result);
@@ -211,7 +212,7 @@ namespace Facebook.Unity
             }
         }
 
-        private static Result Graph(string query, HttpMethod method)
+        private static Result Graph(string query, HttpMethod method, IDictionary<string, string> formData)
         {
             string path = query.Split('?')[0].Trim('/');
             if (path.StartsWith("v") && path.IndexOf('/') > 0 && char.IsDigit(path[1]))
@@ -223,6 +224,8 @@ namespace Facebook.Unity
             {
                 if (!IsLoggedIn)
                     return Result.Fail("An active access token must be used to query information about the current user.", 2500);
+                if (method == HttpMethod.POST && path == "me/feed")
+                    return PostToFeed(data, formData);
                 if (method != HttpMethod.GET)
                     return Result.Fail("Unsupported " + method + " request: " + path, 100);
                 if (path == "me")
@@ -244,6 +247,22 @@ namespace Facebook.Unity
             found.Remove();
             Save(data);
             return new Result(new JObject { { "success", true } }, null);
+        }
+
+        /// <summary>
+        /// Adds the post to the user's "feed" in the copy under EngineHost.PersistentDataPath; answers its id.
+        /// </summary>
+        private static Result PostToFeed(JObject user, IDictionary<string, string> formData)
+        {
+            var feed = (JArray)user["feed"];
+            if (feed == null)
+                user["feed"] = feed = new JArray();
+            string postId = AccessToken.CurrentAccessToken.UserId + "_" + (feed.Count + 1);
+            var post = formData != null ? JObject.FromObject(formData) : new JObject();
+            post["id"] = postId;
+            feed.Add(post);
+            Save(user);
+            return new Result(new JObject { { "id", postId } }, null);
         }
 
         private static void SendRequest(string message, OGActionType? actionType, string objectId, IEnumerable<string> to, IEnumerable<object> filters,
