@@ -9,7 +9,8 @@ using UnityEngine;
 /// <summary>
 /// The social network (Facebook): sign-in, the player and friends, gift requests and invites.
 /// After Login, the player ("me"), the friends, the invitable friends and the pending requests are
-/// loaded from the graph; OnLoginSuccessful and OnLoadingCompleted follow.
+/// loaded from the graph, and the friends' progress from their shared saves; OnLoginSuccessful and
+/// OnLoadingCompleted follow.
 /// </summary>
 public class SocialManager : MonoBehaviour
 {
@@ -203,6 +204,7 @@ public class SocialManager : MonoBehaviour
                 OnLoginSuccessful();
             friends = LoadList("me/friends");
             invitableFriends = LoadList("me/invitable_friends");
+            LoadFriendsProgress();
             LoadRequests();
             if (OnLoadingCompleted != null)
                 OnLoadingCompleted(true);
@@ -218,6 +220,30 @@ public class SocialManager : MonoBehaviour
                 list.Add(ToFriend(item));
         });
         return list;
+    }
+
+    /// <summary>
+    /// Loads each friend's shared save from the save server: their level scores and stars go to the levels'
+    /// top lists, and they are placed on their furthest level on the map.
+    /// </summary>
+    private void LoadFriendsProgress()
+    {
+        if (CurrentGameState.Instance != null)
+            PlayerController.Instance.LevelsProgress.ClearTop();
+        foreach (Friend friend in friends)
+            new SyncAllAlgorithm(friend.ID, true, (id, shared) => AddFriendProgress(friend, shared as SyncAllAlgorithm.AllData), null).Sync();
+    }
+
+    private static void AddFriendProgress(Friend friend, SyncAllAlgorithm.AllData shared)
+    {
+        CurrentGameState save = InstancesManager.Settings.GetCGS();
+        if (shared == null || !save.LoadFromData(shared.Data, true))
+            return;
+        LevelsInfoStorage levels = save.GenericDataStorage.GetData<LevelsInfoStorage>(LevelsInfoStorage.DataTypeName);
+        foreach (KeyValuePair<int, LevelInfo> level in levels.Levels)
+            if (level.Value.score > 0)
+                PlayerController.Instance.GetLevelInfo(level.Key).AddFriendToTop(friend, level.Value.score, level.Value.starsCount);
+        PlayerController.Instance.GetLevelInfo(save.GetModel<PlayerInfoModel>(PlayerInfoModel.Path).MaxLevelNumber).AddFriendToMaxPosition(friend);
     }
 
     private void LoadRequests()

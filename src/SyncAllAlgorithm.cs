@@ -47,6 +47,14 @@ public class SyncAllAlgorithm : SyncAlgorithm
     {
     }
 
+    /// <summary>
+    /// Syncs the shared save of the user given; with onlyLoad it is only loaded and handed to onLoaded (a friend's).
+    /// </summary>
+    public SyncAllAlgorithm(string userID, bool onlyLoad, Action<string, ISharedData> onLoaded, Action<bool> onSaved)
+        : base(userID, onlyLoad, onLoaded, onSaved)
+    {
+    }
+
     protected override ISharedData AllocateDefault()
     {
         return new AllData();

@@ -153,9 +153,13 @@ public class JobsLevelTests
     public void J45BoardSnapshotAfterLoadAndPhotoSharedFromResultWindow()
     {
         string folder = Save(2);
-        HostSession.Play(folder, "screen 768 1024\n" + Enter(2) + FiveShots + "press OutOfShotsWindow OnGetFreeClick\nwait 50\n"
+        // Signed in: the result window ranks the player among the friends with scores for level 2 (stubs/ES2).
+        string screen = HostSession.Play(folder, "screen 768 1024\nwait 60\npress MapInterface OnPauseClicked\nwait 30\npress OptionsWindow OnLoginClicked\n"
+            + "wait 60\npress GetReward OnGetClicked\nwait 400\n" + Enter(2) + FiveShots + "press OutOfShotsWindow OnGetFreeClick\nwait 50\n"
             + "touch 300 -250\nwait 150\ntouch -300 -250\nwait 150\ntouch 200 -250\nwait 150\ntouch -200 -250\nwait 150\ntouch 250 -250\nwait 950\n"
-            + "press LevelCompletedWindow OnMakePhoto\nwait 100\npress MakePhotoWindow OnShareButtonClicked\nwait 10\n");
+            + "show\npress LevelCompletedWindow OnMakePhoto\nwait 100\npress MakePhotoWindow OnShareButtonClicked\nwait 10\n");
+        Assert.Contains("window Facebook/TopList: nameText \"Ann Friend\", position \"1\", score \"400\", nameText \"Sam Local\", "
+            + "playerPosition \"2\", score \"280\", nameText \"Cid Friend\"", screen);
         Assert.True(File.Exists(Path.Combine(folder, "screenshot.png")));
         Assert.Contains("[Android] share image " + Path.Combine(folder, "photo.png"), GameBoot.Log);
         Assert.True(File.Exists(Path.Combine(folder, "photo.png")));

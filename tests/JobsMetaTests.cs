@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -164,7 +165,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J22_TopListRanksThePlayerBesideTheFailedLevel()
+    public void J22_TopListRanksThePlayerAmongFriendsBesideTheFailedLevel()
     {
         string folder = EarlierSession(s =>
         {
@@ -172,9 +173,16 @@ public class JobsMetaTests
             s["genericDataStorage"]["Storage"]["LevelsInfoStorage"] = JObject.Parse("{'$type':'LevelsInfoStorage, Assembly-CSharp',"
                 + "'Levels':{'2':{'score':120,'starsCount':1,'acquiredRewards':[],'curChestState':'Empty','curLockTimerState':'Empty'}}}");
         });
-        string screen = HostSession.Play(folder, OnMap + LogIn + Level2OutOfShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n");
+        HostSession.Play(folder, OnMap + LogIn);
+        // The friends' shared saves (stubs/ES2): Ann's furthest level is 3, where the map shows her avatar.
+        LevelSelector marker = UnityEngine.Object.FindObjectsOfType<LevelSelector>().First(l => l.levelNumber == 3);
+        Assert.True(marker.avatar.transform.parent.gameObject.activeSelf);
+        Assert.Equal("Ann Friend", PlayerController.Instance.GetLevelInfoRaw(3).maxPositions.Single().Name);
 
-        Assert.Contains("window Facebook/TopList: nameText \"Sam Local\", playerPosition \"1\", score \"120\"", screen);
+        // A start already signed in: Ann (400) and Cid (90) have scores for level 2.
+        string screen = HostSession.Play(folder, "wait 100\n" + Level2OutOfShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n");
+        Assert.Contains("window Facebook/TopList: nameText \"Ann Friend\", position \"1\", score \"400\", nameText \"Sam Local\", "
+            + "playerPosition \"2\", score \"120\", nameText \"Cid Friend\", position \"3\", score \"90\"", screen);
         Assert.Contains("window Game/LevelFailedWindow", screen);
     }
 

@@ -186,13 +186,16 @@ namespace ES2
         }
 
         /// <summary>
-        /// The stored tags, or null when the file is not on the server.
+        /// The stored tags, or null when the file is not on the server. A file the save folder's server lacks is
+        /// read from the stand-in's own data, ES2/&lt;server&gt;/&lt;file&gt; in the program's folder, when it is there.
         /// </summary>
         public Dictionary<string, JToken> Read()
         {
-            if (!File.Exists(Path))
+            string path = File.Exists(Path) ? Path
+                : System.IO.Path.Combine(AppContext.BaseDirectory, "ES2", System.IO.Path.GetFileName(Folder), System.IO.Path.GetFileName(Path));
+            if (!File.Exists(path))
                 return null;
-            var text = File.ReadAllText(Path);
+            var text = File.ReadAllText(path);
             return JsonConvert.DeserializeObject<Dictionary<string, JToken>>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })
                 ?? new Dictionary<string, JToken>();
         }
