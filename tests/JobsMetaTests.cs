@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -99,6 +100,19 @@ public class JobsMetaTests
     }
 
     [Fact]
+    public void J21_SignedInShareGoesToTheFeed()
+    {
+        // 190 crystals held; the first login's 50 take the Collector achievement past its first star (200).
+        string folder = EarlierSession(s => PlayerInfo(s)["currency"]["currency"] = 190);
+        HostSession.Play(folder, OnMap + LogIn + "press MapInterface OnAchievementsClicked\nwait 30\ntype AchievementsWindow filter true\n"
+            + "press AchievementsWindow OnHasRewardFilterClicked\nwait 10\npress Collector OnRewardClicked\nwait 30\n"
+            + "press ShareAchieveWindow OnShareButtonClicked\nwait 30\n");
+
+        Assert.Matches("graph POST me/feed\\?link=.*: ok", GameBoot.Log);
+        Assert.Equal(245, GameBoot.Player.Crystals);
+    }
+
+    [Fact]
     public void J23_FirstLoginPaysOnceAndIsSaved()
     {
         string folder = GameBoot.NewFolder();
@@ -151,7 +165,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J22_TopListRanksThePlayerBesideTheFailedLevel()
+    public void J22_TopListRanksThePlayerAmongFriendsBesideTheFailedLevel()
     {
         string folder = EarlierSession(s =>
         {
@@ -159,9 +173,16 @@ public class JobsMetaTests
             s["genericDataStorage"]["Storage"]["LevelsInfoStorage"] = JObject.Parse("{'$type':'LevelsInfoStorage, Assembly-CSharp',"
                 + "'Levels':{'2':{'score':120,'starsCount':1,'acquiredRewards':[],'curChestState':'Empty','curLockTimerState':'Empty'}}}");
         });
-        string screen = HostSession.Play(folder, OnMap + LogIn + Level2OutOfShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n");
+        HostSession.Play(folder, OnMap + LogIn);
+        // The friends' shared saves (stubs/ES2): Ann's furthest level is 3, where the map shows her avatar.
+        LevelSelector marker = UnityEngine.Object.FindObjectsOfType<LevelSelector>().First(l => l.levelNumber == 3);
+        Assert.True(marker.avatar.transform.parent.gameObject.activeSelf);
+        Assert.Equal("Ann Friend", PlayerController.Instance.GetLevelInfoRaw(3).maxPositions.Single().Name);
 
-        Assert.Contains("window Facebook/TopList: nameText \"Sam Local\", playerPosition \"1\", score \"120\"", screen);
+        // A start already signed in: Ann (400) and Cid (90) have scores for level 2.
+        string screen = HostSession.Play(folder, "wait 100\n" + Level2OutOfShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n");
+        Assert.Contains("window Facebook/TopList: nameText \"Ann Friend\", position \"1\", score \"400\", nameText \"Sam Local\", "
+            + "playerPosition \"2\", score \"120\", nameText \"Cid Friend\", position \"3\", score \"90\"", screen);
         Assert.Contains("window Game/LevelFailedWindow", screen);
     }
 
