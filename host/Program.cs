@@ -14,17 +14,20 @@ public static class Program
     public static int Main(string[] args)
     {
         Start(args.Length > 0 ? Path.GetFullPath(args[0])
-            : Path.Combine(Path.GetTempPath(), "bubble-shooter-" + Environment.ProcessId));
+            : Path.Combine(Path.GetTempPath(), "bubble-shooter-" + Environment.ProcessId),
+            args.Length > 1 ? Path.GetFullPath(args[1]) : null);
         Console.WriteLine("save folder: " + EngineHost.PersistentDataPath);
         return Commands.Run(Console.In, Console.Out);
     }
 
     /// <summary>
-    /// Loads the first scene with the player's save in the folder, as the engine's player starts the game.
+    /// Loads the first scene with the player's save in the folder, as the engine's player starts the game; the
+    /// save server is serverFolder (another device's start may name the same), or es2web in the save folder.
     /// </summary>
-    public static void Start(string saveFolder)
+    public static void Start(string saveFolder, string serverFolder = null)
     {
         EngineHost.PersistentDataPath = saveFolder;
+        ES2Web.ServerFolder = serverFolder;
         Directory.CreateDirectory(EngineHost.PersistentDataPath);
 
         // The game's project has no gravity: shot balls fly straight and bounce.

@@ -12,10 +12,13 @@ public static class HostSession
         return Play(GameBoot.NewFolder(), commands);
     }
 
-    public static string Play(string folder, string commands)
+    /// <summary>
+    /// Plays on the save folder; a server folder that another device's session also names is their shared save server.
+    /// </summary>
+    public static string Play(string folder, string commands, string server = null)
     {
         GameBoot.NewProcess(folder);
-        Program.Start(folder);
+        Program.Start(folder, server);
         StringWriter output = new StringWriter();
         Commands.Run(new StringReader(commands), output);
         return output.ToString();

@@ -8,11 +8,17 @@ using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// Uploads, downloads and deletes tagged data in a file on the save server named by the URL's `webfilename`.
-/// The server is the folder es2web/&lt;host and path&gt; under EngineHost.PersistentDataPath, one JSON file
-/// (tag -> value) per webfilename. Each operation finishes at once.
+/// The server is the folder &lt;host and path&gt; under ServerFolder, one JSON file (tag -> value) per
+/// webfilename. Each operation finishes at once.
 /// </summary>
 public class ES2Web
 {
+    /// <summary>
+    /// The save server's folder, which devices (save folders) may share; when unset, es2web under
+    /// EngineHost.PersistentDataPath.
+    /// </summary>
+    public static string ServerFolder;
+
     private readonly string url;
     private readonly ES2Settings settings;
     private Dictionary<string, JToken> downloaded;
@@ -164,7 +170,8 @@ namespace ES2
                 return null;
             }
             var file = new ServerFile();
-            file.Folder = System.IO.Path.Combine(UnityEngine.EngineHost.PersistentDataPath, "es2web", Clean(uri.Authority + uri.AbsolutePath));
+            file.Folder = System.IO.Path.Combine(ES2Web.ServerFolder ?? System.IO.Path.Combine(UnityEngine.EngineHost.PersistentDataPath, "es2web"),
+                Clean(uri.Authority + uri.AbsolutePath));
             foreach (var part in uri.Query.TrimStart('?').Split('&'))
             {
                 int eq = part.IndexOf('=');
