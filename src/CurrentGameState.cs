@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 /// <summary>
@@ -24,6 +26,12 @@ public class CurrentGameState
     [JsonProperty]
     protected List<TimerLinkData> timers = new List<TimerLinkData>();
 
+    /// <summary>
+    /// System time (ms) at which the state was last saved.
+    /// </summary>
+    [JsonProperty]
+    protected long savedTime;
+
     public CurrentGameState() : this(new DataNode()) { }
 
     public CurrentGameState(DataNode root)
@@ -40,6 +48,11 @@ public class CurrentGameState
     {
         get { return genericDataStorage; }
         set { genericDataStorage = value; }
+    }
+
+    public long SavedTime
+    {
+        get { return savedTime; }
     }
 
     /// <summary>
@@ -75,8 +88,9 @@ public class CurrentGameState
     }
 
     /// <summary>
-    /// Loads a save made by SaveToData; nodes the save lacks keep their settings. False when the data
-    /// cannot be read (the state is then left as it was).
+    /// Loads a save made by SaveToData; nodes the save lacks keep their settings. The nodes and stored
+    /// data the game already holds take the saved values in place, so their holders see the loaded
+    /// state. False when the data cannot be read (the state is then left as it was).
     /// </summary>
     /// <param name="temporary">Only read the state: it does not become the current one and starts no timers.</param>
     public bool LoadFromData(string data, bool temporary)
@@ -93,9 +107,9 @@ public class CurrentGameState
             return false;
         }
         saved.root.AddMissingNodes(root);
-        root = saved.root;
-        genericDataStorage = saved.genericDataStorage ?? new GenericDataStorage();
-        timers = saved.timers ?? new List<TimerLinkData>();
+        saved.genericDataStorage = saved.genericDataStorage ?? new GenericDataStorage();
+        saved.timers = saved.timers ?? new List<TimerLinkData>();
+        LoadInPlace(this, saved);
         SetUp(temporary);
         return true;
     }
@@ -107,6 +121,7 @@ public class CurrentGameState
 
     public string SaveToData()
     {
+        savedTime = Timer.CurSystemTime;
         root.Visit(delegate (DataNode node) { node.StoreLinkedTimers(); });
         if (Instance == this)
         {
@@ -146,6 +161,47 @@ public class CurrentGameState
         }
         ResolveLinks(root);
         root.Visit(delegate (DataNode node) { node.OnCloned(); });
+    }
+
+    /// <summary>
+    /// Gives the held object the saved one's saved members. A member holding an object (not a value) of
+    /// the same type in both is loaded in place, and so is each dictionary entry whose key both hold;
+    /// returns the object to keep: the held one, or the saved one when it cannot be loaded in place.
+    /// </summary>
+    protected static object LoadInPlace(object held, object saved)
+    {
+        JsonObjectContract contract = held == null || saved == null || held.GetType() != saved.GetType() || held is ValueType ? null
+            : Serialization.Settings.ContractResolver.ResolveContract(held.GetType()) as JsonObjectContract;
+        if (contract == null || held == saved)
+        {
+            return saved;
+        }
+        foreach (JsonProperty property in contract.Properties)
+        {
+            if (property.Ignored || !property.Readable || !property.Writable)
+            {
+                continue;
+            }
+            object heldValue = property.ValueProvider.GetValue(held);
+            object savedValue = property.ValueProvider.GetValue(saved);
+            IDictionary heldEntries = heldValue as IDictionary;
+            IDictionary savedEntries = savedValue as IDictionary;
+            if (heldEntries != null && savedEntries != null)
+            {
+                foreach (object key in new ArrayList(savedEntries.Keys))
+                {
+                    if (heldEntries.Contains(key))
+                    {
+                        savedEntries[key] = LoadInPlace(heldEntries[key], savedEntries[key]);
+                    }
+                }
+            }
+            if (LoadInPlace(heldValue, savedValue) != heldValue)
+            {
+                property.ValueProvider.SetValue(held, savedValue);
+            }
+        }
+        return held;
     }
 
     protected void ResolveLinks(DataNode tree)

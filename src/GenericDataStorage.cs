@@ -38,11 +38,17 @@ public class GenericDataStorage
     }
 
     /// <summary>
-    /// The data under the key if it is a T, otherwise the default of T.
+    /// The data under the key if it is a T, otherwise the default of T. Asked for a string, data of
+    /// another type gives its text form: the save's owner ID under "PlayerInfo" is read from the
+    /// player's profile (SocialManager.Friend) kept there too.
     /// </summary>
     public T GetData<T>(string dataTypeName)
     {
         object data = this[dataTypeName];
+        if (data != null && typeof(T) == typeof(string))
+        {
+            data = data.ToString();
+        }
         return data is T ? (T)data : default(T);
     }
 

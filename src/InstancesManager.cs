@@ -5,9 +5,9 @@ using UnityEngine;
 /// <summary>
 /// The framework's entry and service locator. Boot() (called by GameStartUp, the first scene's
 /// object) takes the game's settings from GameEntry.CreateGameSettings(), creates the managers on
-/// one object kept across scenes and initialises them in order: web storage, players (which loads
-/// the current player's game state), products (registering the store products), push, social, ads
-/// and the rest.
+/// one object kept across scenes and initialises them in order: web storage, social (a user already
+/// signed in is loaded, so the player's save syncs under their ID), players (which loads the current
+/// player's game state), products (registering the store products), push, ads and the rest.
 /// Raises OnUpdate every frame and OnPause / OnQuit from the application.
 /// </summary>
 public class InstancesManager : MonoBehaviour
@@ -77,6 +77,7 @@ public class InstancesManager : MonoBehaviour
         gameObject.AddComponent<WebDataProcessor>().Init();
         gameObject.AddComponent<WebDataProcessor>().InitShared();
         SocialManager = gameObject.AddComponent<SocialManager>();
+        SocialManager.Init();
         PlayersManager = new PlayersManager();
         InitManager(PlayersManager);
         LoadCurrentPlayer();
@@ -88,7 +89,6 @@ public class InstancesManager : MonoBehaviour
         AdsManager = new AdsManager();
         AchievementsManager = new AchievementsManager();
         LevelsManager = gameObject.AddComponent<LevelsManager>();
-        SocialManager.Init();
     }
 
     /// <summary>

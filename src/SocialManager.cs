@@ -30,6 +30,15 @@ public class SocialManager : MonoBehaviour
         public event Action<Friend> OnImageLoaded;
 
         /// <summary>
+        /// The user's ID: a save that keeps its owner's profile gives the owner's ID
+        /// (GenericDataStorage.GetData&lt;string&gt;).
+        /// </summary>
+        public override string ToString()
+        {
+            return ID;
+        }
+
+        /// <summary>
         /// Loads the avatar from ImageURL; OnImageLoaded follows (at once when it is loaded).
         /// </summary>
         public void GetImage()

@@ -1,8 +1,11 @@
 using System;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// Synchronises the whole game state: the shared data is the complete save of the player.
+/// Synchronises the whole game state: the shared data is the complete save of the player. A save synced
+/// for the current user records that user as its owner ("PlayerInfo"), so that on another device, whose
+/// save has another owner, SyncAlgorithm takes the shared save in its place.
 /// </summary>
 public class SyncAllAlgorithm : SyncAlgorithm
 {
@@ -20,6 +23,7 @@ public class SyncAllAlgorithm : SyncAlgorithm
         public void Init(CurrentGameState localState)
         {
             local = localState;
+            RecordOwner();
             Data = local.SaveToData();
         }
 
@@ -29,11 +33,26 @@ public class SyncAllAlgorithm : SyncAlgorithm
         }
 
         /// <summary>
-        /// The local save is the newest: it becomes the shared one.
+        /// The newer of the two saves wins: a shared save made after the local one was saved (on another
+        /// device) replaces it, otherwise the local save becomes the shared one.
         /// </summary>
         public void Sync()
         {
+            JToken sharedTime = string.IsNullOrEmpty(Data) ? null : JObject.Parse(Data)["savedTime"];
+            if (sharedTime != null && (long)sharedTime > local.SavedTime)
+            {
+                ReplaceAllFromShared();
+            }
+            RecordOwner();
             Data = local.SaveToData();
+        }
+
+        /// <summary>
+        /// The local save is synced for the current user: it is theirs.
+        /// </summary>
+        private void RecordOwner()
+        {
+            local.GenericDataStorage["PlayerInfo"] = InstancesManager.Settings.GetUniqueUserID();
         }
 
         public void ReplaceAllFromShared()

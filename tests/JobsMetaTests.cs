@@ -285,29 +285,23 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J03_SaveGoesToTheServerAndASignedInDeviceTakesItBack()
+    public void J03_TwoDevicesOnOneServerShareTheSignedInPlayersSave()
     {
-        string first = GameBoot.NewFolder();
-        HostSession.Play(first, OnMap + LogIn + "quit\n");
-        string server = Path.Combine(first, "es2web");
-        Assert.True(File.Exists(Path.Combine(server, "mp.savehost.example", "100000000000001.sav")));
+        string server = GameBoot.NewFolder(), a = GameBoot.NewFolder(), b = GameBoot.NewFolder();
+        // A likes the promo (20 crystals) and signs in: the server holds A's save.
+        HostSession.Play(a, OnMap + "press GarreTiaButton OnButtonClick\nwait 30\npress GarreTiaWindow OnLikeButtonClick\nwait 30\n"
+            + "press GetReward OnGetClicked\nwait 200\n" + LogIn + "quit\n", server);
 
-        // Another device, last played by someone else, takes the signed-in player's shared save.
-        string second = EarlierSession(s =>
-        {
-            PlayerInfo(s)["currency"]["currency"] = 300;
-            s["genericDataStorage"]["Storage"]["PlayerInfo"] = "another-player";
-        });
-        foreach (string file in Directory.GetFiles(server, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(second, "es2web", Path.GetRelativePath(server, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy, true);
-        }
-        HostSession.Play(second, OnMap + LogIn);
-        string screen = HostSession.Play(second, "wait 60\nshow\n");
+        // B, new, signs in and shows A's save at once; B then wins level 1 (its reward: 5 crystals).
+        string screen = HostSession.Play(b, OnMap + LogIn + "show\ntap 1\nwait 20\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\n"
+            + "wait 300\npress BonusUnlockedPopup OnBackgroundClick\nwait 20\ntouch 0 0\nwait 1000\n"
+            + "press LevelCompletedWindow OnNextButtonPressed\nwait 400\nquit\n", server);
+        Assert.Contains("CrystalsCount \"170\"", screen);
 
+        // The next starts, signed in, sync under the player's ID: B's keeps its win, A's takes it from the server.
+        const string Both = "map: lives 5, crystals 175; levels 1 done 3 stars, 2 open";
+        Assert.Contains(Both, HostSession.Play(b, "wait 100\nshow\n", server));
         Assert.Contains("[Facebook] init: user 100000000000001 signed in", GameBoot.Log);
-        Assert.Contains("CrystalsCount \"150\"", screen);
+        Assert.Contains(Both, HostSession.Play(a, "wait 100\nshow\n", server));
     }
 }
