@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The packs window ("More packs" in the bank and the special offer): every pack of the web packs
-/// list as a PacksUIItem, each bought as the special offer's pack is.
+/// list as a PacksUIItem, each bought as the special offer's pack is (SpecialOfferView.PackItem_OnBought).
 /// </summary>
 public class PacksView : ViewController
 {
@@ -31,32 +31,10 @@ public class PacksView : ViewController
             PacksUIItem item = Instantiate(itemTemplate);
             item.transform.Reset(grid.transform);
             item.gameObject.SetActive(true);
-            item.OnBought += PackItem_OnBought;
+            item.OnBought += SpecialOfferView.PackItem_OnBought;
             item.Init(pr.Key, pr.Value);
         }
         grid.Reposition();
-    }
-
-    /// <summary>
-    /// As the special offer's: with a connection, an "initiated" record of the pack, then the store's Buy.
-    /// </summary>
-    void PackItem_OnBought(PacksUIItem obj)
-    {
-        PackDescription pack = obj.description;
-        if (NoInternetWindowStarter.CheckInternet())
-        {
-            ProductsManager.ProductIdentity pi = InstancesManager.ProductsManager.GetProduct(pack.SKU);
-            if (pi != null)
-            {
-                pi.Data = pack.CopyLight();
-                InstancesManager.ProductsManager.TransactionsHistory.AddTransaction(new TransactionsHistoryData.Transaction(
-                    "-287346",
-                    ProductsManager.StatusInitiated,
-                    pi));
-                pi.Data = pack;
-                InstancesManager.ProductsManager.Buy(pi);
-            }
-        }
     }
 
     protected override void OnDestroy()

@@ -161,7 +161,7 @@ public class SpecialOfferView : ViewController {
         packPad.enabled = false;
     }
 
-    void PackItem_OnBought(PacksUIItem obj) {
+    internal static void PackItem_OnBought(PacksUIItem obj) {
         PackDescription pack = obj.description;
         if (NoInternetWindowStarter.CheckInternet()) {
             ProductsManager.ProductIdentity pi = InstancesManager.ProductsManager.GetProduct(pack.SKU);
