@@ -6,8 +6,8 @@ using UnityEngine;
 /// Touch input. The host (standing for the device) calls TouchDown / TouchMove / TouchUp with a
 /// finger id and a screen point; each touch is hit-tested against the 2D colliders
 /// (Physics2D.OverlapPoint) and the box colliders of InputSinks, seen through the scene layers'
-/// cameras. The object under the finger gets its InputSink events; OnTouchStarted and
-/// OnTouchEnded are raised for every touch.
+/// cameras. The object under the finger gets its InputSink events; OnTouchStarted is raised for
+/// every touch while no window holds the input, OnTouchEnded for every touch.
 /// </summary>
 public class InputManager : MonoBehaviour
 {
@@ -89,7 +89,7 @@ public class InputManager : MonoBehaviour
         GameObject hit = HitTest(screenPosition);
         f.pressed = hit;
         f.over = hit;
-        if (OnTouchStarted != null)
+        if (OnTouchStarted != null && !BlockInputManager)
             OnTouchStarted(fingerID, screenPosition, hit);
         Send(hit, SinkEvent.Enter);
         Send(hit, SinkEvent.Down);

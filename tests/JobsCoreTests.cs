@@ -33,7 +33,7 @@ public class JobsCoreTests : IDisposable
     /// <summary>
     /// In level 1, one shot straight up at the magenta flowers.
     /// </summary>
-    private const string ShotInLevel1 = IntoLevel1 + "press BonusUnlockedPopup OnBackgroundClick\nwait 20\ntouch 0 0\n";
+    private const string ShotInLevel1 = IntoLevel1 + "press BonusUnlockedPopup OnBackgroundClick\nwait 100\ntouch 0 600\nwait 30\ntouch 0 0\n";
 
     [Fact]
     public void J01_BootHandsTheGamesSettingsToTheFrameworkAndOpensTheMap()

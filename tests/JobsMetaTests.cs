@@ -277,9 +277,12 @@ public class JobsMetaTests
         // Level 3 (swapping off): the magic ball's popup, then the character's line, after the villain's intro.
         folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 3);
         shows = HostSession.Play(folder, OnMap + "tap 3\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 400\nshow\n"
-            + "press BonusUnlockedPopup OnBackgroundClick\nwait 60\nshow\n").Split("> show");
+            + "press BonusUnlockedPopup OnBackgroundClick\nwait 100\nshow\ntouch 0 600\nwait 30\nshow\n").Split("> show");
         Assert.Contains("window NewElementsPopups/BonusUnlockedPopup: itemName \"Magic ball\"", shows[1]);
         Assert.Contains("window NewElementsPopups/MainCharacterReplicaPopup: message \"Phew, what a smell!", shows[2]);
+        // The bubble holds the input: the tap that closes it shoots nothing.
+        Assert.DoesNotContain("MainCharacterReplicaPopup", shows[3]);
+        Assert.Contains("shots 20;", shows[3]);
     }
 
     [Fact]
@@ -321,7 +324,7 @@ public class JobsMetaTests
 
         // B, new, signs in and shows A's save at once; B then wins level 1 (its reward: 5 crystals).
         string screen = HostSession.Play(b, OnMap + LogIn + "show\ntap 1\nwait 20\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\n"
-            + "wait 300\npress BonusUnlockedPopup OnBackgroundClick\nwait 20\ntouch 0 0\nwait 1000\n"
+            + "wait 300\npress BonusUnlockedPopup OnBackgroundClick\nwait 100\ntouch 0 600\nwait 30\ntouch 0 0\nwait 1000\n"
             + "press LevelCompletedWindow OnNextButtonPressed\nwait 400\nquit\n", server);
         Assert.Contains("CrystalsCount \"170\"", screen);
 

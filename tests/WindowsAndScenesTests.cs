@@ -92,7 +92,7 @@ public class WindowsAndScenesTests
         Assert.Equal("Aim", CurrentStage);
 
         // A restart goes on with the first stage not done.
-        screen = HostSession.Play(folder, "wait 100\nshow\n" + IntoLevel1.Substring(9) + "show\npress BonusUnlockedPopup OnBackgroundClick\nwait 20\ntouch 0 0\nwait 25\n");
+        screen = HostSession.Play(folder, "wait 100\nshow\n" + IntoLevel1.Substring(9) + "show\npress BonusUnlockedPopup OnBackgroundClick\nwait 100\ntouch 0 600\nwait 30\ntouch 0 0\nwait 25\n");
         Assert.DoesNotContain("Tutorial/TutorialArrow", screen.Split("> show")[1]);
         Assert.Contains("window Common/MessageBox: messageLabel \"Touch the screen to aim and let go to shoot.\"", screen.Split("> show")[2]);
         Assert.True(TutorialController.FindByName("Aim").Complete);
