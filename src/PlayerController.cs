@@ -495,9 +495,14 @@ public class PlayerController
         this.PlayerInfo.PreviousLifeTimerStartTime = Timer.CurSystemTime;
     }
 
+    /// <summary>
+    /// The stored start is the start of the interval under way, delta seconds before its end, so a
+    /// partial interval still earns its life when it ends.
+    /// </summary>
     public void StartLifeTimer(float delta)
     {
         this.SetPreviousLifeTimerTimestamp();
+        this.PlayerInfo.PreviousLifeTimerStartTime -= (long)((playerInfo.Settings.LifeRecoveryTime - delta) * 1000f);
         this.CreateLifeTimer(delta);
     }
 
@@ -736,6 +741,7 @@ public class PlayerController
 
     private void OnInfiniteLivesTimerFinished(Timer obj)
     {
+        this.infiniteLivesTimer = null;
         if (OnInfiniteLivesModeChanged != null)
         {
             OnInfiniteLivesModeChanged(true);
@@ -1226,7 +1232,7 @@ public class PlayerController
             Instance.PlayerInfo.Crystals -= price;
             InstancesManager.PlayersManager.SaveCurrentPlayer();
             GameAnalyticsSDK.GameAnalytics.NewDesignEvent(InstancesManager.FirstSessionAnalyticsPrefix + "BonusBoughtPack:" + bonus.type + ":x" + bonusPack.Amount + ":" + ResourceAnalytics.GetItemBuyPath(wnd, true), (float)price);
-            ResourceAnalytics.Report(true, ResourceAnalytics.ResourceType.Crystal, (float)bonus.cost, ResourceAnalytics.ItemType.BuyBonus, bonus.type.ToString());
+            ResourceAnalytics.Report(true, ResourceAnalytics.ResourceType.Crystal, (float)price, ResourceAnalytics.ItemType.BuyBonus, bonus.type.ToString());
             ResourceAnalytics.Report(false, ResourceAnalytics.ResourceType.Bonus, (float)bonusPack.Amount, ResourceAnalytics.ItemType.BuyBonus, wnd.GetType().ToString());
             return true;
         }

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using UnityEngine;
 
 using Batch;
+using Newtonsoft.Json;
 
 public class PushManager : MonoBehaviour, ICoreManager
 {	
@@ -123,16 +124,16 @@ public class PushManager : MonoBehaviour, ICoreManager
 		headers.Add("Content-Type", "application/json");
 		headers.Add("X-Authorization", restKey);
 
-		string json = "{\"group_id\":\"Gifts\",\"recipients\":{\"custom_ids\": [\"" + dstID + "\"]}," + 
-			(string.IsNullOrEmpty(iconURL) ? string.Empty : ("\"media\":{\"icon\":\"" + iconURL + "\"},")) +
-			"\"message\":{\"title\":\"" + title + "\",\"body\":\"" + text + "\"}}";
+		string json = "{\"group_id\":\"Gifts\",\"recipients\":{\"custom_ids\": [" + JsonConvert.ToString(dstID) + "]}," + 
+			(string.IsNullOrEmpty(iconURL) ? string.Empty : ("\"media\":{\"icon\":" + JsonConvert.ToString(iconURL) + "},")) +
+			"\"message\":{\"title\":" + JsonConvert.ToString(title) + ",\"body\":" + JsonConvert.ToString(text) + "}}";
 
 		Debug.Log("Push Data: " + json);
 
 		string url = "https://api.batch.com/1.1/" + apiKey + "/transactional/send";
 		Debug.Log("Push URL: " + url);
 		
-		WWW www = new WWW(url, Encoding.ASCII.GetBytes(json), headers);
+		WWW www = new WWW(url, Encoding.UTF8.GetBytes(json), headers);
 		
 		yield return www;
 		

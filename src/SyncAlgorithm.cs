@@ -122,7 +122,8 @@ public class SyncAlgorithm
 		}
 
 		//сохраняем на сервере
-		WebDataProcessor.SharedInstance.SaveShared (UserID, tag, shd != null ? Serialization.SerializeBSONToString (shd) : string.Empty, OnSaved);
+		if(!onlyLoad)
+			WebDataProcessor.SharedInstance.SaveShared (UserID, tag, shd != null ? Serialization.SerializeBSONToString (shd) : string.Empty, OnSaved);
 	}
 
 	protected void OnSaved(bool res)

@@ -130,6 +130,9 @@ public class JobsMetaTests
     public void J24_AskFriendsForALifeThenTakeTheGiftAndAnswerTheAsk()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["livesCount"] = 3);
+        // The player's name has a quote and an accent, which the push to the friend carries as they are.
+        File.WriteAllText(Path.Combine(folder, "facebook-user.json"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory,
+            "Facebook", "facebook-user.json")).Replace("\"name\": \"Sam Local\"", "\"name\": \"Zoë \\\"Sam\\\" Local\""));
         string screen = HostSession.Play(folder, OnMap + LogIn + "press CountersPanel OnAddLifes\nwait 30\n"
             + "press BuyLifeWindow OnAskFriendClick\nwait 30\npress AskFriends OnCheckAllClicked\n"
             + "press AskFriends OnAskButtonClicked\nwait 30\nshow\n");
@@ -143,6 +146,10 @@ public class JobsMetaTests
         Assert.True(DropController.Instance.HasActiveDrops);
         PlayerController.Instance.SendGifts(social.GetRequests(), null);
         Assert.Matches("app request .*: 100000000000003\\n", GameBoot.Log.Replace("\r", ""));
+        string push = GameBoot.Log.Substring(GameBoot.Log.LastIndexOf("[WWW] post https://api.batch.com/"));
+        JObject body = JObject.Parse(push.Substring(push.IndexOf('{'), push.IndexOf('\n') - push.IndexOf('{')));
+        Assert.Equal("100000000000003", (string)body["recipients"]["custom_ids"][0]);
+        Assert.Contains("Zoë \"Sam\" Local", (string)body["message"]["body"]);
         Assert.Empty(social.GetRequests());
     }
 
@@ -178,6 +185,9 @@ public class JobsMetaTests
         LevelSelector marker = UnityEngine.Object.FindObjectsOfType<LevelSelector>().First(l => l.levelNumber == 3);
         Assert.True(marker.avatar.transform.parent.gameObject.activeSelf);
         Assert.Equal("Ann Friend", PlayerController.Instance.GetLevelInfoRaw(3).maxPositions.Single().Name);
+        // The friends' shares are only read: the save server keeps the player's own share alone.
+        Assert.Equal(new[] { "100000000000001.sav" }, Directory.GetFiles(Path.Combine(folder, "es2web", "mp.savehost.example"),
+            "10000000000000*.sav").Select(Path.GetFileName));
 
         // A start already signed in: Ann (400) and Cid (90) have scores for level 2.
         string screen = HostSession.Play(folder, "wait 100\n" + Level2OutOfShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n");

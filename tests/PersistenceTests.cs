@@ -54,6 +54,11 @@ public class PersistenceTests
         Assert.Equal(3, GameBoot.Player.LivesCount);
         Assert.InRange(PlayerController.Instance.GetLifeTimer().RemainingTimeSec, 1395f, 1401f);
 
+        // Closed past that third life: it is counted, and the fourth is due a whole interval after it.
+        GameBoot.RestartAfter(1500);
+        Assert.Equal(4, GameBoot.Player.LivesCount);
+        Assert.InRange(PlayerController.Instance.GetLifeTimer().RemainingTimeSec, 1695f, 1701f);
+
         // Ten hours: full, never above the cap, and no timer left running.
         GameBoot.RestartAfter(36000);
         Assert.Equal(5, GameBoot.Player.LivesCount);

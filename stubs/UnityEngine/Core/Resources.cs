@@ -73,7 +73,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A web request, answered at once from web/HOST/PATH beside the program; never the network.
+    /// A web request, answered at once from web/HOST/PATH beside the program; never the network. A post's body is
+    /// logged as UTF-8 text.
     /// </summary>
     public class WWW : IDisposable
     {
@@ -86,6 +87,8 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             string file = null;
+            if (postData != null)
+                Debug.Log("[WWW] post " + url + ": " + new UTF8Encoding(false).GetString(postData));
             if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && !uri.IsFile)
                 file = Path.Combine(AppContext.BaseDirectory, "web", uri.Host, Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/'));
             if (file != null && File.Exists(file))
