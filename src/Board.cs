@@ -251,8 +251,8 @@ public class Board : MonoBehaviourEx
 	protected List<Ball> GetAllBallsUnderFieldOfForce()
 	{
 		// Assumes UpdateTheLargestFieldOfForce has run at least once, since maxFieldOfForce is
-		// dereferenced here.
-		if (maxFieldOfForce.Count == 0)
+		// dereferenced here. An anchorless board has no force group.
+		if (fixedBall == null || maxFieldOfForce.Count == 0)
 		{
 			return new List<Ball>();
 		}
