@@ -228,10 +228,12 @@ public class MainCharacter : MonoBehaviourEx
         skeleton.timeScale = 1f;
         waitingForAnimate = false;
         
-        // If the level ended while waiting, only the score transaction is closed and no ball is
-        // granted.
+        // If the level ended while waiting, only the skip handlers are removed and the score
+        // transaction is closed; no ball is granted.
         if (MPGame.inst.IsLevelCompleted)
         {
+            Gun.inst.OnPreShoot -= OnCompleteLoadProcessImmediately;
+            WindowsManager.OnDeviceOrientationWillBeChanged -= OnDeviceOrientationWillBeChanged;
             MPGame.inst.EndScoreTransaction();
             return;
         }
