@@ -247,7 +247,7 @@ public class BoardsController : MonoBehaviourEx
 	{
 		base.OnDestroy();
 		// Static state would otherwise outlive the scene and keep stale boards and subscribers.
-		instances.Clear();
+		instances = null;
 		BoardsController.boardsToGrowInOrder.Clear();
 		BoardsController.OnBoardsAppeared = null;
 		BoardsController.OnBoardsDisappeared = null;
