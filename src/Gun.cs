@@ -422,10 +422,11 @@ public class Gun : MonoBehaviourEx
 		{
 			// previousBall is kept while the current shell is a bonus that can still be bought,
 			// because that bonus is thrown away below and the held ball must come back; in every
-			// other case it is destroyed.
+			// other case it is destroyed and forgotten.
 			if (!(shell is BonusBall) || !MPGame.GameInterface.CanBuyBonus(((BonusBall)shell).bonusType))
 			{
 				previousBall.Destroy();
+				previousBall = null;
 			}
 		}
 		if (isReady)
@@ -508,6 +509,7 @@ public class Gun : MonoBehaviourEx
 			if (!(shell is BonusBall) || !MPGame.GameInterface.CanBuyBonus(((BonusBall)shell).bonusType))
 			{
 				previousBall.Destroy();
+				previousBall = null;
 			}
 		}
 		if (shell == null)
