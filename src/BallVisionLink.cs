@@ -125,6 +125,10 @@ public class BallVisionLink : MonoBehaviourEx
     public virtual void MakePixelPerfectSmooth()
     {
         MakePixelPerfect();
+        if (SpriteVision == null)
+        {
+            return;
+        }
         // Captures where MakePixelPerfect put the sprite, then slides there from zero over 0.25 s.
         var targetPos = SpriteVision.transform.localPosition;
         if (ppTweenID != -1)
