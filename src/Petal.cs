@@ -30,6 +30,7 @@ public class Petal : PoolMonoBehaviourEx
 	public override void OnPush()
 	{
 		base.OnPush();
+		LeanTween.cancel(gameObject);
 		LeanTween.cancel(sprite.gameObject);
 		hasTarget = false;
 		isMoving = false;
