@@ -392,8 +392,9 @@ public class BonusExecutor : MonoBehaviourEx
 				{
 					if (ball.IsImmediate)
 					{
-						// Immediate bonuses finish at once; the early return leaves inUse true and
-						// skips the shell-load subscription.
+						// Immediate bonuses finish at once, so the button is out of use again; the
+						// early return skips the shell-load subscription.
+						EnableButton();
 						ball_OnDestroyed(ball);
 						return;
 					}
