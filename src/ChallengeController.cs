@@ -85,7 +85,7 @@ public class ChallengeController
             modeAvailable[ChallengeMode.Help] = true;
         }
         // The flag was read into wasChallenge above and is now reset. It is set again only when
-        // SetChallengeMode enters Challenge.
+        // SetChallengeMode picks Challenge.
         data.WasChallenge(curLevel, false);
         // A permanent help request is used up by the next InitLevel.
         if (permanentHelp)
@@ -168,9 +168,10 @@ public class ChallengeController
 
     public void SetChallengeMode(ChallengeMode mode)
     {
-        // Cheat mode skips the availability fallback.
+        // Cheat mode skips the availability fallback. Challenge is recorded even when it already is
+        // the mode, because InitLevel has just reset the saved flag.
         if(!CheatMode) mode = GetAvailableMode(mode);
-        if (challengeMode == mode) return;
+        if (challengeMode == mode && mode != ChallengeMode.Challenge) return;
         challengeMode = mode;
         if (mode == ChallengeMode.Challenge)
         {

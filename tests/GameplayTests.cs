@@ -148,6 +148,16 @@ public class GameplayTests
         GameBoot.Player.CurrentLevelNumber = 2;
         ChallengeController.Instance.InitLevel();
         Assert.Equal(ChallengeController.ChallengeMode.Help, ChallengeController.Instance.challengeMode);
+
+        // A level that offers no medium mode is played in Challenge again and again while it is won.
+        GameController.Instance.GetLevel(3).MediumLevelFailCount = 0;
+        GameBoot.Player.CurrentLevelNumber = 3;
+        for (int i = 0; i < 3; i++)
+        {
+            ChallengeController.Instance.InitLevel();
+            Assert.Equal(ChallengeController.ChallengeMode.Challenge, ChallengeController.Instance.challengeMode);
+            ChallengeController.Instance.CompleteLevel(true);
+        }
         GameBoot.AssertNoExceptions();
     }
 }
