@@ -341,8 +341,13 @@ public class GameInterfaceViewController : ViewController
 	private void OnLevelStartEnding()
 	{
 		LevelsManager.OnLevelStartEnding			-= OnLevelStartEnding;
-		// Stops the pending score tick when the level start ends.
+		// Stops the pending score tick when the level start ends, and ends the count as its last
+		// tick would: the count sound stops and a later score change starts a new count.
 		CancelInvoke								("ScoreTick");
+		if (scoreSound.IsAlive)
+			scoreSound.Reference.Stop				(1.5f);
+		scoreTickStartTime							= -1;
+		isScoreTicking								= false;
 	}
 
 	private void GameInterfaceViewController_OnActualSizeInit(ViewController obj)
