@@ -106,6 +106,12 @@ public class Carousel : BonusBall
 	private void OnUnpauseByWindowClose(ViewController window)
 	{
 		window.OnWindowClosed -= OnUnpauseByWindowClose;
+		// A window that outlives the timer (one left open when the level ended) has nothing
+		// to unpause, and no later window is followed.
+		if (timer == null)
+		{
+			return;
+		}
 		InstancesManager.WindowsManager.OnWindowCreated += OnWindowCreated;
 		isAnyWindowOpen = false;
 		isFirstWindowOpen = false;
