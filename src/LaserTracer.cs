@@ -234,6 +234,12 @@ public class LaserTracer : MonoBehaviourEx
     void OnUnpauseByWindowClose(ViewController window)
     {
         window.OnWindowClosed -= OnUnpauseByWindowClose;
+        // A window that outlives the timer (one left open when the level ended) has nothing
+        // to unpause, and no later window is followed.
+        if (timer == null)
+        {
+            return;
+        }
         InstancesManager.WindowsManager.OnWindowCreated += OnWindowCreated;
         isAnyWindowOpen = false;
         isFirstWindowOpen = false;

@@ -12,9 +12,9 @@ public class JobsLevelTests
 
     /// <summary>
     /// A save folder as an earlier session leaves it: levels open up to maxLevel, the boosters in stock, the tutorial's
-    /// guided steps done.
+    /// guided steps done, magicBalls shot so far (the MagicBaller achievement's count).
     /// </summary>
-    private static string Save(int maxLevel, int boosters = 0, int crystals = 100)
+    private static string Save(int maxLevel, int boosters = 0, int crystals = 100, int magicBalls = 0)
     {
         if (template == null)
         {
@@ -38,6 +38,9 @@ public class JobsLevelTests
         foreach (JProperty bonus in ((JObject)info["bonuses"]).Properties())
             if (bonus.Name != "Crystals" && bonus.Name != "Life" && bonus.Name != "UnlockKey")
                 bonus.Value = boosters;
+        if (magicBalls > 0)
+            save["root"]["Nodes"]["Achievements"]["Nodes"]["MagicBaller"]["DynamicData"]["AchieveData"] = JObject.Parse("{'$type':"
+                + "'AchieveCounterData, Assembly-CSharp','Type':'MagicBaller','Value':" + magicBalls + ",'ShownStar':-1,'Name':'AchieveData'}");
         File.WriteAllText(path, save.ToString());
         return folder;
     }
@@ -105,6 +108,16 @@ public class JobsLevelTests
             "MagicBall 1 UseBonus:Level5", "Laser 1 UseBonus:Level5", "Carousel 1 UseBonus:Level5" }, b => Assert.Contains("Sink " + b, GameBoot.Log));
         Assert.Contains("level: score 90, stars 0,", screen);
         Assert.True(LaserTracer.inst.enabled && Board.Main.ConstantlyRotated && MPGame.inst.shotsCount >= 25);
+
+        // The tenth magic ball's banner opens while the laser and the carousel run; the level is left, the banner closes on
+        // the map, and the map's windows still open.
+        screen = HostSession.Play(Save(6, 5, magicBalls: 9), Enter(5) + "back\nwait 230\nback\nwait 30\ntouch -60 0\nwait 100\n"
+            + "press GameInterface Execute BonusLaser\nwait 30\npress GameInterface Execute BonusCarousel\nwait 10\npress CarouselNotification OnClick\n"
+            + "wait 30\npress GameInterface Execute BonusMagicBall\nwait 30\ntouch -30 0\nwait 60\nshow\nback\nwait 20\n"
+            + "press ExitLevelWindow OnQuitClick\nwait 1100\npress MapInterface OnPauseClicked\nwait 30\nshow\n");
+        Assert.Contains("window Common/AchievementBanner", screen);
+        Assert.Contains("window Map/OptionsWindow", screen);
+        GameBoot.AssertNoExceptions();
     }
 
     [Fact]
