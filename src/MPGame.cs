@@ -456,7 +456,8 @@ public class MPGame : MonoBehaviourEx
 
     void OnPause(bool obj)
     {
-        if (obj)
+        // A level loaded by file name has no storyline model, so it has no name to report.
+        if (obj && CurrentLevelModel != null)
         {
             string sessionPrefix = InstancesManager.FirstSessionAnalyticsPrefix.Replace(":", "_");
             GameAnalytics.NewDesignEvent(sessionPrefix + "Levels:Hiden:" + CurrentLevelModel.Name, player.Crystals);
@@ -613,7 +614,10 @@ public class MPGame : MonoBehaviourEx
     {
         InstancesManager.LevelsManager.GoByWay("ToMap");
 
-        GameAnalytics.NewDesignEvent(InstancesManager.FirstSessionAnalyticsPrefix + "Levels:Exit:" + CurrentLevelModel.Name, player.Crystals);
+        // A level loaded by file name has no storyline model, so it has no name to report.
+        {
+            GameAnalytics.NewDesignEvent(InstancesManager.FirstSessionAnalyticsPrefix + "Levels:Exit:" + CurrentLevelModel.Name, player.Crystals);
+        }
     }
 
     public static void StartLevelEditor()
