@@ -615,6 +615,7 @@ public class MPGame : MonoBehaviourEx
         InstancesManager.LevelsManager.GoByWay("ToMap");
 
         // A level loaded by file name has no storyline model, so it has no name to report.
+        if (CurrentLevelModel != null)
         {
             GameAnalytics.NewDesignEvent(InstancesManager.FirstSessionAnalyticsPrefix + "Levels:Exit:" + CurrentLevelModel.Name, player.Crystals);
         }

@@ -134,7 +134,8 @@ public class JobsCoreTests : IDisposable
             + "press Flower5 OnClick\ntouch 132 200\nwait 5\n"
             + "type LevelEditorInterface ShellsCountInput 15\ntype LevelEditorInterface targets.4.neededCount 2\n"
             + "press LevelEditorInterface SaveAs\ntype InputBox inputLabel mylevel\npress InputBox OkButtonPress\n"
-            + "press LevelEditorInterface Play\nwait 300\nshow\nkeys LeftControl LeftShift E\nwait 300\nshow\n");
+            + "press LevelEditorInterface Play\nwait 300\nshow\npause\nresume\nkeys LeftControl LeftShift E\nwait 300\nshow\n"
+            + "press LevelEditorInterface Play\nwait 300\nback\nwait 400\nshow\n");
 
         string file = Path.Combine(folder, "Levels", "mylevel.txt");
         Assert.True(File.Exists(file));
@@ -144,6 +145,10 @@ public class JobsCoreTests : IDisposable
         Assert.Contains("FlowerBall_3 x2, FlowerBall_5 x1", shows[1]);
         Assert.Contains("scene LevelEditor", shows[2]);
         Assert.Contains("levelNameLabel \"" + file + "\"", shows[2]);
+        // The file's level went to the background and back, and was left for the map.
+        Assert.Contains("scene Map", shows[3]);
+        Assert.DoesNotContain("error:", screen);
+        GameBoot.AssertNoExceptions();
     }
 
     [Fact]
