@@ -122,8 +122,8 @@ public class GameInterfaceViewController : ViewController
 		}
 
 		/// <summary>
-		/// Starts the fade or the hide track but does not call onHidden, so the queue is not
-		/// advanced by this path.
+		/// Starts the fade, which puts the sprite away at its end, or the hide track, but does not
+		/// call onHidden, so the queue is not advanced by this path.
 		/// </summary>
 		public void HideImmediate()
 		{
@@ -132,7 +132,8 @@ public class GameInterfaceViewController : ViewController
 				LeanTween.cancel(Phrase.gameObject);
 				LeanTween.scale(Phrase.gameObject, new Vector3(0.5f, 0.5f, 0.5f), 0.25f);
 
-				Tweeners.TweenUIWidgetAlpha(Phrase, 0, 0.25f);
+				// The cancel above dropped the show's own hide, so the fade deactivates the sprite.
+				Tweeners.TweenUIWidgetAlpha(Phrase, 0, 0.25f).setOnComplete(() => Phrase.gameObject.SetActive(false));
 			}
 			else if (PhraseSkeleton != null && PhraseSkeleton.state != null)
 				PhraseSkeleton.state.SetAnimation(0, PhraseSkeleton.initialSkinName + "2", false);
