@@ -338,6 +338,11 @@ public class BonusExecutor : MonoBehaviourEx
 	{
 		Gun.inst.OnShellLoaded -= OnShellLoaded;
 		isWaitingForShellLoad = false;
+		// The button WaitForShellLoad disabled is usable again, unless Execute now uses the bonus.
+		if (!IsBonuseDisabled)
+		{
+			button.isEnabled = true;
+		}
 		Execute();
 	}
 

@@ -49,6 +49,14 @@ public class GameplayTests
         Assert.True(steps.IsImmediate);
         Assert.Equal(shots + 5, MPGame.inst.shotsCount);
         Assert.Null(BonusFactory.Inst.Execute(BonusType.Crystals));
+
+        // A bonus container's bomb (the factory runs it) loads: a button pressed meanwhile waits, and is usable after.
+        GameBoot.Player.AddBonus(BonusType.Hameleon, 1);
+        BonusFactory.Inst.Execute(BonusType.Bomb);
+        hud[BonusType.Hameleon].Execute();
+        Assert.False(hud[BonusType.Hameleon].button.isEnabled);
+        Assert.True(GameBoot.RunUntil(() => Gun.inst.IsReady, 100));
+        Assert.True(hud[BonusType.Hameleon].button.isEnabled);
         GameBoot.AssertNoExceptions();
     }
 
