@@ -8,12 +8,13 @@ public class TargetInput : MonoBehaviourEx {
     public int flowerID = 0;
 
     /// <summary>
-    /// int.Parse throws on empty or non-numeric input; reads 0 without a field.
+    /// Reads 0 (no target) for empty or non-numeric input, and without a field.
     /// </summary>
     public virtual int Needed {
         get {
             if (neededCount != null) {
-                return int.Parse(neededCount.value);
+                int needed;
+                return int.TryParse(neededCount.value, out needed) ? needed : 0;
             }
             return 0;
         }

@@ -135,6 +135,7 @@ public class JobsCoreTests : IDisposable
         string screen = HostSession.Play(folder, IntoEditor
             + "press Flower5 OnClick\ntouch 132 200\nwait 5\n"
             + "type LevelEditorInterface ShellsCountInput 15\ntype LevelEditorInterface targets.4.neededCount 2\n"
+            + "type LevelEditorInterface targets.2.neededCount\n"
             + "press LevelEditorInterface SaveAs\ntype InputBox inputLabel mylevel\npress InputBox OkButtonPress\n"
             + "press LevelEditorInterface Play\nwait 300\nshow\npause\nresume\nkeys LeftControl LeftShift E\nwait 300\nshow\n"
             + "press LevelEditorInterface Play\nwait 300\nback\nwait 400\nshow\n");
@@ -143,6 +144,7 @@ public class JobsCoreTests : IDisposable
         Assert.True(File.Exists(file));
         string[] shows = screen.Split("> show");
         Assert.Contains("scene Game", shows[1]);
+        // A goal's count left empty is no goal.
         Assert.Contains("shots 15; targets Flowers #1 0/3, Flowers #5 0/2", shows[1]);
         Assert.Contains("FlowerBall_3 x2, FlowerBall_5 x1", shows[1]);
         Assert.Contains("scene LevelEditor", shows[2]);
