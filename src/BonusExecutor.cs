@@ -486,12 +486,13 @@ public class BonusExecutor : MonoBehaviourEx
 	}
 
 	/// <summary>
-	/// Shared end handler for both Laser and Carousel, but it only removes the laser subscription.
+	/// Shared end handler for both Laser and Carousel; it removes both subscriptions.
 	/// </summary>
 	private void OnLaserDisabled()
 	{
 		transientData.timed = false;
 		LaserTracer.inst.OnDisabled -= OnLaserDisabled;
+		CarouselMonitor.instance.OnFinished -= OnLaserDisabled;
 		EnableButton();
 		UpdateCount();
 		if (!IsBonuseDisabled)
