@@ -111,6 +111,8 @@ public class LaserTracer : MonoBehaviourEx
     public void Disable()
     {
         DeInitLaserTimer();
+        // Enable adds this handler anew each time.
+        Gun.inst.OnShellLoaded -= Show;
         Hide();
         UpdateLaserStateSprite();
 
