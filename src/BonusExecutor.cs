@@ -422,12 +422,15 @@ public class BonusExecutor : MonoBehaviourEx
 					buyIcon.gameObject.SetActive(false);
 				}
 				button.isEnabled = false;
-				// An anonymous handler is added on every use and never removed, so they pile up on
-				// the gun.
-				Gun.inst.OnShellLoaded += delegate
+				// Added on every use, the handler removes itself at the next load, so none pile up
+				// on the gun.
+				Action onShellLoaded = null;
+				onShellLoaded = delegate
 				{
+					Gun.inst.OnShellLoaded -= onShellLoaded;
 					isWaitingForShellLoad = false;
 				};
+				Gun.inst.OnShellLoaded += onShellLoaded;
 			}
 		}
 		else if (MPGame.inst.shotsCount != 0)
