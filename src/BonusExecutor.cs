@@ -598,6 +598,8 @@ public class BonusExecutor : MonoBehaviourEx
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
+		// A rubber animation cut off here would never clear the shared flag, so its completion runs.
+		LeanTween.cancel(base.gameObject, true);
 		if (transientData != null && transientData.subscribedBall != null)
 		{
 			SubscribeBall(transientData.subscribedBall, false);

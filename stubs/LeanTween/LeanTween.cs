@@ -620,6 +620,28 @@ public class LeanTween : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Stops every tween of the object; with callOnComplete their completions are called.
+    /// </summary>
+    public static void cancel(GameObject gameObject, bool callOnComplete)
+    {
+        if (instance == null)
+        {
+            return;
+        }
+        foreach (LTDescr tween in instance.tweens.ToArray())
+        {
+            if (!tween.removed && tween.hasTarget && ReferenceEquals(tween.target, gameObject))
+            {
+                tween.removed = true;
+                if (callOnComplete)
+                {
+                    tween.CallOnComplete();
+                }
+            }
+        }
+    }
+
     public static void cancel(GameObject gameObject, int uniqueId)
     {
         cancel(gameObject, uniqueId, false);
