@@ -228,6 +228,9 @@ public class LevelEntryBonusExecutor : MonoBehaviourEx {
     protected override void OnDestroy() {
         base.OnDestroy();
 
+        // A rubber animation cut off here would never clear the shared flag, so its completion runs.
+        LeanTween.cancel(gameObject, true);
+
         // Clears handlers so panels holding them cannot be called after destruction.
         OnCheck = null;
         OnClick = null;
