@@ -338,6 +338,11 @@ public class BonusExecutor : MonoBehaviourEx
 	{
 		Gun.inst.OnShellLoaded -= OnShellLoaded;
 		isWaitingForShellLoad = false;
+		// The button WaitForShellLoad disabled is usable again, unless Execute now uses the bonus.
+		if (!IsBonuseDisabled)
+		{
+			button.isEnabled = true;
+		}
 		Execute();
 	}
 
@@ -392,8 +397,9 @@ public class BonusExecutor : MonoBehaviourEx
 				{
 					if (ball.IsImmediate)
 					{
-						// Immediate bonuses finish at once; the early return leaves inUse true and
-						// skips the shell-load subscription.
+						// Immediate bonuses finish at once, so the button is out of use again; the
+						// early return skips the shell-load subscription.
+						EnableButton();
 						ball_OnDestroyed(ball);
 						return;
 					}
@@ -416,12 +422,15 @@ public class BonusExecutor : MonoBehaviourEx
 					buyIcon.gameObject.SetActive(false);
 				}
 				button.isEnabled = false;
-				// An anonymous handler is added on every use and never removed, so they pile up on
-				// the gun.
-				Gun.inst.OnShellLoaded += delegate
+				// Added on every use, the handler removes itself at the next load, so none pile up
+				// on the gun.
+				Action onShellLoaded = null;
+				onShellLoaded = delegate
 				{
+					Gun.inst.OnShellLoaded -= onShellLoaded;
 					isWaitingForShellLoad = false;
 				};
+				Gun.inst.OnShellLoaded += onShellLoaded;
 			}
 		}
 		else if (MPGame.inst.shotsCount != 0)
@@ -480,12 +489,13 @@ public class BonusExecutor : MonoBehaviourEx
 	}
 
 	/// <summary>
-	/// Shared end handler for both Laser and Carousel, but it only removes the laser subscription.
+	/// Shared end handler for both Laser and Carousel; it removes both subscriptions.
 	/// </summary>
 	private void OnLaserDisabled()
 	{
 		transientData.timed = false;
 		LaserTracer.inst.OnDisabled -= OnLaserDisabled;
+		CarouselMonitor.instance.OnFinished -= OnLaserDisabled;
 		EnableButton();
 		UpdateCount();
 		if (!IsBonuseDisabled)
@@ -588,6 +598,8 @@ public class BonusExecutor : MonoBehaviourEx
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
+		// A rubber animation cut off here would never clear the shared flag, so its completion runs.
+		LeanTween.cancel(base.gameObject, true);
 		if (transientData != null && transientData.subscribedBall != null)
 		{
 			SubscribeBall(transientData.subscribedBall, false);

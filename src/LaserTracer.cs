@@ -111,6 +111,8 @@ public class LaserTracer : MonoBehaviourEx
     public void Disable()
     {
         DeInitLaserTimer();
+        // Enable adds this handler anew each time.
+        Gun.inst.OnShellLoaded -= Show;
         Hide();
         UpdateLaserStateSprite();
 
@@ -234,6 +236,12 @@ public class LaserTracer : MonoBehaviourEx
     void OnUnpauseByWindowClose(ViewController window)
     {
         window.OnWindowClosed -= OnUnpauseByWindowClose;
+        // A window that outlives the timer (one left open when the level ended) has nothing
+        // to unpause, and no later window is followed.
+        if (timer == null)
+        {
+            return;
+        }
         InstancesManager.WindowsManager.OnWindowCreated += OnWindowCreated;
         isAnyWindowOpen = false;
         isFirstWindowOpen = false;

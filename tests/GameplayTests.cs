@@ -49,6 +49,14 @@ public class GameplayTests
         Assert.True(steps.IsImmediate);
         Assert.Equal(shots + 5, MPGame.inst.shotsCount);
         Assert.Null(BonusFactory.Inst.Execute(BonusType.Crystals));
+
+        // A bonus container's bomb (the factory runs it) loads: a button pressed meanwhile waits, and is usable after.
+        GameBoot.Player.AddBonus(BonusType.Hameleon, 1);
+        BonusFactory.Inst.Execute(BonusType.Bomb);
+        hud[BonusType.Hameleon].Execute();
+        Assert.False(hud[BonusType.Hameleon].button.isEnabled);
+        Assert.True(GameBoot.RunUntil(() => Gun.inst.IsReady, 100));
+        Assert.True(hud[BonusType.Hameleon].button.isEnabled);
         GameBoot.AssertNoExceptions();
     }
 
@@ -148,6 +156,16 @@ public class GameplayTests
         GameBoot.Player.CurrentLevelNumber = 2;
         ChallengeController.Instance.InitLevel();
         Assert.Equal(ChallengeController.ChallengeMode.Help, ChallengeController.Instance.challengeMode);
+
+        // A level that offers no medium mode is played in Challenge again and again while it is won.
+        GameController.Instance.GetLevel(3).MediumLevelFailCount = 0;
+        GameBoot.Player.CurrentLevelNumber = 3;
+        for (int i = 0; i < 3; i++)
+        {
+            ChallengeController.Instance.InitLevel();
+            Assert.Equal(ChallengeController.ChallengeMode.Challenge, ChallengeController.Instance.challengeMode);
+            ChallengeController.Instance.CompleteLevel(true);
+        }
         GameBoot.AssertNoExceptions();
     }
 }

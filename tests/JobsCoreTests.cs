@@ -124,6 +124,8 @@ public class JobsCoreTests : IDisposable
         Assert.Contains("stars 1, shots 9; targets Flowers #1 3/3 done", shows[1]);
         Assert.Contains("window Game/LevelCompletedWindow", shows[2]);
         Assert.Contains("stars 3, shots 0;", shows[2]);
+        // The praise phrases were put away when the bonus time started.
+        Assert.DoesNotContain(MPGame.GameInterface.wowPhrases, p => p.IsPhraseActive());
     }
 
     [Fact]
@@ -133,17 +135,24 @@ public class JobsCoreTests : IDisposable
         string screen = HostSession.Play(folder, IntoEditor
             + "press Flower5 OnClick\ntouch 132 200\nwait 5\n"
             + "type LevelEditorInterface ShellsCountInput 15\ntype LevelEditorInterface targets.4.neededCount 2\n"
+            + "type LevelEditorInterface targets.2.neededCount\n"
             + "press LevelEditorInterface SaveAs\ntype InputBox inputLabel mylevel\npress InputBox OkButtonPress\n"
-            + "press LevelEditorInterface Play\nwait 300\nshow\nkeys LeftControl LeftShift E\nwait 300\nshow\n");
+            + "press LevelEditorInterface Play\nwait 300\nshow\npause\nresume\nkeys LeftControl LeftShift E\nwait 300\nshow\n"
+            + "press LevelEditorInterface Play\nwait 300\nback\nwait 400\nshow\n");
 
         string file = Path.Combine(folder, "Levels", "mylevel.txt");
         Assert.True(File.Exists(file));
         string[] shows = screen.Split("> show");
         Assert.Contains("scene Game", shows[1]);
+        // A goal's count left empty is no goal.
         Assert.Contains("shots 15; targets Flowers #1 0/3, Flowers #5 0/2", shows[1]);
         Assert.Contains("FlowerBall_3 x2, FlowerBall_5 x1", shows[1]);
         Assert.Contains("scene LevelEditor", shows[2]);
         Assert.Contains("levelNameLabel \"" + file + "\"", shows[2]);
+        // The file's level went to the background and back, and was left for the map.
+        Assert.Contains("scene Map", shows[3]);
+        Assert.DoesNotContain("error:", screen);
+        GameBoot.AssertNoExceptions();
     }
 
     [Fact]
