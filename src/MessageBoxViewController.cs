@@ -103,6 +103,7 @@ public class MessageBoxViewController : ViewController
 		if(MessageInfo.OnFirstButtonAction != null)
 		{
 			MessageInfo.OnFirstButtonAction(this);
+			ButtonCenter.GetComponent<UIEventListener>().onClick -= OnButtonCenterClicked;
 			ButtonLeft.GetComponent<UIEventListener>().onClick -= OnButtonLeftClicked;
 		}
 	}

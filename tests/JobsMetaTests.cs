@@ -312,6 +312,13 @@ public class JobsMetaTests
         Assert.Contains("window Common/InputBox", shows[2]);
         Assert.Contains("Loading level: Level3", GameBoot.Log);
         Assert.Contains("window Common/MessageBox: messageLabel \"Reset All?\"", shows[3]);
+
+        // A one-button box runs its action once, however often its button is clicked before it closes.
+        int runs = 0;
+        MessageBoxViewController box = MessageBox.ShowMessageBox("Once?", view => runs++, "OK");
+        box.ButtonCenter.SendMessage("OnClick");
+        box.ButtonCenter.SendMessage("OnClick");
+        Assert.Equal(1, runs);
     }
 
     [Fact]
