@@ -110,6 +110,11 @@ public class CountersPanelView : ViewController
             PlayerController.Instance.OnInfiniteLivesTimerTick -= this.OnInfiniteLifeTimerTick;
             this.InfiniteLivesTimerLabel.gameObject.SetActive(false);
             this.LifeTimerLabel.gameObject.SetActive(true);
+            // These are subscribed also while no timer exists, so a timer started later (a life
+            // spent) is counted down. The -= calls in the infinite branch and in OnDestroy remove
+            // them again.
+            PlayerController.Instance.OnLifeTimerTick += this.OnLifeTimerTick;
+            PlayerController.Instance.OnLifeTimerFinished += this.OnLifeTimerFinished;
             // A null timer means lives are not refilling, so the "lives full" text is shown
             // instead of a countdown.
             if (PlayerController.Instance.GetLifeTimer () == null)
@@ -118,10 +123,6 @@ public class CountersPanelView : ViewController
             }
             else
             {
-                // These are subscribed only while a timer exists. The -= calls in the infinite
-                // branch and in OnDestroy remove them again.
-                PlayerController.Instance.OnLifeTimerTick += this.OnLifeTimerTick;
-                PlayerController.Instance.OnLifeTimerFinished += this.OnLifeTimerFinished;
                 this.OnLifeTimerTick(PlayerController.Instance.GetLifeTimer());
             }
         }

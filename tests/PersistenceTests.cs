@@ -40,9 +40,13 @@ public class PersistenceTests
     public void LivesComeBackOverTimeUpToTheCap()
     {
         GameBoot.Start();
+        CountersPanelView panel = GameBoot.Open<CountersPanelView>(new CountersPanelStarter());
         GameBoot.Player.LivesCount = 1;
         Timer lifeTimer = PlayerController.Instance.GetLifeTimer();
         Assert.InRange(lifeTimer.RemainingTimeSec, 1795f, 1800f);
+        // The counters panel, opened with full lives, counts the refill down and offers lives again.
+        UnityEngine.EngineHost.RunSeconds(1.1f);
+        Assert.Matches("^(29|30):[0-5][0-9]$", panel.LifeTimerLabel.text);
 
         // Closed for ten minutes: the running life timer is resumed, no life yet.
         GameBoot.RestartAfter(600);
