@@ -166,7 +166,7 @@ public class CountersPanelView : ViewController
         {
             this.LifesCountLabel.text = this.player.LivesCount.ToString();
             // At the lives cap the add button is hidden and the timer text is centered. Below the
-            // cap the button's state is left unchanged, as set in Init.
+            // cap the button is shown again when the starter asked for it.
             if(this.player.LivesCount >= this.player.Settings.MaxLivesCount)
             {
                 this.addLifesButton.gameObject.SetActive(false);
@@ -174,6 +174,7 @@ public class CountersPanelView : ViewController
             }
             else
             {
+                this.addLifesButton.gameObject.SetActive(this.showAddLifesButton);
                 this.LifeTimerLabel.alignment = NGUIText.Alignment.Right;
             }
 

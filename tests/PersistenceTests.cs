@@ -47,6 +47,7 @@ public class PersistenceTests
         // The counters panel, opened with full lives, counts the refill down and offers lives again.
         UnityEngine.EngineHost.RunSeconds(1.1f);
         Assert.Matches("^(29|30):[0-5][0-9]$", panel.LifeTimerLabel.text);
+        Assert.True(panel.addLifesButton.activeSelf);
 
         // Closed for ten minutes: the running life timer is resumed, no life yet.
         GameBoot.RestartAfter(600);
