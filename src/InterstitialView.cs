@@ -132,10 +132,19 @@ public class InterstitialView : ViewController
             // passes.
             if ((prevShowTime.Days != currentTime.Days && (currentTime.Days - prevShowTime.Days) % description.ShowInterval == 0) || prevShowTime.Days == 0)
             {
+                // A window still kept from an earlier preload is destroyed before the new one
+                // takes its place.
+                if (window != null)
+                {
+                    window.DestroyWindow(false);
+                }
                 window = InstancesManager.WindowsManager.CreateWindow<InterstitialView>(new InterstitialStarter(description, bannersList.Urls._First().Key, banner), null).View;
                 window.gameObject.SetActive(true);
 
                 // A level ending destroys the preloaded window whether or not it was shown.
+                // Removing the handler before adding it keeps repeated preloads from subscribing
+                // twice.
+                LevelsManager.OnLevelEnding -= LevelsManager_OnLevelEnding;
                 LevelsManager.OnLevelEnding += LevelsManager_OnLevelEnding;
             }
         }
