@@ -138,6 +138,8 @@ public class InterstitialView : ViewController
                 {
                     window.DestroyWindow(false);
                 }
+                // The content flag waits for the new window's content (Init may set it at once).
+                isDataReady = false;
                 window = InstancesManager.WindowsManager.CreateWindow<InterstitialView>(new InterstitialStarter(description, bannersList.Urls._First().Key, banner), null).View;
                 window.gameObject.SetActive(true);
 
