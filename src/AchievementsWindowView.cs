@@ -126,10 +126,10 @@ public class AchievementsWindowView : ViewController {
 			}
 		}
 
-		firstIndex = Mathf.Max(0, firstIndex);
 		// Stops the list scrolling past its end: with 10 items and 5 on screen the largest value
 		// is 6.
 		firstIndex = Mathf.Min(firstIndex, activeItems.Count - itemsOnScreen + 1);
+		firstIndex = Mathf.Max(0, firstIndex);
 		
 		for (int i = 0; i < maxItems; i++)
 		{
