@@ -68,9 +68,9 @@ public sealed class DropData
 
 	public override int GetHashCode()
 	{
-		// The hash mixes Count and exact Position, while equality ignores Count and allows nearby
-		// positions, so equal drops can hash differently.
-		return (((DropType.GetHashCode() ^ Count.GetHashCode()) ^ Position.GetHashCode()) ^ IsRelative.GetHashCode());
+		// Only what equality compares exactly goes in: equality ignores Count and allows nearby
+		// positions, so equal drops hash the same.
+		return DropType.GetHashCode() ^ IsRelative.GetHashCode();
 	}
 
 	public override string ToString()
