@@ -22,9 +22,9 @@ public class FreeCrystalsView : ViewController
 		base.Init();
 		freeCrystalsAdsProvider = new FreeCrystalsAdsProvider(this);
 		var enabledItems = freeCrystalsAdsProvider.Model.GetEnabledItems();
-		// The border is sized from every enabled item, not just those capped by maxItems, so with
-		// 5 enabled and maxItems 3 it is two cells taller than the rows shown.
-		border.height = enabledItems.Count * (int)grid.cellHeight + padY;
+		// The border is sized from the rows shown, so with 5 enabled and maxItems 3 it holds three
+		// cells.
+		border.height = Mathf.Min(enabledItems.Count, maxItems) * (int)grid.cellHeight + padY;
 		for (int i = 0; i < enabledItems.Count && i < maxItems; i++)
 		{
 			GameObject itemObject = Object.Instantiate(itemTemplate);
