@@ -263,8 +263,9 @@ public class LevelSelector : MonoBehaviourEx
         }
         if (DropController.Instance.HasActiveDrops)
         {
-            // The call is retried after drops clear. Each blocked attempt adds another
-            // subscription.
+            // The call is retried after drops clear. Removing the handler first keeps repeated
+            // blocked attempts to one subscription.
+            DropController.OnDropsCleared -= OnDropsCleared;
             DropController.OnDropsCleared += OnDropsCleared;
             return;
         }
