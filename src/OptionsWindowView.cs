@@ -130,8 +130,8 @@ public class OptionsWindowView : ViewController
             SocialManager.OnLoginSuccessful += SocialManager_OnLoginSuccessful;
             SocialManager.OnLoginFailed += SocialManager_OnLoginFailed;
 
-            InstancesManager.SocialManager.Login();
             loginStarted = true;
+            InstancesManager.SocialManager.Login();
         }
     }
 
