@@ -161,8 +161,8 @@ public class FakeTopListView : ViewController
             InstancesManager.WindowsManager.LockOrientation();
             SocialManager.OnLoginSuccessful += SocialManager_OnLoginSuccessful;
             SocialManager.OnLoginFailed += SocialManager_OnLoginFailed;
-            InstancesManager.SocialManager.Login();
             loginStarted = true;
+            InstancesManager.SocialManager.Login();
         }
     }
 
