@@ -50,8 +50,10 @@ public class LevelFailedView : ViewController {
 
         InstancesManager.AudioManager.PlayMusicInterruptive(InstancesManager.AudioManager.GetSound("Sounds", "level_lose"), false, 0f, 0.5f, true);
 
-        // Handlers are added on every Show, so showing the window again calls them more than once.
+        // Handlers are removed before they are added, so showing the window again calls them once.
+        this.OnWindowWasShown -= LevelFailedView_OnWindowWasShown;
         this.OnWindowWasShown += LevelFailedView_OnWindowWasShown;
+        this.OnActualSizeInit -= LevelFailedView_OnActualSizeInit;
         this.OnActualSizeInit += LevelFailedView_OnActualSizeInit;
 
         if (topList != null) {
