@@ -90,6 +90,11 @@ public class SpecialOfferView : ViewController {
                     tries++;
                 } while (item.Value != null && pack.Name == oldPack && tries < 5);
 
+                // An empty pack list gives no pack to offer.
+                if (pack == null) {
+                    return;
+                }
+
                 // The chosen pack becomes the player's current offer, so later opens find it by
                 // name.
                 PlayerController.Instance.PlayerInfo.CurrentSpecialOffer = pack.Name;
