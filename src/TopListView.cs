@@ -232,9 +232,8 @@ public class TopListView : FacebookBaseView
                         }
                     }
 
-                    // Stored as a row index, which matches the list index only when all rows up to
-                    // the player are shown.
-                    CurrentPositionInLeaderboard = i;
+                    // Stored as the list position it is compared with next time.
+                    CurrentPositionInLeaderboard = playerPosition;
                     break;
                 }
             }
