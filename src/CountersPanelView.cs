@@ -110,6 +110,11 @@ public class CountersPanelView : ViewController
             PlayerController.Instance.OnInfiniteLivesTimerTick -= this.OnInfiniteLifeTimerTick;
             this.InfiniteLivesTimerLabel.gameObject.SetActive(false);
             this.LifeTimerLabel.gameObject.SetActive(true);
+            // These are subscribed also while no timer exists, so a timer started later (a life
+            // spent) is counted down. The -= calls in the infinite branch and in OnDestroy remove
+            // them again.
+            PlayerController.Instance.OnLifeTimerTick += this.OnLifeTimerTick;
+            PlayerController.Instance.OnLifeTimerFinished += this.OnLifeTimerFinished;
             // A null timer means lives are not refilling, so the "lives full" text is shown
             // instead of a countdown.
             if (PlayerController.Instance.GetLifeTimer () == null)
@@ -118,10 +123,6 @@ public class CountersPanelView : ViewController
             }
             else
             {
-                // These are subscribed only while a timer exists. The -= calls in the infinite
-                // branch and in OnDestroy remove them again.
-                PlayerController.Instance.OnLifeTimerTick += this.OnLifeTimerTick;
-                PlayerController.Instance.OnLifeTimerFinished += this.OnLifeTimerFinished;
                 this.OnLifeTimerTick(PlayerController.Instance.GetLifeTimer());
             }
         }
@@ -165,7 +166,7 @@ public class CountersPanelView : ViewController
         {
             this.LifesCountLabel.text = this.player.LivesCount.ToString();
             // At the lives cap the add button is hidden and the timer text is centered. Below the
-            // cap the button's state is left unchanged, as set in Init.
+            // cap the button is shown again when the starter asked for it.
             if(this.player.LivesCount >= this.player.Settings.MaxLivesCount)
             {
                 this.addLifesButton.gameObject.SetActive(false);
@@ -173,6 +174,7 @@ public class CountersPanelView : ViewController
             }
             else
             {
+                this.addLifesButton.gameObject.SetActive(this.showAddLifesButton);
                 this.LifeTimerLabel.alignment = NGUIText.Alignment.Right;
             }
 
