@@ -76,6 +76,16 @@ public class GameplayTests
         Assert.Equal(25, MPGame.inst.GetFutureScore(flower, MPGame.MatchType.Drop));
         MPGame.inst.NoMatch();
         Assert.Equal(-1, MPGame.inst.seriesCount);
+
+        // The series' praise, cut off by the goal's, is put away and shows again at the next full series.
+        GameInterfaceViewController.WOWPhrase[] phrases = MPGame.GameInterface.wowPhrases;
+        Assert.True(phrases[1].IsPhraseActive());
+        MPGame.GameInterface.ShowWOWPhrase(GameInterfaceViewController.WOWPhraseType.Flowerful);
+        EngineHost.RunSeconds(2f);
+        Assert.DoesNotContain(phrases, p => p.IsPhraseActive());
+        for (int i = 0; i < 5; i++)
+            MPGame.inst.Match();
+        Assert.True(phrases[1].IsPhraseActive());
         GameBoot.AssertNoExceptions();
     }
 

@@ -124,8 +124,6 @@ public class JobsCoreTests : IDisposable
         Assert.Contains("stars 1, shots 9; targets Flowers #1 3/3 done", shows[1]);
         Assert.Contains("window Game/LevelCompletedWindow", shows[2]);
         Assert.Contains("stars 3, shots 0;", shows[2]);
-        // The praise phrases were put away when the bonus time started.
-        Assert.DoesNotContain(MPGame.GameInterface.wowPhrases, p => p.IsPhraseActive());
     }
 
     [Fact]
