@@ -427,6 +427,7 @@ public class MainCharacter : MonoBehaviourEx
         base.OnDestroy();
 
         onCompleteAnimateHameleon = null;
+        WindowsManager.OnDeviceOrientationWillBeChanged -= OnDeviceOrientationWillBeChanged;
 
         if (Gun.inst != null)
         {
