@@ -607,17 +607,7 @@ public class LeanTween : MonoBehaviour
     /// </summary>
     public static void cancel(GameObject gameObject)
     {
-        if (instance == null)
-        {
-            return;
-        }
-        foreach (LTDescr tween in instance.tweens)
-        {
-            if (tween.hasTarget && ReferenceEquals(tween.target, gameObject))
-            {
-                tween.removed = true;
-            }
-        }
+        cancel(gameObject, false);
     }
 
     /// <summary>
