@@ -37,6 +37,16 @@ public class Bot : MonoBehaviourExSingleton<Bot>
             // left.
             LevelEditor.NumAutoPlay--;
             BoardsController.OnBoardsAppeared += Calc;
+            Gun.inst.OnShoot += OnShoot;
+        }
+    }
+
+    void OnShoot(Ball ball)
+    {
+        // Only the shots fired before the level ends are counted; the flower rain's are not.
+        if (!MPGame.inst.IsLevelEnd())
+        {
+            num++;
         }
     }
 
@@ -47,9 +57,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         BoardsController.OnBoardsAppeared -= Calc;
         if (MPGame.inst.IsLevelEnd())
         {
-            // num has already been incremented for the call that found the level ended, so num - 1
-            // is the number of shots taken.
-            LevelEditor.trys.Add(num - 1);
+            LevelEditor.trys.Add(num);
 
             if (LevelEditor.NumAutoPlay > 0)
             {
@@ -63,7 +71,6 @@ public class Bot : MonoBehaviourExSingleton<Bot>
             num = 0;
             return;
         }
-        num++;
         float step = 0.5f;
 
         Dictionary<float, ShootResult> dict = new Dictionary<float, ShootResult>();
@@ -98,12 +105,11 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         var maxRes = 0;
         for (var i = 0; i < results.Count; i++)
         {
-            // Picks the best angle whose two neighbours give the same result object. ShootResult
-            // compares by reference, so this holds only if both neighbours are the same instance;
-            // if none qualify, index 0 is used.
+            // Picks the best angle whose two neighbours give the same score; if none qualify, index
+            // 0 is used.
             if (dict.ContainsKey(results[i].angle - step) && dict.ContainsKey(results[i].angle + step))
             {
-                if (dict[results[i].angle - step] == dict[results[i].angle + step])
+                if (dict[results[i].angle - step].Num == dict[results[i].angle + step].Num)
                 {
                     maxRes = i;
                     break;
