@@ -196,14 +196,14 @@ public class TargetCounter : MonoBehaviourEx
     }
 
     /// <summary>
-    /// With a check animation it runs scale, then fill, then check sprite; otherwise it only pops
-    /// in the check sprite.
+    /// With a check animation and a check sprite it runs scale, then fill, then check sprite;
+    /// otherwise it only pops in the check sprite, if there is one.
     /// </summary>
     protected virtual void Complete()
     {
         if (!completed)
         {
-            if (checkAnimation != null)
+            if (checkAnimation != null && checkSprite != null)
             {
                 LeanTween.scale(gameObject, Vector3.one * 1.05f, 0.25f).setOnComplete(OnScaled);
             }
