@@ -105,9 +105,9 @@ public class WebDataProcessor : MonoBehaviourEx
 	/// </summary>
 	[System.NonSerialized]public bool IsShared;
 	/// <summary>
-	/// В данный момент в данном процессоре идет сохранение данных.
+	/// Число сохранений, идущих в данный момент в данном процессоре.
 	/// </summary>
-	protected bool isSaving = false;
+	protected int savingCount = 0;
 	/// <summary>
 	/// Настройки ES2Web соединения с сервером.
 	/// </summary>
@@ -148,7 +148,7 @@ public class WebDataProcessor : MonoBehaviourEx
 	/// <summary>
 	/// В данный момент в данном процессоре идет сохранение данных.
 	/// </summary>
-	public bool IsSaving { get { return isSaving; } }
+	public bool IsSaving { get { return savingCount > 0; } }
 	/// <summary>
 	/// Instance of processor responsible for main user server storage.
 	/// </summary>
@@ -273,7 +273,7 @@ public class WebDataProcessor : MonoBehaviourEx
 	/// <param name="data">Сохраняемые данные.</param>
 	protected IEnumerator UploadString (string userID, string data, string tag, Action<bool> OnSaved = null)
 	{
-		isSaving = true;
+		savingCount++;
 		string url = urlScheme + userID + ".sav";
 		url = url + "&tag=" + tag;
 
@@ -284,7 +284,7 @@ public class WebDataProcessor : MonoBehaviourEx
 
 		if (OnSaved != null)
 			OnSaved (!web.isError);
-		isSaving = false;
+		savingCount--;
 	}
 
 	/// <summary>
