@@ -385,9 +385,7 @@ public class PlayerController
                         }
                         addedBonuses[rewardItem.ItemType] = 0;
                     }
-                    Dictionary<BonusType, int> dictionaryBonuses = addedBonuses;
-                    BonusType itemType = rewardItem.ItemType;
-                    dictionaryBonuses[itemType] += rewardItem.Count;
+                    addedBonuses[rewardItem.ItemType] += rewardItem.Count;
                 }
             }
             // Every type handed out is recorded as acquired for the level, whether or not it is
