@@ -620,8 +620,8 @@ public class PlayerController
         }
         else if (product.Data is PackDescription)
         {
-            PackDescription item2 = product.Data as PackDescription;
-            this.ApplyPack(item2);
+            PackDescription pack = product.Data as PackDescription;
+            this.ApplyPack(pack);
         }
         else if (product.Data is GameLevelModel)
         {
