@@ -748,11 +748,11 @@ public class PlayerController
 
     private bool IsDailyBonusActiveAtDate(DateTime date)
     {
-        DateTime date2 = new DateTime(PlayerInfo.PreviousStartupTime * 10000L);
-        int days = (date - date2).Days;
+        DateTime previousStartup = new DateTime(PlayerInfo.PreviousStartupTime * 10000L);
+        int days = (date - previousStartup).Days;
         if (days < 1)
         {
-            days = Mathf.Abs(date.Day - date2.Day);
+            days = Mathf.Abs(date.Day - previousStartup.Day);
             if (days >= 1)
             {
                 days = 1;
@@ -781,15 +781,15 @@ public class PlayerController
         {
             // CurSystemTime is in milliseconds. DateTime ticks are 100 ns, so multiplying by 10000
             // converts milliseconds to ticks.
-            DateTime date2 = new DateTime(PlayerInfo.PreviousStartupTime * 10000L);
+            DateTime previousStartup = new DateTime(PlayerInfo.PreviousStartupTime * 10000L);
             DateTime now = new DateTime(Timer.CurSystemTime * 10000L);
-            int days = (now - date2).Days;
+            int days = (now - previousStartup).Days;
             // Less than a full day has passed, but any change of calendar day counts as one day.
             // Example: 23:00 to 01:00 gives 0 whole days, yet the day numbers differ, so days
             // becomes 1.
             if (days < 1)
             {
-                days = Mathf.Abs(now.Day - date2.Day);
+                days = Mathf.Abs(now.Day - previousStartup.Day);
                 if (days >= 1)
                 {
                     days = 1;
