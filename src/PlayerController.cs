@@ -451,11 +451,11 @@ public class PlayerController
     }
 
 
-    private void lifeTimer_OnTick(Timer obj)
+    private void lifeTimer_OnTick(Timer timer)
     {
         if (OnLifeTimerTick != null)
         {
-            OnLifeTimerTick(obj);
+            OnLifeTimerTick(timer);
         }
     }
 
@@ -463,7 +463,7 @@ public class PlayerController
     /// Each finish recomputes from the stored start time rather than adding exactly one life. A
     /// late callback can therefore restore more than one life.
     /// </summary>
-    private void lifeTimer_OnTimerFinished(Timer obj)
+    private void lifeTimer_OnTimerFinished(Timer timer)
     {
         if (OnLifeTimerFinished != null)
         {
@@ -729,15 +729,15 @@ public class PlayerController
         }
     }
 
-    private void OnInfiniteLivesTimerTickInternal(Timer obj)
+    private void OnInfiniteLivesTimerTickInternal(Timer timer)
     {
         if (OnInfiniteLivesTimerTick != null)
         {
-            OnInfiniteLivesTimerTick(obj);
+            OnInfiniteLivesTimerTick(timer);
         }
     }
 
-    private void OnInfiniteLivesTimerFinished(Timer obj)
+    private void OnInfiniteLivesTimerFinished(Timer timer)
     {
         this.infiniteLivesTimer = null;
         if (OnInfiniteLivesModeChanged != null)
