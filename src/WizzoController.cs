@@ -67,10 +67,10 @@ public class WizzoController
         );
     }
     
-    private void InstancesManager_OnPause(bool obj)
+    private void InstancesManager_OnPause(bool paused)
     {
         // True means the app is pausing, false that it is resuming.
-        if (obj)
+        if (paused)
         {
             controller.OnPause();
         }
