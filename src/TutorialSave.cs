@@ -24,11 +24,11 @@ public class TutorialSave : ICloneable
 
   public override bool Equals(object obj)
   {
-    TutorialSave otherDistr = obj as TutorialSave;
-    if (otherDistr == null)
+    TutorialSave other = obj as TutorialSave;
+    if (other == null)
       return false;
 
-    if (locationModel == otherDistr.locationModel && sectorModel == otherDistr.sectorModel)
+    if (locationModel == other.locationModel && sectorModel == other.sectorModel)
       return true;
 
     return false;
