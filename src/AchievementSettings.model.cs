@@ -91,8 +91,7 @@ public abstract class AchievementsSettingsBaseModel : DataNode
         List<object> p = new List<object>(parameters);
         p.Insert(0, data.GetSettingsValue());
         var format = LocalizationManager.GetLocalizedString(DescriptionID, true);
-        var result = string.Format(format, p.ToArray());
-        return result;
+        return string.Format(format, p.ToArray());
     }
 
     public override void Deserialized()

@@ -45,8 +45,6 @@ public class TutorialSave : ICloneable
   public object Clone()
   {
     // Strings are immutable, so copying the two fields gives an independent copy.
-    TutorialSave resSave = new TutorialSave() { locationModel = locationModel, sectorModel = sectorModel };
-
-    return resSave;
+    return new TutorialSave() { locationModel = locationModel, sectorModel = sectorModel };
   }
 }
