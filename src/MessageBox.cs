@@ -13,7 +13,7 @@ public static class MessageBox
     public static MessageBoxViewController ShowMessageBox(MessageBoxViewController.MessageBoxInformation msgInfo)
     {
         // The returned view is already shown, so callers can keep it or close it.
-        MessageBoxViewController result = InstancesManager.WindowsManager.CreateWindow<MessageBoxViewController>(new MessageBoxWindowStarter(msgInfo, true)).View as MessageBoxViewController;
+        MessageBoxViewController result = InstancesManager.WindowsManager.CreateWindow<MessageBoxViewController>(new MessageBoxWindowStarter(msgInfo, true)).View;
         result.Show();
         return result;
     }

@@ -599,7 +599,7 @@ public class PlayerController
 
     private void ShowSuccessWindow(int count, PurchaseSucceededView.MessageType type = PurchaseSucceededView.MessageType.Bank)
     {
-        InstancesManager.WindowsManager.CreateWindow(new PurchaseSucceededStarter(count, type), (ViewController.ViewTransientData)null).View.Show();
+        InstancesManager.WindowsManager.CreateWindow(new PurchaseSucceededStarter(count, type), null).View.Show();
     }
 
     /// <summary>
