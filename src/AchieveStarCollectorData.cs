@@ -17,7 +17,7 @@ public class AchieveStarCollectorData : AchieveBaseData
     /// </summary>
     public override int GetValue()
     {
-        int stars = 0;
+        int threeStarLevels = 0;
         var maxLevel = PlayerController.Instance.PlayerInfo.MaxLevelNumber;
         // Level indices from 0 up to MaxLevelNumber - 1 are checked; levels with no progress entry
         // are skipped and not counted.
@@ -25,10 +25,10 @@ public class AchieveStarCollectorData : AchieveBaseData
         {
             if (PlayerController.Instance.LevelsProgress.Levels.ContainsKey(i) && PlayerController.Instance.LevelsProgress.Levels[i].starsCount == 3)
             {
-                stars++;
+                threeStarLevels++;
             }
         }
-        return stars;
+        return threeStarLevels;
     }
 
     public override object Clone()
