@@ -339,53 +339,52 @@ public class Ball : MonoBehaviourEx
 		// Reparents to the board first so that localPosition is expressed in board space, the same
 		// space as orgLocalPos and the grid steps.
 		cachedTransform.parent = board.transform;
-		Vector2 vector = cachedTransform.localPosition;
+		Vector2 snapped = cachedTransform.localPosition;
 		// Snaps the local position to the nearest row and column of the hex grid. Odd rows, in
 		// either sign, are shifted by half a step. For example, y = 120 gives row 2 (120 / 57.156
 		// rounds to 2), so y becomes 114.312 with no x shift.
-		int num = Mathf.RoundToInt(vector.y / 57.156f);
-		int num2 = Mathf.RoundToInt(vector.x / 66f + board.transform.localPosition.x);
-		vector.y = (float)num * 57.156f;
-		vector.x = (float)num2 * 66f + ((Mathf.Abs(num) % 2 != 1) ? 0f : 33f);
-		Vector2 a = vector;
-		Vector2 vector2 = vector;
-		float num3 = float.MaxValue;
+		int row = Mathf.RoundToInt(snapped.y / 57.156f);
+		int column = Mathf.RoundToInt(snapped.x / 66f + board.transform.localPosition.x);
+		snapped.y = (float)row * 57.156f;
+		snapped.x = (float)column * 66f + ((Mathf.Abs(row) % 2 != 1) ? 0f : 33f);
+		Vector2 nearest = snapped;
+		float nearestDistance = float.MaxValue;
 		// Checks the snapped cell and its six hex neighbours. A candidate is kept only if no
 		// mounted ball lies within 33 of it and at least one lies within 66, so it is free but
 		// touching the cluster. Of those, the closest to the ball wins. If none qualify, the
 		// snapped cell is returned as is.
 		for (int i = 0; i < cellOffset.Length; i++)
 		{
-			Vector2 vector3 = a + cellOffset[i];
-			Vector2 vector4 = board.transform.TransformPoint(vector3);
-			float num4 = Vector2.Distance(vector3, cachedTransform.localPosition);
-			bool flag = false;
-			bool flag2 = false;
-			List<Ball> list = board.OverlapCircleAll(vector4, 33f);
+			Vector2 cell = snapped + cellOffset[i];
+			Vector2 cellWorldPosition = board.transform.TransformPoint(cell);
+			float distance = Vector2.Distance(cell, cachedTransform.localPosition);
+			bool isTaken = false;
+			bool isTouching = false;
+			List<Ball> list = board.OverlapCircleAll(cellWorldPosition, 33f);
 			for (int j = 0; j < list.Count; j++)
 			{
 				Ball ball = list[j];
 				if (ball != null && ball != this && ball.isMounted)
 				{
-					flag = true;
+					isTaken = true;
 				}
 			}
-			list = board.OverlapCircleAll(vector4, 66f);
+			list = board.OverlapCircleAll(cellWorldPosition, 66f);
 			for (int k = 0; k < list.Count; k++)
 			{
-				Ball ball2 = list[k];
-				if (ball2 != null && ball2 != this && ball2.isMounted)
+				Ball ball = list[k];
+				if (ball != null && ball != this && ball.isMounted)
 				{
-					flag2 = true;
+					isTouching = true;
 				}
 			}
-			if (num4 < num3 && flag2 && !flag)
+			if (distance < nearestDistance && isTouching && !isTaken)
 			{
-				num3 = num4;
-				vector2 = vector3;
+				nearestDistance = distance;
+				nearest = cell;
 			}
 		}
-		return vector2;
+		return nearest;
 	}
 
 	public void SetMountedObject(GameObject mounted)
