@@ -738,32 +738,32 @@ public class Ball : MonoBehaviourEx
 		Ball.globalTimeStamp++;
 		timeStamp = Ball.globalTimeStamp;
 		reactList.Add(this);
-		int num = 0;
-		int num2 = 1;
-		bool flag = true;
-		while (num < num2)
+		int ringStart = 0;
+		int ringEnd = 1;
+		bool accepted = true;
+		while (ringStart < ringEnd)
 		{
-			for (int i = num; i < num2; i++)
+			for (int i = ringStart; i < ringEnd; i++)
 			{
 				Ball ball = reactList[i];
 				for (int j = 0; j < ball.next.Count; j++)
 				{
 					if (condition != null)
 					{
-						// The flag keeps the result of the last call. With a null condition it
+						// accepted keeps the result of the last call. With a null condition it
 						// stays true, so every reachable neighbour is collected. The start ball is
 						// always in the result, whatever the condition.
-						flag = condition(ball.next[j]);
+						accepted = condition(ball.next[j]);
 					}
-					if (flag && ball.next[j].timeStamp != Ball.globalTimeStamp)
+					if (accepted && ball.next[j].timeStamp != Ball.globalTimeStamp)
 					{
 						ball.next[j].timeStamp = Ball.globalTimeStamp;
 						reactList.Add(ball.next[j]);
 					}
 				}
 			}
-			num = num2;
-			num2 = reactList.Count;
+			ringStart = ringEnd;
+			ringEnd = reactList.Count;
 		}
 	}
 
@@ -944,23 +944,23 @@ public class Ball : MonoBehaviourEx
 
 	public void StartImpulseAnimation(Transform ballImpulseTransform, List<Ball> ignoreList = null)
 	{
-		float num = 0.135f;
+		float pulseTime = 0.135f;
 		List<Ball> list = new List<Ball>();
 		Ball.globalTimeStamp++;
 		timeStamp = Ball.globalTimeStamp;
 		list.Add(this);
-		int num2 = 0;
-		int num3 = 1;
-		int num4 = 0;
-		int num5 = 6;
-		float num6 = (float)num5 * 64f;
-		float num7 = 21.333334f;
+		int ringStart = 0;
+		int ringEnd = 1;
+		int ring = 0;
+		int maxRing = 6;
+		float falloffDistance = (float)maxRing * 64f;
+		float maxImpulse = 21.333334f;
 		// Same stamp-based breadth-first walk as in ReactBaseNoAlloc, but limited to ring 6.
 		// Stamped neighbours are still queued even when a ball itself is skipped, so the ripple
 		// passes through fixed, busy or ignored balls.
-		while (num2 < num3 && num4 <= num5)
+		while (ringStart < ringEnd && ring <= maxRing)
 		{
-			for (int i = num2; i < num3; i++)
+			for (int i = ringStart; i < ringEnd; i++)
 			{
 				Ball ball = list[i];
 				if (ball != null)
@@ -969,22 +969,22 @@ public class Ball : MonoBehaviourEx
 					{
 						// Each ring starts a quarter of the 0.135 s pulse later than the previous
 						// one.
-						float delay = num * ((float)num4 * 0.25f);
-						Vector2 vector = GetImpulseDirection(ballImpulseTransform, ball.cachedTransform);
+						float delay = pulseTime * ((float)ring * 0.25f);
+						Vector2 direction = GetImpulseDirection(ballImpulseTransform, ball.cachedTransform);
 						// Falloff is linear over 6 sprite widths (384), then squared. A ball 192
 						// away gets factor 0.25, giving a push of about 5.33 of the 21.33 maximum.
-						float num8 = (num6 - vector.magnitude) / num6;
-						Vector3 impulse = vector.normalized * num7 * (num8 * num8);
-						ball.ImpulseMoveAnimation(impulse, num).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
+						float falloff = (falloffDistance - direction.magnitude) / falloffDistance;
+						Vector3 impulse = direction.normalized * maxImpulse * (falloff * falloff);
+						ball.ImpulseMoveAnimation(impulse, pulseTime).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
 							.setRepeat(2);
 						if (!ball.IsLocked)
 						{
 							// Bulge shrinks with ring depth: ring 0 gets 1.34 and ring 3 gets
 							// 1.17.
-							float to = 1f + 0.34f * (((float)num5 - (float)num4) / (float)num5);
+							float to = 1f + 0.34f * (((float)maxRing - (float)ring) / (float)maxRing);
 							if (ball.Vision != null)
 							{
-								ball.Vision.TweenScale(to, num).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
+								ball.Vision.TweenScale(to, pulseTime).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
 									.setRepeat(2)
 									.setOnComplete((Action)ball.ScaleToInitialOnComplete);
 							}
@@ -1000,9 +1000,9 @@ public class Ball : MonoBehaviourEx
 					}
 				}
 			}
-			num4++;
-			num2 = num3;
-			num3 = list.Count;
+			ring++;
+			ringStart = ringEnd;
+			ringEnd = list.Count;
 		}
 	}
 
