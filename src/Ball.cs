@@ -571,7 +571,7 @@ public class Ball : MonoBehaviourEx
 		}
 		else if (lockType == LockType.Frozen || lockType == LockType.FrozenDouble)
 		{
-			LTDescr lTDescr = ScaleToOne();
+			LTDescr scaleTween = ScaleToOne();
 			InstancesManager.AudioManager.PlaySoundInGroup("Sounds", "ice_break");
 			AchievementsController.Instance.DoForAllAchieves(AchievementTypes.Icebreaker, delegate(AchieveCounterData e)
 			{
@@ -582,9 +582,9 @@ public class Ball : MonoBehaviourEx
 			// mid-animation.
 			if (lockType == LockType.FrozenDouble)
 			{
-				if (lTDescr != null)
+				if (scaleTween != null)
 				{
-					lTDescr.setOnComplete((Action)delegate
+					scaleTween.setOnComplete((Action)delegate
 					{
 						SetLock(LockType.Frozen);
 					});
@@ -597,9 +597,9 @@ public class Ball : MonoBehaviourEx
 			else
 			{
 				lockType = LockType.None;
-				if (lTDescr != null)
+				if (scaleTween != null)
 				{
-					lTDescr.setOnComplete((Action)MakePixelPerfect);
+					scaleTween.setOnComplete((Action)MakePixelPerfect);
 				}
 			}
 		}
@@ -875,8 +875,8 @@ public class Ball : MonoBehaviourEx
 
 	public virtual bool IsUnderDarkSector(Vector2 pos)
 	{
-		Board board = BoardsController.GetBoard(Board.BoardType.Top);
-		Ball ballByPos = board.GetBallByPos(pos);
+		Board topBoard = BoardsController.GetBoard(Board.BoardType.Top);
+		Ball ballByPos = topBoard.GetBallByPos(pos);
 		if (ballByPos != null)
 		{
 			DarkSectorBall component = ballByPos.GetComponent<DarkSectorBall>();
