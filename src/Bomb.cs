@@ -38,34 +38,34 @@ public class Bomb : BonusBall
 				darkSectorBall.StartLightningReaction();
 			}
 		}
-		List<Ball> list2 = new List<Ball>();
-		List<Ball> list3 = board.OverlapCircleAll(base.transform.position, 132f);
-		for (int i = 0; i < list3.Count; i++)
+		List<Ball> hit = new List<Ball>();
+		List<Ball> around = board.OverlapCircleAll(base.transform.position, 132f);
+		for (int i = 0; i < around.Count; i++)
 		{
-			Ball ball = list3[i];
+			Ball ball = around[i];
 			// Collects unfixed mounted balls in the blast that are not under a dark sector or a
 			// force field, without duplicates.
-			if (!(ball == null) && !(ball == this) && ball.isMounted && !ball.IsUnderDarkSector() && !ball.isFixed && !ball.board.CheckIsBallUnderCoverOfFieldOfForce(ball) && !list2.Contains(ball))
+			if (!(ball == null) && !(ball == this) && ball.isMounted && !ball.IsUnderDarkSector() && !ball.isFixed && !ball.board.CheckIsBallUnderCoverOfFieldOfForce(ball) && !hit.Contains(ball))
 			{
-				list2.Add(ball);
+				hit.Add(ball);
 			}
 		}
 		// Nearest first, so removal spreads outward from the impact.
-		list2.Sort((Ball a, Ball b) => Vector2.Distance(a.transform.position, origin).CompareTo(Vector2.Distance(b.transform.position, origin)));
+		hit.Sort((Ball a, Ball b) => Vector2.Distance(a.transform.position, origin).CompareTo(Vector2.Distance(b.transform.position, origin)));
 		// Starts a match series only if none is running (seriesCount -1) and something was hit.
-		if (list2.Count != 0 && MPGame.inst.seriesCount == -1)
+		if (hit.Count != 0 && MPGame.inst.seriesCount == -1)
 		{
 			MPGame.inst.Match();
 		}
-		for (int j = 0; j < list2.Count; j++)
+		for (int j = 0; j < hit.Count; j++)
 		{
-			if (list2[j].isFlower)
+			if (hit[j].isFlower)
 			{
-				list2[j].Match(0f);
+				hit[j].Match(0f);
 			}
 			else
 			{
-				list2[j].FlyFromBoard();
+				hit[j].FlyFromBoard();
 			}
 		}
 		// Remount and force-field checks run after removal so hanging balls and shields are

@@ -39,8 +39,8 @@ public class Hameleon : BonusBall
 			collision = targetBall;
 		}
 		float match_delay = 0f;
-		bool flag = false;
-		List<Ball> list2 = new List<Ball>();
+		bool hit = false;
+		List<Ball> reacted = new List<Ball>();
 		// Reacts every same-id flower in the area; locked ones are only unlocked and do not react.
 		if (collision.isFlower)
 		{
@@ -50,25 +50,25 @@ public class Hameleon : BonusBall
 				Ball ball = list[i];
 				if (!(ball == null) && !(ball == this) && ball.isFlower && (ball as FlowerBall).id == id)
 				{
-					flag = true;
+					hit = true;
 					if (ball.IsLocked)
 					{
 						ball.Unlock();
 						continue;
 					}
-					if (list2.Contains(ball))
+					if (reacted.Contains(ball))
 					{
 						continue;
 					}
-					List<Ball> list3 = ball.React();
+					List<Ball> reactList = ball.React();
 					match_delay = 0f;
-					list2.AddRange(list3);
-					for (int j = 0; j < list3.Count; j++)
+					reacted.AddRange(reactList);
+					for (int j = 0; j < reactList.Count; j++)
 					{
-						Ball ball2 = list3[j];
-						if (!(ball2 == null) && !(ball2 == this) && ball2.isMounted)
+						Ball reactedBall = reactList[j];
+						if (!(reactedBall == null) && !(reactedBall == this) && reactedBall.isMounted)
 						{
-							ball2.Match(match_delay);
+							reactedBall.Match(match_delay);
 							// Each matched ball pops 0.075 s after the previous one; the delay
 							// resets for every reacting flower.
 							match_delay += 0.075f;
@@ -80,7 +80,7 @@ public class Hameleon : BonusBall
 		else if (collision.IsLocked)
 		{
 			collision.Unlock();
-			flag = true;
+			hit = true;
 		}
 		// Leaves the board before animating so it is not counted as a mounted ball.
 		DismountFromBoard(false, true);
@@ -93,9 +93,9 @@ public class Hameleon : BonusBall
 			Destroy();
 		});
 		// Unlocking alone counts as a hit: it avoids the miss path but scores no match.
-		if (flag)
+		if (hit)
 		{
-			if (list2.Count > 0)
+			if (reacted.Count > 0)
 			{
 				MPGame.inst.Match();
 				Match(0f);
@@ -131,11 +131,11 @@ public class Hameleon : BonusBall
 		cachedRigidbody.freezeRotation = false;
 		cachedRigidbody.angularDrag = 0f;
 		cachedRigidbody.angularVelocity = -1000f;
-		GameObject obj = UnityEngine.Object.Instantiate<GameObject>(EffectsContainer.Instance.hameleonTail.gameObject, base.transform.position, Quaternion.identity);
-		obj.transform.parent = base.transform;
-		obj.transform.localPosition = new Vector3(0f, 0f, 15f);
-		LayerHelper.SetLayerRecursive(obj.gameObject, base.gameObject.layer);
-		tail = obj.GetComponent<ParticleSystem>();
+		GameObject tailObject = UnityEngine.Object.Instantiate<GameObject>(EffectsContainer.Instance.hameleonTail.gameObject, base.transform.position, Quaternion.identity);
+		tailObject.transform.parent = base.transform;
+		tailObject.transform.localPosition = new Vector3(0f, 0f, 15f);
+		LayerHelper.SetLayerRecursive(tailObject.gameObject, base.gameObject.layer);
+		tail = tailObject.GetComponent<ParticleSystem>();
 		// Target is fixed at shot time from the aim tracer.
 		targetBall = AimTracer.inst.traceBallTarget;
 	}

@@ -62,10 +62,10 @@ public class MagicBall : BonusBall
 				darkSectorBall.StartLightningReaction();
 			}
 			List<Ball> list = new List<Ball>();
-			List<Ball> list2 = board.OverlapCircleAll(base.transform.position, 85.799995f);
-			for (int i = 0; i < list2.Count; i++)
+			List<Ball> around = board.OverlapCircleAll(base.transform.position, 85.799995f);
+			for (int i = 0; i < around.Count; i++)
 			{
-				Ball ball = list2[i];
+				Ball ball = around[i];
 				// Same target rules as the bomb, at an 85.8 radius, and any hit sets wasHit.
 				if (!(ball == null) && !(ball == this) && ball.isMounted && !ball.isFixed && !ball.IsUnderDarkSector() && !ball.board.CheckIsBallUnderCoverOfFieldOfForce(ball) && !list.Contains(ball))
 				{
@@ -98,9 +98,9 @@ public class MagicBall : BonusBall
 		// No burst when the ball reaches the kill zone.
 		if (!(explosion == null) && collision.collider.tag != "KillZone")
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(explosion.gameObject, explosion.transform.position, Quaternion.identity);
-			SceneLayer.AddNewGameObject(gameObject);
-			DetachParticleSystemAndPlay(gameObject.GetComponent<ParticleSystem>());
+			GameObject burst = UnityEngine.Object.Instantiate<GameObject>(explosion.gameObject, explosion.transform.position, Quaternion.identity);
+			SceneLayer.AddNewGameObject(burst);
+			DetachParticleSystemAndPlay(burst.GetComponent<ParticleSystem>());
 		}
 		if (BeforeDuplicateCounter > 0)
 		{
