@@ -127,24 +127,24 @@ public class BoardsController : MonoBehaviourEx
 	private static void GrowCurrentOrder(BoardGrowEffect.Direction direction)
 	{
 		// Sorts keys each time because dictionary key order is not defined; an empty board list
-		// makes list[0] throw.
-		List<int> list = new List<int>(BoardsController.boardsToGrowInOrder.Keys);
-		list.Sort();
-		int key = list[0];
-		List<Board> list2 = BoardsController.boardsToGrowInOrder[key];
-		for (int i = 0; i < list2.Count; i++)
+		// makes orders[0] throw.
+		List<int> orders = new List<int>(BoardsController.boardsToGrowInOrder.Keys);
+		orders.Sort();
+		int key = orders[0];
+		List<Board> boards = BoardsController.boardsToGrowInOrder[key];
+		for (int i = 0; i < boards.Count; i++)
 		{
 			if (direction == BoardGrowEffect.Direction.Grow)
 			{
 				// Handlers are attached per stage and removed in OnBoardAppeared, so each board
 				// reports only once per run.
-				list2[i].boardGrowEffect.OnBoardAppeared += OnBoardAppeared;
+				boards[i].boardGrowEffect.OnBoardAppeared += OnBoardAppeared;
 			}
 			else
 			{
-				list2[i].boardGrowEffect.OnBoardDisappeared += OnBoardDisappeared;
+				boards[i].boardGrowEffect.OnBoardDisappeared += OnBoardDisappeared;
 			}
-			list2[i].Grow(direction);
+			boards[i].Grow(direction);
 		}
 	}
 
@@ -230,17 +230,17 @@ public class BoardsController : MonoBehaviourEx
 
 	public static List<Ball> GetBallsByPos(Vector2 pos)
 	{
-		List<Ball> list = new List<Ball>();
-		List<Board> list2 = BoardsController.GetBoards();
-		for (int i = 0; i < list2.Count; i++)
+		List<Ball> balls = new List<Ball>();
+		List<Board> boards = BoardsController.GetBoards();
+		for (int i = 0; i < boards.Count; i++)
 		{
-			Ball ballByPos = list2[i].GetBallByPos(pos);
+			Ball ballByPos = boards[i].GetBallByPos(pos);
 			if (ballByPos != null)
 			{
-				list.Add(ballByPos);
+				balls.Add(ballByPos);
 			}
 		}
-		return list;
+		return balls;
 	}
 
 	protected override void OnDestroy()
