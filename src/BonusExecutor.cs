@@ -298,21 +298,21 @@ public class BonusExecutor : MonoBehaviourEx
 			// In portrait the tooltip is aligned to the button's x; in landscape to its y.
 			if (InstancesManager.WindowsManager.CurrentOrientation == WindowsManager.DeviceScreenOrientation.Portrait)
 			{
-				Transform transform = tooltip.transform;
-				transform.position = new Vector3(base.transform.position.x, transform.position.y, transform.position.z);
+				Transform tooltipTransform = tooltip.transform;
+				tooltipTransform.position = new Vector3(base.transform.position.x, tooltipTransform.position.y, tooltipTransform.position.z);
 			}
 			else
 			{
-				Transform transform2 = tooltip.transform;
-				transform2.position = new Vector3(transform2.position.x, base.transform.position.y, transform2.position.z);
+				Transform tooltipTransform = tooltip.transform;
+				tooltipTransform.position = new Vector3(tooltipTransform.position.x, base.transform.position.y, tooltipTransform.position.z);
 			}
 			tooltip.text = InstancesManager.LocalizationManager.GetLocalizedStringUseID("ID_Text_Bonus_Description_" + bonusByType.Name);
 			tooltip.GetComponentInChildren<UISprite>().UpdateAnchors();
 			Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(ViewController.CachedPanel.transform, tooltip.transform, true);
 			// Shifts the tooltip by the amount needed to keep its bounds inside the UI root's
 			// manual size, centred on the origin.
-			Vector2 vector = NGUIMath.ConstrainRect(bounds.min, bounds.max, new Vector3((float)(-SceneLayer.UIRoot.manualWidth) / 2f, (float)(-SceneLayer.UIRoot.manualHeight) / 2f), new Vector3((float)SceneLayer.UIRoot.manualWidth / 2f, (float)SceneLayer.UIRoot.manualHeight / 2f));
-			tooltip.transform.localPosition += vector.ToVector3();
+			Vector2 offset = NGUIMath.ConstrainRect(bounds.min, bounds.max, new Vector3((float)(-SceneLayer.UIRoot.manualWidth) / 2f, (float)(-SceneLayer.UIRoot.manualHeight) / 2f), new Vector3((float)SceneLayer.UIRoot.manualWidth / 2f, (float)SceneLayer.UIRoot.manualHeight / 2f));
+			tooltip.transform.localPosition += offset.ToVector3();
 			LeanTween.cancel(tooltip.gameObject);
 			Tweeners.TweenUIWidgetAlpha(tooltip, 1f, 0.25f);
 		}
