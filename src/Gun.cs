@@ -400,12 +400,12 @@ public class Gun : MonoBehaviourEx
 		}
 	}
 
-	private void OnBallTypeCountChanged(int obj)
+	private void OnBallTypeCountChanged(int id)
 	{
 		// This runs only for a loaded shell whose flower type has just left the board; the shell
 		// is dropped, and a next shell is grown first when there is none so Load has something to
 		// pick.
-		if (isReady && shell != null && shell.id == obj && CheckForShellNonExistance())
+		if (isReady && shell != null && shell.id == id && CheckForShellNonExistance())
 		{
 			isReady = false;
 			if (nextShell == null)
@@ -807,7 +807,7 @@ public class Gun : MonoBehaviourEx
 					if (!PlayerController.Instance.PlayerInfo.SwappingPopupWasShown)
 					{
 						MessagesController.Instance.ShowMessage(new NewElementsPopupStarter("SwappingMessage"));
-						MessagesController.Instance.OnLastMessageClosed += SwappingMessageOnWindowWasShown;
+						MessagesController.Instance.OnLastMessageClosed += OnSwappingMessageClosed;
 						PlayerController.Instance.PlayerInfo.SwappingPopupWasShown = true;
 					}
 					rabbit.state.SetAnimation(0, "smelly", false);
@@ -1049,9 +1049,9 @@ public class Gun : MonoBehaviourEx
 		}
 	}
 
-	private void SwappingMessageOnWindowWasShown()
+	private void OnSwappingMessageClosed()
 	{
-		MessagesController.Instance.OnLastMessageClosed -= SwappingMessageOnWindowWasShown;
+		MessagesController.Instance.OnLastMessageClosed -= OnSwappingMessageClosed;
 		swapBallsInputSink_OnExit(null);
 	}
 
@@ -1181,14 +1181,14 @@ public class Gun : MonoBehaviourEx
 		{
 			// Timer.CurSystemTime is divided by 60000, so 150000 elapsed units give 2 and anything
 			// under 60000 gives 0, which adds nothing to the achievement.
-			int secondsSleep = (int)(Timer.CurSystemTime - achieveSealTimer) / 60000;
-			if (secondsSleep > 0)
+			int minutesAsleep = (int)(Timer.CurSystemTime - achieveSealTimer) / 60000;
+			if (minutesAsleep > 0)
 			{
 				AchievementsController.Instance.DoForAllAchieves<AchieveMaxValueWithCounterData>(
 					AchievementTypes.Seal,
 					e =>
 					{
-						e.AddValue(secondsSleep).TryShowNextAchieve();
+						e.AddValue(minutesAsleep).TryShowNextAchieve();
 					});
 			}
 		}
