@@ -709,18 +709,18 @@ public class Board : MonoBehaviourEx
 	public List<Ball> OverlapCircleAll(Vector2 point, float radius)
 	{
 	    var bufferedBalls = new List<Ball>(8);
-		Vector2 localScreenPosition = Vector2.zero;
+		Vector2 ballLocalPosition = Vector2.zero;
 
         for (int i = 0; i < balls.Count; i++)
         {
-            localScreenPosition.x = balls[i].CachedTransform.localPosition.x;
-            localScreenPosition.y = balls[i].CachedTransform.localPosition.y;
+            ballLocalPosition.x = balls[i].CachedTransform.localPosition.x;
+            ballLocalPosition.y = balls[i].CachedTransform.localPosition.y;
 
             for(int vi=0;vi<balls[i].Colliders.Length;vi++)
             {
                 // A ball is included once if any of its colliders' circles overlaps the query
                 // circle.
-                Vector2 worldPos = cachedTransform.TransformPoint(localScreenPosition + balls[i].Colliders[vi].offset);
+                Vector2 worldPos = cachedTransform.TransformPoint(ballLocalPosition + balls[i].Colliders[vi].offset);
 
                 if ((worldPos - point).magnitude <= radius + balls[i].Colliders[vi].bounds.extents.x)
                 {            
@@ -753,7 +753,7 @@ public class Board : MonoBehaviourEx
 	{
 		float offset = 0;
 
-		int level2 = 1;
+		int ring = 1;
 
 		if (IsEmpty())
 		{
@@ -768,13 +768,13 @@ public class Board : MonoBehaviourEx
 			}
 		}
 
-		var dict = new List<KeyValuePair<Ball, float>>();
+		var recreated = new List<KeyValuePair<Ball, float>>();
 
 		// Widens the search radius by rings of 66 units, up to 9 rings, until at least one missing
 		// ball is recreated; e.g. ring 2 accepts positions within 132.5.
-		while (dict.Count == 0 && level2 < 10)
+		while (recreated.Count == 0 && ring < 10)
 		{
-			int count = dict.Count;
+			int count = recreated.Count;
 
 			for (int i = 0; i < level.balls.Count; i++)
 			{
@@ -782,7 +782,7 @@ public class Board : MonoBehaviourEx
 
 				if (biter.targetBoardType == type)
 				{
-					if (biter.position.magnitude < (66f * level2) + 0.5f)
+					if (biter.position.magnitude < (66f * ring) + 0.5f)
 					{
 						var position = (Vector2)(transform.localToWorldMatrix * biter.position);
 						var ballWorldPosition = new Vector2(transform.localPosition.x + position.x, transform.localPosition.y + position.y);
@@ -791,30 +791,30 @@ public class Board : MonoBehaviourEx
 						// Only positions that are free or held by an unmounted ball are recreated.
 						if (b == null || !b.isMounted)
 						{
-							dict.Add(new KeyValuePair<Ball, float>(biter.Create(), offset)); ;
+							recreated.Add(new KeyValuePair<Ball, float>(biter.Create(), offset)); ;
 						}
 					}
 				}
 			}
 
-			if (dict.Count != count)
+			if (recreated.Count != count)
 			{
 				// Each ring that added balls delays the next ring by 0.5 s, so the balls appear
 				// from the center outwards.
 				offset += 0.5f;
 			}
 
-			level2++;
+			ring++;
 		}
 
-		for (int i = 0; i < dict.Count; i++)
+		for (int i = 0; i < recreated.Count; i++)
 		{
-			var b = dict[i];
+			var b = recreated[i];
 			boardGrowEffect.GrowBall(b.Key, BoardGrowEffect.Direction.Grow, 0.5f, b.Value).setOnComplete(b.Key.MakePixelPerfect);
 		}
 
 		// Returns one past the last ring that was tried.
-		return level2;
+		return ring;
 	}
 
 	protected override void OnDestroy()
