@@ -42,21 +42,21 @@ public class Petal : PoolMonoBehaviourEx
 
 	public void Execute()
 	{
-		var scaleMin = 0.6f;
-		var scaleMax = 0.9f;
+		var timeMin = 0.6f;
+		var timeMax = 0.9f;
 		sprite.SetSprite("petal_" + flowerId);
 		transform.eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.Range(0f, 360f));
 
 		// Untargeted petals scatter up to 7.5 times farther: the offset reaches 300 units instead
 		// of 40.
-		var targetPosition = transform.position + transform.right * UnityEngine.Random.Range(0f, 40f) * (hasTarget ? 1f : 7.5f);
+		var burstPosition = transform.position + transform.right * UnityEngine.Random.Range(0f, 40f) * (hasTarget ? 1f : 7.5f);
 
 		// Targeted petals burst in half the time so the flight to the counter can start sooner.
-		var time = Randomizer.GetRandValue(scaleMin, scaleMax) * (hasTarget ? 0.5f : 1f);
+		var time = Randomizer.GetRandValue(timeMin, timeMax) * (hasTarget ? 0.5f : 1f);
 		LeanTween.scale(gameObject, Vector3.one * Randomizer.GetRandValue(0.8f, 1.1f), time).setEase(LeanTweenType.easeOutSine).setFrom(Vector3.one * 0.25f);
 		if (hasTarget)
 		{
-			LeanTween.move(gameObject, targetPosition, time).setEase(LeanTweenType.easeInCubic);
+			LeanTween.move(gameObject, burstPosition, time).setEase(LeanTweenType.easeInCubic);
 			sprite.TweenSpriteAlpha(0f, 1f, time).setEase(LeanTweenType.easeOutSine).setOnComplete(() => Move());
 
 			// Events are hooked only for targeted petals, because only those feed a counter that
@@ -66,7 +66,7 @@ public class Petal : PoolMonoBehaviourEx
 		}
 		else
 		{
-			LeanTween.move(gameObject, targetPosition, time).setEase(LeanTweenType.easeOutCubic);
+			LeanTween.move(gameObject, burstPosition, time).setEase(LeanTweenType.easeOutCubic);
 			Hide(time);
 		}
 	}
