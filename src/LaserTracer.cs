@@ -287,10 +287,10 @@ public class LaserTracer : MonoBehaviourEx
 
             for (var i = 0; i < trace.Count; i++)
             {
-                var vect2 = new Vector3(trace[i].x, trace[i].y, zpos);
+                var currentVect = new Vector3(trace[i].x, trace[i].y, zpos);
                 if (i == 0)
                 {
-                    lineRenderer.SetPosition(0, vect2);
+                    lineRenderer.SetPosition(0, currentVect);
                 }
                 else
                 {
@@ -299,16 +299,16 @@ public class LaserTracer : MonoBehaviourEx
                     {
                         // The vertex sits end_cap_length units back toward the previous point, so
                         // each segment ends in a short cap before the corner.
-                        var endPoint = vect2 + (lastVect - vect2).normalized * end_cap_length;
+                        var endPoint = currentVect + (lastVect - currentVect).normalized * end_cap_length;
                         lineRenderer.SetPosition(i * 2 - 1, endPoint);
-                        lineRenderer.SetPosition(i * 2, vect2);
+                        lineRenderer.SetPosition(i * 2, currentVect);
                     }
                     else
                     {
-                        lineRenderer.SetPosition(i * 2 - 1, vect2);
+                        lineRenderer.SetPosition(i * 2 - 1, currentVect);
                     }
 
-                    traceLength += Vector3.Distance(vect2, lastVect);
+                    traceLength += Vector3.Distance(currentVect, lastVect);
 
                     // Trace point i uses flash i-1, so the pool grows by one when a longer trace
                     // first needs it.
@@ -323,7 +323,7 @@ public class LaserTracer : MonoBehaviourEx
                     {
                         flashParticles[i - 1].gameObject.SetActive(true);
                     }
-                    flashParticles[i - 1].transform.position = vect2 + Vector3.back;
+                    flashParticles[i - 1].transform.position = currentVect + Vector3.back;
                 }
             }
 
