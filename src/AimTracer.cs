@@ -53,7 +53,7 @@ public class AimTracer : MonoBehaviourEx
         inst = this;
 
         // Overrides the field's 24 / 2 initializer; CircleCast uses a 24 radius.
-        radius = 24;
+        radius = Ball.circleRadius;
 
         // The template is itself pool slot 0, and clones share its parent so local positions
         // match.

@@ -117,7 +117,7 @@ public class Ball : MonoBehaviourEx
 
 	public event Action<Ball> OnNoMatch;
 
-	public static int AllTypesCount => 5 + TargetBall.TypesCount + SpecialFlowerBall.TypesCount + MushroomBall.TypesCount + SpiderBall.TypesCount + BonusContainerBall.TypesCount;
+	public static int AllTypesCount => FlowerBall.TypesCount + TargetBall.TypesCount + SpecialFlowerBall.TypesCount + MushroomBall.TypesCount + SpiderBall.TypesCount + BonusContainerBall.TypesCount;
 
 	public Collider2D[] Colliders => colliders;
 
@@ -174,12 +174,11 @@ public class Ball : MonoBehaviourEx
 		board = BoardsController.GetBoard(boardType);
 		InitVision();
 		colliders = GetComponents<Collider2D>();
-		// Assumes the first collider is a CircleCollider2D. The radius is forced to 24, matching
-		// circleRadius.
+		// Assumes the first collider is a CircleCollider2D. The radius is forced to circleRadius.
 		if (colliders.Length != 0)
 		{
 			CircleCollider2D circleCollider2D = colliders[0] as CircleCollider2D;
-			circleCollider2D.radius = 24f;
+			circleCollider2D.radius = circleRadius;
 		}
 	}
 
@@ -343,10 +342,10 @@ public class Ball : MonoBehaviourEx
 		// Snaps the local position to the nearest row and column of the hex grid. Odd rows, in
 		// either sign, are shifted by half a step. For example, y = 120 gives row 2 (120 / 57.156
 		// rounds to 2), so y becomes 114.312 with no x shift.
-		int row = Mathf.RoundToInt(snapped.y / 57.156f);
-		int column = Mathf.RoundToInt(snapped.x / 66f + board.transform.localPosition.x);
-		snapped.y = (float)row * 57.156f;
-		snapped.x = (float)column * 66f + ((Mathf.Abs(row) % 2 != 1) ? 0f : 33f);
+		int row = Mathf.RoundToInt(snapped.y / stepY);
+		int column = Mathf.RoundToInt(snapped.x / stepX + board.transform.localPosition.x);
+		snapped.y = (float)row * stepY;
+		snapped.x = (float)column * stepX + ((Mathf.Abs(row) % 2 != 1) ? 0f : 33f);
 		Vector2 nearest = snapped;
 		float nearestDistance = float.MaxValue;
 		// Checks the snapped cell and its six hex neighbours. A candidate is kept only if no
@@ -953,7 +952,7 @@ public class Ball : MonoBehaviourEx
 		int ringEnd = 1;
 		int ring = 0;
 		int maxRing = 6;
-		float falloffDistance = (float)maxRing * 64f;
+		float falloffDistance = (float)maxRing * spriteSize;
 		float maxImpulse = 21.333334f;
 		// Same stamp-based breadth-first walk as in ReactBaseNoAlloc, but limited to ring 6.
 		// Stamped neighbours are still queued even when a ball itself is skipped, so the ripple

@@ -72,7 +72,7 @@ public class Board : MonoBehaviourEx
 	{
 		base.Awake();
 
-		mountList.Capacity = Mathf.FloorToInt(InstancesManager.Settings.gameReferenceResolution.width / 64f) * Mathf.FloorToInt(InstancesManager.Settings.gameReferenceResolution.width / 64f);
+		mountList.Capacity = Mathf.FloorToInt(InstancesManager.Settings.gameReferenceResolution.width / Ball.spriteSize) * Mathf.FloorToInt(InstancesManager.Settings.gameReferenceResolution.width / Ball.spriteSize);
 
 		cachedTransform = transform;
 		BoardsController.RegisterBoard(this);

@@ -82,7 +82,7 @@ public class TargetBall : BoardActiveBall
 			colliders[0].radius = 14.104f;
 			colliders[0].offset = new Vector2(0, 0);
 			for (int i = 1; i < 4; i++)
-				colliders[i].radius = 24f;
+				colliders[i].radius = circleRadius;
 
 			colliders[1].offset = new Vector2(0, colliders[0].radius + colliders[1].radius);
 			Quaternion q = Quaternion.AngleAxis(120, Vector3.forward);
@@ -96,13 +96,13 @@ public class TargetBall : BoardActiveBall
 			colliders[0].radius = 42f;
 			// Requires at least seven CircleCollider2D components; the 3-cell layout needs four.
 			for (int i = 1; i < 7; i++)
-				colliders[i].radius = 24f;
+				colliders[i].radius = circleRadius;
 			
 			colliders[1].offset = new Vector2 (-33, stepY);
 			colliders[2].offset = new Vector2 (33, stepY);
 			// Six neighbours in a hex ring around a centre of radius 42.
-			colliders[3].offset = new Vector2 (-33, -57.156f);
-			colliders[4].offset = new Vector2 (33, -57.156f);
+			colliders[3].offset = new Vector2 (-33, -stepY);
+			colliders[4].offset = new Vector2 (33, -stepY);
 			colliders[5].offset = new Vector2 (-66, 0);
 			colliders[6].offset = new Vector2 (66, 0);
 			break;
