@@ -540,9 +540,9 @@ public class Ball : MonoBehaviourEx
 		{
 			UnityEngine.Object.DestroyImmediate(fieldOfForceMountedObject);
 		}
-		GameObject gameObject = fieldOfForceMountedObject = BallsFactory.Instance.InstantiateFieldOfForceAnimation();
-		gameObject.transform.parent = cachedTransform;
-		gameObject.transform.localPosition = new Vector3(0f, 0f, -2f);
+		fieldOfForceMountedObject = BallsFactory.Instance.InstantiateFieldOfForceAnimation();
+		fieldOfForceMountedObject.transform.parent = cachedTransform;
+		fieldOfForceMountedObject.transform.localPosition = new Vector3(0f, 0f, -2f);
 		if (fieldOfForceMountedObject.GetComponent<IceCrashParticles>() != null)
 		{
 			fieldOfForceMountedObject.GetComponent<IceCrashParticles>().Init();

@@ -59,8 +59,7 @@ public class BallsFactory : MonoBehaviourEx
 	{
 		GameObject result = Instantiate(fixedBallTemplate) as GameObject;
 		SceneLayer.AddNewGameObject(result);
-		FixedBall fixedBall = result.GetComponent<FixedBall>();
-		return fixedBall;
+		return result.GetComponent<FixedBall>();
 	}
 
 	//---------------------------------------------------------------------------
@@ -85,8 +84,7 @@ public class BallsFactory : MonoBehaviourEx
 	public SpecialFlowerBall InstantiateSpecialFlowerBall()
 	{
 		GameObject result = InstantiateBall();
-		SpecialFlowerBall flowerBall = result.AddComponent<SpecialFlowerBall>();
-		return flowerBall;
+		return result.AddComponent<SpecialFlowerBall>();
 	}
 
 	//---------------------------------------------------------------------------
@@ -106,8 +104,7 @@ public class BallsFactory : MonoBehaviourEx
 
 	public GameObject InstantiateMagicBall()
 	{
-		GameObject result = Instantiate(magicBallTemplate) as GameObject;
-		return result;
+		return Instantiate(magicBallTemplate) as GameObject;
 	}
 
 	//---------------------------------------------------------------------------
@@ -140,8 +137,7 @@ public class BallsFactory : MonoBehaviourEx
 	{
 		GameObject result = Instantiate(spiderBallTemplate) as GameObject;
 		SceneLayer.AddNewGameObject(result);
-		SpiderBall spiderBall = result.GetComponent<SpiderBall>();
-		return spiderBall;
+		return result.GetComponent<SpiderBall>();
 	}
 
 	//---------------------------------------------------------------------------
@@ -150,8 +146,7 @@ public class BallsFactory : MonoBehaviourEx
 	{
 		GameObject result = Instantiate(bubbleBallTemplate) as GameObject;
 		SceneLayer.AddNewGameObject(result);
-		BubbleBall bubbleBall = result.GetComponent<BubbleBall>();
-		return bubbleBall;
+		return result.GetComponent<BubbleBall>();
 	}
 
 	//---------------------------------------------------------------------------
@@ -160,8 +155,7 @@ public class BallsFactory : MonoBehaviourEx
 	{
 		GameObject result = Instantiate(darkSectorBallTemplate) as GameObject;
 		SceneLayer.AddNewGameObject(result);
-		DarkSectorBall darkSectorBall = result.GetComponent<DarkSectorBall>();
-		return darkSectorBall;
+		return result.GetComponent<DarkSectorBall>();
 	}
 
 	//---------------------------------------------------------------------------
@@ -181,8 +175,7 @@ public class BallsFactory : MonoBehaviourEx
 	{
 		GameObject result = Instantiate(fieldOfForceTemplate) as GameObject;
 		SceneLayer.AddNewGameObject(result);
-		FieldOfForceBall fieldOfForceBall = result.GetComponent<FieldOfForceBall>();
-		return fieldOfForceBall;
+		return result.GetComponent<FieldOfForceBall>();
 	}
 
 	//---------------------------------------------------------------------------

@@ -235,8 +235,7 @@ public class Board : MonoBehaviourEx
 
 			if (ball.IsUnderFieldOfForce)
 			{
-				List<Ball> result = ball.ReactBase(b => { return b.IsUnderFieldOfForce; });
-				return result;
+				return ball.ReactBase(b => { return b.IsUnderFieldOfForce; });
 			}
 		}
 

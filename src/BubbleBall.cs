@@ -38,8 +38,7 @@ public class BubbleBall : FlowerBall
     protected override GameObject GetTail(bool isFlowerRain)
     {
         GameObject res = isFlowerRain ? EffectsContainer.Instance.bubbleTailRain.gameObject : EffectsContainer.Instance.bubbleTail.gameObject;
-        GameObject result = Instantiate(res, cachedTransform.position, Quaternion.identity) as GameObject;
-        return result;
+        return Instantiate(res, cachedTransform.position, Quaternion.identity) as GameObject;
     }
 
     public override bool CollisionSend(Ball collision)

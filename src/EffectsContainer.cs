@@ -106,26 +106,22 @@ public class EffectsContainer: MonoBehaviourEx
 
     public BounceScore CreateBounceScore(Vector3 position)
     {
-        BounceScore bounceScore = poolManager.PopOrCreate<BounceScore> (bounceScorePrefab, position, Quaternion.identity);
-        return bounceScore;
+        return poolManager.PopOrCreate<BounceScore> (bounceScorePrefab, position, Quaternion.identity);
     }
 
     public ScoreLabel CreateScoreLabel(Vector3 position)
     {
-        ScoreLabel scoreLabel = poolManager.PopOrCreate<ScoreLabel> (scoreLabelPrefab, position, Quaternion.identity);
-        return scoreLabel;
+        return poolManager.PopOrCreate<ScoreLabel> (scoreLabelPrefab, position, Quaternion.identity);
     }
 
     public MatchEffect CreateMatchEffect(int id, Vector3 position)
     {
-        MatchEffect matchEffect = poolManager.PopOrCreate<MatchEffect> (this.matchEffect[id], position, Quaternion.identity);
-        return matchEffect;
+        return poolManager.PopOrCreate<MatchEffect> (this.matchEffect[id], position, Quaternion.identity);
     }
 
     public Petal CreatePetal(Vector3 position)
     {
-        Petal petal = poolManagerTopLayer.PopOrCreate<Petal> (petalPrefab, position, Quaternion.identity);
-        return petal;
+        return poolManagerTopLayer.PopOrCreate<Petal> (petalPrefab, position, Quaternion.identity);
     }
 
     void OnLevelEnding()

@@ -164,14 +164,12 @@ public class FlowerBall : BoardActiveBall
 
     protected override GameObject GetTail(bool isFlowerRain)
     {
-        var go = Instantiate(isFlowerRain ? EffectsContainer.Instance.flowerTailRain.gameObject : EffectsContainer.Instance.flowerTail.gameObject, cachedTransform.position, Quaternion.identity);
-        return go;
+        return Instantiate(isFlowerRain ? EffectsContainer.Instance.flowerTailRain.gameObject : EffectsContainer.Instance.flowerTail.gameObject, cachedTransform.position, Quaternion.identity);
     }
 
     protected override GameObject GetExplosion()
     {
-        var go = Instantiate(EffectsContainer.Instance.flowerRainExplosion.gameObject, cachedTransform.position, Quaternion.identity);
-        return go;
+        return Instantiate(EffectsContainer.Instance.flowerRainExplosion.gameObject, cachedTransform.position, Quaternion.identity);
     }
 
     protected override void InitTail(bool isFlowerRain)

@@ -40,8 +40,7 @@ public class PredefinedFlowerOrder
 	private Ball GetBallByPsition(LevelModel.PredefinedFlowerItem.Coord position)
 	{
 		var pos = LevelModel.BallModel.ModelToBoardPosition(position.x, position.y);
-		var ball = Board.Main.balls.Find(e => (Vector2)e.OrgLocalPos == pos);
-		return ball;
+		return Board.Main.balls.Find(e => (Vector2)e.OrgLocalPos == pos);
 	}
 
 	/// <summary>

@@ -41,8 +41,7 @@ public class PrefindedOrderContainer : MonoBehaviourEx {
         // repositions it.
         item.transform.Reset(grid.transform);
         item.SetActive(true);
-        var input = item.GetComponent<PredefinedOrderInput>();
-        return input;
+        return item.GetComponent<PredefinedOrderInput>();
     }
 
     /// <summary>
