@@ -47,11 +47,11 @@ public class BoardsController : MonoBehaviourEx
 		if (instances == null)
 		{
 			instances = new Dictionary<Board.BoardType, Board>();
-			BoardsController.MinZ = (float)board.transform.position.z;
+			BoardsController.MinZ = board.transform.position.z;
 		}
-		else if (BoardsController.MinZ > (float)board.transform.position.z)
+		else if (BoardsController.MinZ > board.transform.position.z)
 		{
-			BoardsController.MinZ = (float)board.transform.position.z;
+			BoardsController.MinZ = board.transform.position.z;
 		}
 		instances[board.type] = board;
 	}
