@@ -14,7 +14,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     float maxAngle;
     float maxShot;
     int petalific = 0;
-    public static int num = 0;
+    public static int shotsFired = 0;
     float radius = 24;
 
     private class ShootResult
@@ -46,7 +46,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         // Only the shots fired before the level ends are counted; the flower rain's are not.
         if (!MPGame.inst.IsLevelEnd())
         {
-            num++;
+            shotsFired++;
         }
     }
 
@@ -57,7 +57,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         BoardsController.OnBoardsAppeared -= Calc;
         if (MPGame.inst.IsLevelEnd())
         {
-            LevelEditor.trys.Add(num);
+            LevelEditor.trys.Add(shotsFired);
 
             if (LevelEditor.NumAutoPlay > 0)
             {
@@ -68,7 +68,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 MPGame.StartLevelEditor();
             }
             petalific = 0;
-            num = 0;
+            shotsFired = 0;
             return;
         }
         float step = 0.5f;

@@ -97,7 +97,7 @@ public class LevelEditorViewController : ViewController
 
 	public void AutoPlay()
 	{
-		Bot.num = 0;
+		Bot.shotsFired = 0;
         // Throws if the field is not an integer.
         LevelEditor.NumAutoPlay = Int32.Parse(numPlayInput.value);
 		// Clears earlier results so the next Init averages only these runs.
