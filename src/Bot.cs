@@ -20,7 +20,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     private class ShootResult
     {
         public float angle;
-        public float Num;
+        public float Score;
     }
 
     protected override void Awake()
@@ -95,13 +95,13 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 // Shots with the swapped ball are stored at angle + 180 so they can be told apart
                 // later. The 0.05 penalty makes an equal score prefer not swapping.
                 res.angle += 180;
-                res.Num -= 0.05f;
+                res.Score -= 0.05f;
                 results.Add(res);
                 dict.Add(180 + i, res);
             }
         }
         // Sorts by score, highest first.
-        results.Sort((x, y) => -1 * x.Num.CompareTo(y.Num));
+        results.Sort((x, y) => -1 * x.Score.CompareTo(y.Score));
         var maxRes = 0;
         for (var i = 0; i < results.Count; i++)
         {
@@ -109,7 +109,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
             // 0 is used.
             if (dict.ContainsKey(results[i].angle - step) && dict.ContainsKey(results[i].angle + step))
             {
-                if (dict[results[i].angle - step].Num == dict[results[i].angle + step].Num)
+                if (dict[results[i].angle - step].Score == dict[results[i].angle + step].Score)
                 {
                     maxRes = i;
                     break;
@@ -118,7 +118,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         }
         // petalific counts consecutive scoring shots. At 5 a short pause is added before the next
         // calculation.
-        if (results[maxRes].Num > 1)
+        if (results[maxRes].Score > 1)
         {
             petalific++;
         }
@@ -253,7 +253,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 case "Ground":
                     return new ShootResult()
                     {
-                        Num = 0,
+                        Score = 0,
                         angle = angle
                     };
                 default:
@@ -262,7 +262,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                     {
                         return new ShootResult()
                         {
-                            Num = -1,
+                            Score = -1,
                             angle = angle
                         };
                     }
@@ -280,7 +280,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                             // unlocked flowers add their chain reaction to the set that would be
                             // removed.
                             var l = BoardsController.GetBoard(Board.BoardType.Main).OverlapCircleAll(wpl, 54.999996f);
-                            float num = 0;
+                            float score = 0;
                             for(int i = 0; i < l.Count; i++)
                             {
                                 if(l[i].IsUnderFieldOfForce)
@@ -289,7 +289,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                                 }
                                 if(l[i].IsLocked)
                                 {
-                                    num += 0.7f;
+                                    score += 0.7f;
                                 }
                                 if(l[i].isFlower && (l[i] as FlowerBall).flowerId == shellID&& !l[i].IsLocked)
                                 {
@@ -302,11 +302,11 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                             BoardsController.GetBoard(Board.BoardType.Main).fixedBall.ReactBaseNoAlloc(mountedFunc, ref mountedBalls);
                             // Balls no longer attached to the fixed ball once the reacted set is
                             // excluded count as dropped, one point each.
-                            num += BoardsController.GetBoard(Board.BoardType.Main).balls.Count - mountedBalls.Count;
+                            score += BoardsController.GetBoard(Board.BoardType.Main).balls.Count - mountedBalls.Count;
 
                             return new ShootResult()
                             {
-                                Num = num,
+                                Score = score,
                                 angle = angle
                             };
                         }
@@ -314,7 +314,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                         {
                             return new ShootResult()
                             {
-                                Num = 0,
+                                Score = 0,
                                 angle = angle
                             };
                         }
