@@ -234,13 +234,13 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         {
             var hit = Physics2D.CircleCast(pos, radius, dir, Mathf.Infinity, layers);
 
-            var s = hit.collider.gameObject.name;
-            if (s == "Blade")
+            var hitName = hit.collider.gameObject.name;
+            if (hitName == "Blade")
             {
                 // Blade colliders are named after their parent so they act as that wall.
-                s = hit.collider.transform.parent.name;
+                hitName = hit.collider.transform.parent.name;
             }
-            switch (s)
+            switch (hitName)
             {
                 case "Top":
                 case "Right":
@@ -273,27 +273,27 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                             reactList = new List<Ball>();
                             var hitballPos = ball.transform.parent.InverseTransformPoint(hit.point).ToVector2();
 
-                            var il = GetNearestMountPoint(ball, hitballPos);
-                            var wpl = BoardsController.GetBoard(Board.BoardType.Main).transform.TransformPoint(il);
+                            var mountPoint = GetNearestMountPoint(ball, hitballPos);
+                            var worldMountPoint = BoardsController.GetBoard(Board.BoardType.Main).transform.TransformPoint(mountPoint);
 
                             // Every locked neighbour within about 55 units adds 0.7. Same-id
                             // unlocked flowers add their chain reaction to the set that would be
                             // removed.
-                            var l = BoardsController.GetBoard(Board.BoardType.Main).OverlapCircleAll(wpl, 54.999996f);
+                            var neighbours = BoardsController.GetBoard(Board.BoardType.Main).OverlapCircleAll(worldMountPoint, 54.999996f);
                             float score = 0;
-                            for(int i = 0; i < l.Count; i++)
+                            for(int i = 0; i < neighbours.Count; i++)
                             {
-                                if(l[i].IsUnderFieldOfForce)
+                                if(neighbours[i].IsUnderFieldOfForce)
                                 {
                                     continue;
                                 }
-                                if(l[i].IsLocked)
+                                if(neighbours[i].IsLocked)
                                 {
                                     score += 0.7f;
                                 }
-                                if(l[i].isFlower && (l[i] as FlowerBall).flowerId == shellID&& !l[i].IsLocked)
+                                if(neighbours[i].isFlower && (neighbours[i] as FlowerBall).flowerId == shellID&& !neighbours[i].IsLocked)
                                 {
-                                    reactList.AddRange(l[i].React());
+                                    reactList.AddRange(neighbours[i].React());
                                 }
                             }
                             reactList = reactList.Distinct().ToList();
@@ -330,10 +330,10 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     /// </summary>
     protected Vector2 GetNearestMountPoint(Ball target, Vector2 pos)
     {
-        var a = new Vector2(pos.x, pos.y);
+        var hitPos = new Vector2(pos.x, pos.y);
         var esh = 57.156f;
         var ortoesh = 66f;
-        var b = BoardsController.GetBoard(Board.BoardType.Main);
+        var board = BoardsController.GetBoard(Board.BoardType.Main);
 
         var offset = new Vector2[7] { new Vector2(0, 0),
                                           new Vector2(-ortoesh, 0),
@@ -344,7 +344,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                                           new Vector2(-ortoesh / 2, -esh)};
 
         var baseY = Mathf.RoundToInt(pos.y / esh);
-        var baseX = Mathf.RoundToInt(pos.x / ortoesh + b.transform.localPosition.x);
+        var baseX = Mathf.RoundToInt(pos.x / ortoesh + board.transform.localPosition.x);
 
         pos.y = (baseY) * esh;
         pos.x = (baseX) * ortoesh + ((Mathf.Abs(baseY) % 2 == 1) ? ortoesh / 2 : 0);
@@ -356,26 +356,26 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         for (int i = 0; i < offset.Length; i++)
         {
             var mountPoint = best + offset[i];
-            var mountPointWP = b.transform.TransformPoint(mountPoint);
+            var mountPointWP = board.transform.TransformPoint(mountPoint);
 
-            var currentDist = Vector2.Distance(mountPoint, a);
+            var currentDist = Vector2.Distance(mountPoint, hitPos);
 
             var freeSpace = false;
             var existCollider = false;
-            var tmp = b.OverlapCircleAll(mountPointWP, ortoesh / 2);
-            for (int j = 0; j < tmp.Count; j++)
+            var nearBalls = board.OverlapCircleAll(mountPointWP, ortoesh / 2);
+            for (int j = 0; j < nearBalls.Count; j++)
             {
-                var ball = tmp[j];
+                var ball = nearBalls[j];
                 if (ball != null && ball != this && ball.isMounted)
                 {
                     freeSpace = true;
                 }
             }
 
-            tmp = b.OverlapCircleAll(mountPointWP, ortoesh);
-            for (int j = 0; j < tmp.Count; j++)
+            nearBalls = board.OverlapCircleAll(mountPointWP, ortoesh);
+            for (int j = 0; j < nearBalls.Count; j++)
             {
-                var ball = tmp[j];
+                var ball = nearBalls[j];
                 if (ball != null && ball != this && ball.isMounted)
                 {
                     existCollider = true;
