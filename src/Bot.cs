@@ -15,7 +15,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     float maxShot;
     int petalific = 0;
     public static int shotsFired = 0;
-    float radius = 24;
+    float radius = Ball.circleRadius;
 
     private class ShootResult
     {
@@ -331,23 +331,21 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     protected Vector2 GetNearestMountPoint(Ball target, Vector2 pos)
     {
         var hitPos = new Vector2(pos.x, pos.y);
-        var esh = 57.156f;
-        var ortoesh = 66f;
         var board = BoardsController.GetBoard(Board.BoardType.Main);
 
         var offset = new Vector2[7] { new Vector2(0, 0),
-                                          new Vector2(-ortoesh, 0),
-                                          new Vector2(-ortoesh / 2, esh),
-                                          new Vector2(ortoesh / 2, esh),
-                                          new Vector2(ortoesh, 0),
-                                          new Vector2(ortoesh / 2, -esh),
-                                          new Vector2(-ortoesh / 2, -esh)};
+                                          new Vector2(-Ball.stepX, 0),
+                                          new Vector2(-Ball.stepX / 2, Ball.stepY),
+                                          new Vector2(Ball.stepX / 2, Ball.stepY),
+                                          new Vector2(Ball.stepX, 0),
+                                          new Vector2(Ball.stepX / 2, -Ball.stepY),
+                                          new Vector2(-Ball.stepX / 2, -Ball.stepY)};
 
-        var baseY = Mathf.RoundToInt(pos.y / esh);
-        var baseX = Mathf.RoundToInt(pos.x / ortoesh + board.transform.localPosition.x);
+        var baseY = Mathf.RoundToInt(pos.y / Ball.stepY);
+        var baseX = Mathf.RoundToInt(pos.x / Ball.stepX + board.transform.localPosition.x);
 
-        pos.y = (baseY) * esh;
-        pos.x = (baseX) * ortoesh + ((Mathf.Abs(baseY) % 2 == 1) ? ortoesh / 2 : 0);
+        pos.y = (baseY) * Ball.stepY;
+        pos.x = (baseX) * Ball.stepX + ((Mathf.Abs(baseY) % 2 == 1) ? Ball.stepX / 2 : 0);
 
         var best = pos;
         var result = pos;
@@ -362,7 +360,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
 
             var freeSpace = false;
             var existCollider = false;
-            var nearBalls = board.OverlapCircleAll(mountPointWP, ortoesh / 2);
+            var nearBalls = board.OverlapCircleAll(mountPointWP, Ball.stepX / 2);
             for (int j = 0; j < nearBalls.Count; j++)
             {
                 var ball = nearBalls[j];
@@ -372,7 +370,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 }
             }
 
-            nearBalls = board.OverlapCircleAll(mountPointWP, ortoesh);
+            nearBalls = board.OverlapCircleAll(mountPointWP, Ball.stepX);
             for (int j = 0; j < nearBalls.Count; j++)
             {
                 var ball = nearBalls[j];

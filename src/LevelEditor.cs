@@ -245,7 +245,7 @@ public class LevelEditor : MonoBehaviourEx
             for (int x = -radius; x <= radius; x++)
             {
                 Vector2 pos = LevelModel.BallModel.ModelToBoardPosition(x, y);
-                if (pos.magnitude > radius * 66f)
+                if (pos.magnitude > radius * Ball.stepX)
                 {
                     continue;
                 }
@@ -253,7 +253,7 @@ public class LevelEditor : MonoBehaviourEx
                 cell.transform.parent = transform;
                 cell.transform.position = new Vector3(centre.x + pos.x, centre.y + pos.y, cellTemplate.transform.position.z);
                 cell.gameObject.SetActive(true);
-                cell.Init(pos.magnitude > maxRadius * 66f);
+                cell.Init(pos.magnitude > maxRadius * Ball.stepX);
                 cells.Add(cell);
             }
         }

@@ -45,7 +45,7 @@ public class LevelModel
         /// </summary>
         public static Vector2 ModelToBoardPosition(int x, int y)
         {
-            var bPos = new Vector2(x * 66f, y * 57.156f);
+            var bPos = new Vector2(x * Ball.stepX, y * Ball.stepY);
 
             if (Mathf.RoundToInt(Mathf.Abs(y)) % 2 == 1)
             {
@@ -59,8 +59,8 @@ public class LevelModel
         /// </summary>
         public static Vector2 BoardToModelPosition(Vector2 pos)
         {
-            pos.x /= 66f;
-            pos.y /= 57.156f;
+            pos.x /= Ball.stepX;
+            pos.y /= Ball.stepY;
             if (Mathf.RoundToInt(Mathf.Abs(pos.y)) % 2 == 1)
             {
                 pos.x -= 0.5f;
