@@ -440,9 +440,9 @@ public class LevelModel
     public void OnDeserialized()
     {
         // fills missing flower probabilities of older level files
-        if (flowersShotProbability.Count < 5)
+        if (flowersShotProbability.Count < FlowerBall.TypesCount)
         {
-            for (int i = flowersShotProbability.Count; i < 5; ++i)
+            for (int i = flowersShotProbability.Count; i < FlowerBall.TypesCount; ++i)
             {
                 flowersShotProbability.Add(1);
             }

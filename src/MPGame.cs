@@ -940,7 +940,7 @@ public class MPGame : MonoBehaviourEx
         int nextBallsTypeCharge = gun.nextShell != null ? gun.nextShell.id : -1;
 
         // Примечание: по нашему соглашению тип шарика начинается с единицы
-        for (int i = 1; i <= 5; i++)
+        for (int i = 1; i <= FlowerBall.TypesCount; i++)
         {
             int ballsOfTypeInBoardAndGun = board.ballsTypeCount[i].Count;
             // Counts balls of type i still on the board plus the loaded and next shells in the
