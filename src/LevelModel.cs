@@ -186,7 +186,7 @@ public class LevelModel
             ball.Init();
             EditorInit(ball);
             // Target balls mount offset from their cell by the ball's own Offset.
-            ball.MountToBoard(position + (Vector2)((TargetBall)ball).Offset);
+            ball.MountToBoard(position + (Vector2)ball.Offset);
             ball.UpdateRotation();
             flowerId = ball.id;
             return ball;

@@ -408,7 +408,7 @@ public class MPGame : MonoBehaviourEx
             var res = LoadableResources.Load<GameObject>(LoadableResources.GameBackgrounds + bg);
             if (res != null)
             {
-                backInst = (GameObject)Instantiate(res);
+                backInst = Instantiate(res);
                 backInst.transform.parent = backgrounds.transform;
                 backInst.transform.localPosition = Vector3.zero;
 

@@ -300,7 +300,7 @@ public class MainCharacter : MonoBehaviourEx
 
     private GameObject InstantiateParticleSystem(GameObject prototype, Vector3 position, MonoBehaviourEx parent)
     {
-        var newGO = Instantiate(prototype.gameObject) as GameObject;
+        var newGO = Instantiate(prototype.gameObject);
         newGO.transform.position = position;
         parent.SceneLayer.AddNewGameObject(parent.gameObject, newGO);
 
