@@ -204,8 +204,7 @@ public class MainCharacter : MonoBehaviourEx
 
         skeleton.AddSkin(petalString);
 
-        var petalAnimationName = petalString;
-        skeleton.AnimationState.SetAnimation(0, petalAnimationName, false);
+        skeleton.AnimationState.SetAnimation(0, petalString, false);
     }
 
     void OnDeviceOrientationWillBeChanged(WindowsManager.DeviceScreenOrientation current)
