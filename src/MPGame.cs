@@ -454,10 +454,10 @@ public class MPGame : MonoBehaviourEx
         }
     }
 
-    void OnPause(bool obj)
+    void OnPause(bool pause)
     {
         // A level loaded by file name has no storyline model, so it has no name to report.
-        if (obj && CurrentLevelModel != null)
+        if (pause && CurrentLevelModel != null)
         {
             string sessionPrefix = InstancesManager.FirstSessionAnalyticsPrefix.Replace(":", "_");
             GameAnalytics.NewDesignEvent(sessionPrefix + "Levels:Hiden:" + CurrentLevelModel.Name, player.Crystals);
