@@ -1672,9 +1672,9 @@ public class MPGame : MonoBehaviourEx
         Vector3 topBorderPos = camera.WorldToScreenPoint(topBorder.bounds.min);
         // Moves the camera so the targets' lowest point lines up with the top border, rounded to
         // whole units.
-        Vector3 scale = camera.ScreenToWorldPoint(new Vector3(0, Screen.height / 2 + (targetsMinPos.y - topBorderPos.y), 0));
+        Vector3 offset = camera.ScreenToWorldPoint(new Vector3(0, Screen.height / 2 + (targetsMinPos.y - topBorderPos.y), 0));
 
-        camera.transform.localPosition += new Vector3(0.0f, -Mathf.Round(scale.y), 0.0f);
+        camera.transform.localPosition += new Vector3(0.0f, -Mathf.Round(offset.y), 0.0f);
     }
 
     #region Bonus
