@@ -67,16 +67,16 @@ public class ChallengeController
     {
         data.InitLevel(curLevel);
         wasChallenge = curLevelInfo.WasChallenge;
-        GameLevelModel l = GameController.Instance.GetLevel(curLevel, true);
-        if (l != null)
+        GameLevelModel level = GameController.Instance.GetLevel(curLevel, true);
+        if (level != null)
         {
             // Challenge is offered only if the last attempt was in Challenge and
             // ChallengeLevelFailCount still exceeds the saved counter. After a Challenge attempt
             // MediumLevelFailCount is compared with 0, otherwise with the counter. If the level is
             // not found, all modes are open.
-            modeAvailable[ChallengeMode.Challenge] = wasChallenge && l.ChallengeLevelFailCount > curLevelInfo.Counter;
-            modeAvailable[ChallengeMode.Medium] = l.MediumLevelFailCount > (wasChallenge ? 0 : curLevelInfo.Counter);
-            modeAvailable[ChallengeMode.Help] = l.HelpLevelAvailable || permanentHelp;
+            modeAvailable[ChallengeMode.Challenge] = wasChallenge && level.ChallengeLevelFailCount > curLevelInfo.Counter;
+            modeAvailable[ChallengeMode.Medium] = level.MediumLevelFailCount > (wasChallenge ? 0 : curLevelInfo.Counter);
+            modeAvailable[ChallengeMode.Help] = level.HelpLevelAvailable || permanentHelp;
         }
         else
         {
