@@ -33,9 +33,9 @@ public class LevelModel
 
             set 
             {
-                var mSet = BoardToModelPosition(value);
-                x = Mathf.RoundToInt(mSet.x);
-                y = Mathf.RoundToInt(mSet.y);
+                var modelPos = BoardToModelPosition(value);
+                x = Mathf.RoundToInt(modelPos.x);
+                y = Mathf.RoundToInt(modelPos.y);
             }
         }
 
