@@ -90,10 +90,10 @@ public class LevelModel
             if (LevelEditor.inst != null)
             {
                 // OverlapPoint gives a single collider or null, so one cell at most gets the ball.
-                var colliders = Physics2D.OverlapPoint(position, 1 << LayerMask.NameToLayer("EditorCell"));
-                if (colliders != null)
+                var cellCollider = Physics2D.OverlapPoint(position, 1 << LayerMask.NameToLayer("EditorCell"));
+                if (cellCollider != null)
                 {
-                    colliders.GetComponent<EditorCell>().SetBall(ball, ball.BoardType);
+                    cellCollider.GetComponent<EditorCell>().SetBall(ball, ball.BoardType);
                 }
             }
         }
