@@ -125,14 +125,14 @@ public class LevelCompletedView : ViewController
 
     protected void CreateTopList(bool show)
     {
-        // The local copy becomes the stored best for the level if one exists; the last argument is
+        // bestScore becomes the stored best for the level if one exists; the last argument is
         // true when this run scored lower than that best.
-        var score = this.score;
+        var bestScore = this.score;
         var levelInfo = PlayerController.Instance.GetLevelInfoRaw();
         if (levelInfo != null)
-            score = levelInfo.score;
+            bestScore = levelInfo.score;
         
-        topList = InstancesManager.WindowsManager.CreateWindow(new TopListStarter(PlayerController.Instance.PlayerInfo.CurrentLevelNumber, true, this.score < score));
+        topList = InstancesManager.WindowsManager.CreateWindow(new TopListStarter(PlayerController.Instance.PlayerInfo.CurrentLevelNumber, true, this.score < bestScore));
         if (show) topList.View.Show();
     }
 
