@@ -66,7 +66,7 @@ public class OutOfShotsViewController : ViewController
 		playFor.text					= string.Format (LocalizationManager.GetLocalizedString ("ID_Text_PlayFor", true), cost);
 		message.alpha					= 0;
 
-		OnActualSizeInit				+= GameInterfaceViewController_OnActualSizeInit;
+		OnActualSizeInit				+= OutOfShotsViewController_OnActualSizeInit;
 		OnWindowWasShown				+= OutOfShotsViewController_OnWindowWasShown;
 
 		// The panel reference lives in the transient data, so that data must exist before
@@ -109,7 +109,7 @@ public class OutOfShotsViewController : ViewController
 		Tweeners.TweenUIWidgetAlpha		(message, 1, 0.5f);
 	}
 
-	private void GameInterfaceViewController_OnActualSizeInit(ViewController obj)
+	private void OutOfShotsViewController_OnActualSizeInit(ViewController obj)
 	{
 		InitTargetCounters				();
 		ResetAndUpdateAnchors			();
