@@ -516,24 +516,24 @@ public class GameInterfaceViewController : ViewController
 	/// </summary>
 	private string GetScoreString(int score)
 	{
-		var score1										= score.ToString();
-		if (score1.Length >= 4)
-			return score1;
+		var scoreText										= score.ToString();
+		if (scoreText.Length >= 4)
+			return scoreText;
 		
-		switch (score1.Length)
+		switch (scoreText.Length)
 		{
 			case 3:
-                score1								= "0" + score1;
+                scoreText								= "0" + scoreText;
 				break;
 			case 2:
-                score1								= "00" + score1;
+                scoreText								= "00" + scoreText;
 				break;
 			case 1:
-                score1                              = "000" + score1;
+                scoreText                              = "000" + scoreText;
                 break;
 		}
 
-		return score1;
+		return scoreText;
 	}
 
 	protected void UpdateStarsCountImmediate()
