@@ -223,10 +223,10 @@ public class GameInterfaceViewController : ViewController
 		{
 			var resView					= dst as GameInterfaceViewController;
 
-			foreach (var sprite in bonuses)
+			foreach (var bonus in bonuses)
 			for (int i = 0; i < resView.executors.Length; i++)
-			if (sprite.Key == resView.executors[i].bonusType && resView.executors[i].bonusType != BonusType.None)
-				resView.executors[i].CurrentTransientData = sprite.Value;
+			if (bonus.Key == resView.executors[i].bonusType && resView.executors[i].bonusType != BonusType.None)
+				resView.executors[i].CurrentTransientData = bonus.Value;
 		}
 	}
 
