@@ -31,7 +31,7 @@ public class AchievementsWindowView : ViewController {
 
 		resourcesView = InstancesManager.WindowsManager.CreateWindow<CountersPanelView>(this, new CountersPanelStarter());
 
-		OnActualSizeInit += InviteFriendsView_OnActualSizeInit;
+		OnActualSizeInit += AchievementsWindowView_OnActualSizeInit;
 
 		AchievementsController.Instance.onAchievementStarComplete += new System.Action<AchievementTypes, int>(OnAchievementStarComplete);
 	}
@@ -59,9 +59,9 @@ public class AchievementsWindowView : ViewController {
     /// Runs once, after the window has its real size, so the scroll offset is worked out from final
     /// widget sizes.
     /// </summary>
-    private void InviteFriendsView_OnActualSizeInit(ViewController obj)
+    private void AchievementsWindowView_OnActualSizeInit(ViewController obj)
 	{
-		OnActualSizeInit -= InviteFriendsView_OnActualSizeInit;
+		OnActualSizeInit -= AchievementsWindowView_OnActualSizeInit;
 		
 		filter.onChange.Add( new EventDelegate( OnHasRewardFilterClicked ));
 		
