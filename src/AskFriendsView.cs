@@ -107,11 +107,11 @@ public class AskFriendsView : FacebookBaseView {
 		friendsList.ResetPosition();	
 	}
 
-	private void AskFriendsView_OnChecked(FriendItem sender, bool obj)
+	private void AskFriendsView_OnChecked(FriendItem sender, bool isChecked)
 	{
 		// Unchecking any friend clears check-all, and checking someone who can't be asked is
 		// undone and explains why.
-		if (!obj)
+		if (!isChecked)
 		{
 			checkAll.value = false;
 		}

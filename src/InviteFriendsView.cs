@@ -66,9 +66,9 @@ public class InviteFriendsView : FacebookBaseView
         item.Init(Friends[friendIndex], friendsToInvite.Contains(Friends[friendIndex]));
     }
 
-    private void InviteFriendsView_OnChecked(FriendItem sender, bool obj)
+    private void InviteFriendsView_OnChecked(FriendItem sender, bool isChecked)
     {
-        if (obj)
+        if (isChecked)
         {
             if (!friendsToInvite.Contains(sender.model))
                 friendsToInvite.Add(sender.model);
