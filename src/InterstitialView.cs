@@ -76,11 +76,11 @@ public class InterstitialView : ViewController
         InstancesManager.OnPause += InstancesManager_OnPause;
 	}
 
-	static void InstancesManager_OnPause (bool obj)
+	static void InstancesManager_OnPause (bool paused)
 	{
 		// On pause, after the banner is ready, the state is reset so the list downloads again on
 		// the next load.
-		if (obj && isDataReady)
+		if (paused && isDataReady)
 		{
 			isListReady = false;
 			isDataReady = false;
