@@ -29,8 +29,8 @@ public class MapCloud : MonoBehaviourEx
     {
         // Tween time is distance divided by speed. For example, 200 units at speed 50 takes 4 s. A
         // Speed of zero makes this infinite.
-        float dx = Mathf.Abs((transform.localPosition.x - DestinationX) / Speed);
-        LeanTween.moveLocalX(gameObject, DestinationX, dx).setOnComplete(OnMoveComplete);
+        float duration = Mathf.Abs((transform.localPosition.x - DestinationX) / Speed);
+        LeanTween.moveLocalX(gameObject, DestinationX, duration).setOnComplete(OnMoveComplete);
     }
 
     void OnMoveComplete()
