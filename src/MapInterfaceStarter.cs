@@ -190,7 +190,7 @@ public class MapInterfaceView : ViewController
 
     public void UpdateAchieveAlert()
     {
-        bool flag = false;
+        bool anyStarDone = false;
         List<AchievementsSettingsBaseModel> settings = AchievementsController.Instance.GetAllSettings();
         for(int i = 0; i < settings.Count; i++)
         {
@@ -199,17 +199,17 @@ public class MapInterfaceView : ViewController
             // exists.
             if(data.Settings.AchieveStars.Count > data.Star && data.IsCurrentStarDone())
             {
-                flag = true;
+                anyStarDone = true;
                 break;
             }
         }
 
-        this.achieveAlert.SetActive(flag);
+        this.achieveAlert.SetActive(anyStarDone);
         // Cancelling the tween and resetting the scale stops the two alternating tweens from
         // carrying on while hidden.
         LeanTween.cancel(this.achieveAlert.gameObject);
         this.achieveAlert.gameObject.transform.localScale = Vector3.one;
-        if(flag)
+        if(anyStarDone)
         {
             this.AnimateAlertFirst();
         }
