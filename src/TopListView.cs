@@ -97,11 +97,11 @@ public class TopListView : FacebookBaseView
         friendsGrid.transform.localPosition = new Vector3(isLandscape ? friendsGrid.transform.localPosition.x : -panelClipedSize / 2.0f,
                                                       isLandscape ? panelClipedSize / 2.0f : friendsGrid.transform.localPosition.y, friendsGrid.transform.localPosition.z);
 
-        // t is how many rows fit; for example a clip of 400 with 80-unit cells gives 5.
-        int t = Mathf.RoundToInt(panelClipedSize / (isLandscape ? friendsGrid.cellHeight : friendsGrid.cellWidth));
+        // visibleRows is how many rows fit; for example a clip of 400 with 80-unit cells gives 5.
+        int visibleRows = Mathf.RoundToInt(panelClipedSize / (isLandscape ? friendsGrid.cellHeight : friendsGrid.cellWidth));
         // Scrolls the player's row near the top, capped so the end of the list is not passed; with
         // 12 rows, 5 visible and player at index 9, offset is 7.
-        float offset = Mathf.Clamp(GetCurrentPlayerPosition() - 1, 0, Mathf.Max(0, topList.Count - t));
+        float offset = Mathf.Clamp(GetCurrentPlayerPosition() - 1, 0, Mathf.Max(0, topList.Count - visibleRows));
 
         friendsList.ResetPosition();
         friendsList.MoveRelative(new Vector2(-offset * (isLandscape ? 0 : friendsGrid.cellWidth), offset * (isLandscape ? friendsGrid.cellHeight : 0)));
