@@ -35,12 +35,12 @@ public class InviteFriendsView : FacebookBaseView
             // Fewer friends than visible slots: create only one item per friend.
             if (i >= Friends.Count)
                 break;
-            var mapItemObject = Instantiate(itemTemplate);
-            mapItemObject.transform.parent        = friendsGrid.transform;
-            mapItemObject.transform.localScale    = Vector3.one;
-            mapItemObject.transform.localPosition = Vector3.zero;
-            mapItemObject.SetActive(true);
-            var item = mapItemObject.GetComponent<FriendItem>();
+            var friendItemObject = Instantiate(itemTemplate);
+            friendItemObject.transform.parent        = friendsGrid.transform;
+            friendItemObject.transform.localScale    = Vector3.one;
+            friendItemObject.transform.localPosition = Vector3.zero;
+            friendItemObject.SetActive(true);
+            var item = friendItemObject.GetComponent<FriendItem>();
             item.OnChecked += InviteFriendsView_OnChecked;
         }
 
