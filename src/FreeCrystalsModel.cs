@@ -33,13 +33,13 @@ public class FreeCrystalsModel : DataNode
 
     public override void OnCloned()
     {
-        MakeOrderData();
+        MakeHistoryData();
 
         base.OnCloned();
     }
 
 
-    protected void MakeOrderData()
+    protected void MakeHistoryData()
     {
         // Runs on every clone, so the history is fetched fresh or created empty when no dynamic
         // data exists yet.
