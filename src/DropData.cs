@@ -77,10 +77,8 @@ public sealed class DropData
 	{
 		string sDropType = DropType.ToString();
 		sDropType += "_";
-		Vector3 position = Position;
-		sDropType += position.ToString();
-		string text = sDropType;
-		sDropType = text + "_" + IsRelative;
+		sDropType += Position.ToString();
+		sDropType = sDropType + "_" + IsRelative;
 		return sDropType;
 	}
 }
