@@ -112,7 +112,7 @@ public class InterstitialView : ViewController
             return;
         }
 
-        var bannersData = GameController.Instance.AdsSettings.GetSafeDynamicModelData(InterstitialData.DataTypeName, () => new InterstitialData()) as InterstitialData;
+        var bannersData = GameController.Instance.AdsSettings.GetSafeDynamicModelData(InterstitialData.DataTypeName, () => new InterstitialData());
         
         var banner = bannersData.GetBanner(description.Name);
         if (banner == null)
