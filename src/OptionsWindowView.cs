@@ -27,13 +27,13 @@ public class OptionsWindowView : ViewController
         
         // Settings are created and registered on first open so later toggles always have a model
         // to write to.
-        model = CurrentGameState.Instance.GetModel("Settings.AudioSettings") as SettingsModel;
+        model = CurrentGameState.Instance.GetModel(SettingsModel.Path) as SettingsModel;
         
         if(model == null)
         {
             model = new SettingsModel();
 
-            CurrentGameState.Instance.AddModel("Settings.AudioSettings", model);
+            CurrentGameState.Instance.AddModel(SettingsModel.Path, model);
         }
 
         UpdateButtonsState();
