@@ -36,7 +36,7 @@ public class JobsCoreTests : IDisposable
     private const string ShotInLevel1 = IntoLevel1 + "press BonusUnlockedPopup OnBackgroundClick\nwait 100\ntouch 0 600\nwait 30\ntouch 0 0\n";
 
     [Fact]
-    public void J01_BootHandsTheGamesSettingsToTheFrameworkAndOpensTheMap()
+    public void BootHandsTheGamesSettingsToTheFrameworkAndOpensTheMap()
     {
         string screen = HostSession.Play("wait 100\nshow\n");
 
@@ -47,7 +47,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J02_ProgressIsKeptAcrossARestartOnTheSameFolder()
+    public void ProgressIsKeptAcrossARestartOnTheSameFolder()
     {
         string folder = GameBoot.NewFolder();
         HostSession.Play(folder, ShotInLevel1 + "wait 150\nquit\n");
@@ -58,7 +58,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J04_LifeOfALevelLeftMidwayIsTakenAtTheNextStartAndComesBackOverTime()
+    public void LifeOfALevelLeftMidwayIsTakenAtTheNextStartAndComesBackOverTime()
     {
         // Infinite lives and the cap are PersistenceTests' (LinkedTimerIsResumed..., LivesComeBackOverTime...).
         string folder = GameBoot.NewFolder();
@@ -71,7 +71,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J33_LevelStartsWithItsBoardShotsTargetsAndHud()
+    public void LevelStartsWithItsBoardShotsTargetsAndHud()
     {
         string screen = HostSession.Play(IntoLevel1 + "show\n");
 
@@ -82,7 +82,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J34_ShotBouncesOffTheSideWallAndNoShotIsLeftAfterTheLast()
+    public void ShotBouncesOffTheSideWallAndNoShotIsLeftAfterTheLast()
     {
         // An earlier session opened level 2 (five shots), past the tutorial's guided steps.
         string folder = GameBoot.Start();
@@ -106,7 +106,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J37_MatchedFlowersPopAndTheOneHangingFromThemDropsForPoints()
+    public void MatchedFlowersPopAndTheOneHangingFromThemDropsForPoints()
     {
         string screen = HostSession.Play(ShotInLevel1 + "wait 40\nshow\n");
 
@@ -115,7 +115,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J38_FlowerGoalIsCountedOnTheHudAndTheLevelEndsWithItsStars()
+    public void FlowerGoalIsCountedOnTheHudAndTheLevelEndsWithItsStars()
     {
         string screen = HostSession.Play(ShotInLevel1 + "wait 150\nshow\nwait 1000\nshow\n");
 
@@ -127,7 +127,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J47_EditedLevelIsSavedAsAFilePlayedAndLoadedAgain()
+    public void EditedLevelIsSavedAsAFilePlayedAndLoadedAgain()
     {
         string folder = GameBoot.NewFolder();
         string screen = HostSession.Play(folder, IntoEditor
@@ -154,7 +154,7 @@ public class JobsCoreTests : IDisposable
     }
 
     [Fact]
-    public void J48_AutoplayerPlaysTheLevelAndReportsItsShotsBackInTheEditor()
+    public void AutoplayerPlaysTheLevelAndReportsItsShotsBackInTheEditor()
     {
         string screen = HostSession.Play(IntoEditor + "type LevelEditorInterface numPlayInput 1\n"
             + "press LevelEditorInterface AutoPlay\nwait 900\nshow\n");

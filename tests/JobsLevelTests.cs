@@ -54,7 +54,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J35NextShellFollowsWeightsPredefinedOrderAndHelpMode()
+    public void NextShellFollowsWeightsPredefinedOrderAndHelpMode()
     {
         // Level 1 weighs only magenta, though three colours are on the board.
         string[] guns = Guns(HostSession.Play(Save(1), Enter(1) + "show\ntouch 300 -250\nwait 10\nshow\n"));
@@ -67,7 +67,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J36SwapExchangesShellsAndStenchLevelBlocksIt()
+    public void SwapExchangesShellsAndStenchLevelBlocksIt()
     {
         string[] guns = Guns(HostSession.Play(Save(3), Enter(2) + "show\ntap SwapBalls\nwait 20\nshow\n"));
         Assert.Equal(guns[0].Split(',')[1].Replace("shell", "next"), guns[1].Split(',')[2]);
@@ -80,7 +80,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J39LocksGiveWayAsTheirClassesSay()
+    public void LocksGiveWayAsTheirClassesSay()
     {
         string screen = HostSession.Play(Save(2), Enter(2) + "show\ntouch -60 0\nwait 120\nshow\ntouch 60 0\nwait 120\nshow\n");
         string[] locks = screen.Split('\n').Where(l => l.StartsWith("  board Main locks:")).ToArray();
@@ -96,7 +96,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J40BoostersOnStartAndInLevelEachDoTheirWork()
+    public void BoostersOnStartAndInLevelEachDoTheirWork()
     {
         string screen = HostSession.Play(Save(6, 5), Enter(5) + "back\nwait 230\nback\nwait 30\nshow\ntouch -60 0\nwait 100\n"
             + "press GameInterface Execute BonusUnfreezeSmall\nwait 30\nshow\npress GameInterface Execute BonusUnfreezeBig\nwait 30\nshow\n"
@@ -121,7 +121,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J41GoalMetTurnsShotsIntoFlowerRainThenResultWindowAndRewards()
+    public void GoalMetTurnsShotsIntoFlowerRainThenResultWindowAndRewards()
     {
         // A booster's button pressed during the flower rain is disabled: no shop opens.
         string screen = HostSession.Play(Save(1), Enter(1) + "touch 0 0\nwait 300\npress GameInterface Execute BonusHameleon\nwait 700\nshow\n"
@@ -139,7 +139,7 @@ public class JobsLevelTests
     private const string FiveShots = "touch 300 -250\nwait 150\ntouch 0 0\nwait 100\ntouch 60 0\nwait 100\ntouch -60 0\nwait 100\ntouch 0 0\nwait 100\n";
 
     [Fact]
-    public void J42OutOfShotsBuysFiveMoreForCrystalsOrByVideo()
+    public void OutOfShotsBuysFiveMoreForCrystalsOrByVideo()
     {
         string screen = HostSession.Play(Save(2), Enter(2) + FiveShots + "show\npress OutOfShotsWindow OnGetFreeClick\nwait 50\nshow\n");
         Assert.Contains("window Game/OutOfShotsWindow", screen);
@@ -149,7 +149,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J43GivingUpFailsTheLevelForALifeAndReplayStartsItAgain()
+    public void GivingUpFailsTheLevelForALifeAndReplayStartsItAgain()
     {
         string screen = HostSession.Play(Save(2), Enter(2) + FiveShots + "press OutOfShotsWindow OnCancelButtonClicked\nwait 100\nshow\n"
             + "press LevelFailedWindow OnReplayButtonPressed\nwait 30\npress LevelEntryWindow OnPlayClicked\nwait 300\nshow\n");
@@ -159,7 +159,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J44LeavingMidLevelGoesBackToTheMapForALife()
+    public void LeavingMidLevelGoesBackToTheMapForALife()
     {
         string screen = HostSession.Play(Save(2), Enter(2) + "press BonusUnlockedPopup OnBackgroundClick\nwait 20\npress NewElementBomb OnOKClicked\nwait 20\n"
             + "touch 300 -250\nwait 200\nback\nwait 20\npress ExitLevelWindow OnQuitClick\nwait 400\nshow\n");
@@ -169,7 +169,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J45BoardSnapshotAfterLoadAndPhotoSharedFromResultWindow()
+    public void BoardSnapshotAfterLoadAndPhotoSharedFromResultWindow()
     {
         string folder = Save(2);
         // Signed in: the result window ranks the player among the friends with scores for level 2 (stubs/ES2).
@@ -185,7 +185,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J46RecordedTrackReplaysToTheSameBoard()
+    public void RecordedTrackReplaysToTheSameBoard()
     {
         string folder = Save(2);
         string played = HostSession.Play(folder, Enter(2) + "press BonusUnlockedPopup OnBackgroundClick\nwait 20\npress NewElementBomb OnOKClicked\nwait 20\n"
@@ -206,7 +206,7 @@ public class JobsLevelTests
     }
 
     [Fact]
-    public void J50LevelEventsReachAnalytics()
+    public void LevelEventsReachAnalytics()
     {
         HostSession.Play(Save(2), Enter(2) + "press BonusUnlockedPopup OnBackgroundClick\nwait 20\npress NewElementBomb OnOKClicked\nwait 20\nback\nwait 400\n");
         Assert.All(new[] { "design: FirstSession_Levels:Started:Level2=100", "progression: Start Level2", "resource: Sink Life 1 PlayLevel:Level2",

@@ -67,7 +67,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J05_LoadingViewCoversTheSceneChangeThenHides()
+    public void LoadingViewCoversTheSceneChangeThenHides()
     {
         string screen = HostSession.Play("wait 100\ntap 1\nwait 20\ntap 1\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 5\nshow\nwait 300\nshow");
 
@@ -78,7 +78,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J06_MapWindowButtonsOpenOptionsInviteAndExit()
+    public void MapWindowButtonsOpenOptionsInviteAndExit()
     {
         string screen = HostSession.Play("wait 100\npress MapInterface OnGameServiceClicked\npress MapInterface OnPauseClicked\nwait 20\nshow\nback\nwait 20\n"
             + "press MapInterface OnFacebookLoginClicked\nwait 20\npress LoginWindow OnLoginClicked\nwait 50\npress GetReward OnGetClicked\nwait 200\n"
@@ -95,7 +95,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J07_MarkersShowStarsStenchAndBubblesAndOpenTheEntryWindow()
+    public void MarkersShowStarsStenchAndBubblesAndOpenTheEntryWindow()
     {
         string folder = Prepared((player, save) =>
         {
@@ -113,7 +113,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J08_OwnedBoosterIsPickedOnEntryAndFiresAsTheLevelStarts()
+    public void OwnedBoosterIsPickedOnEntryAndFiresAsTheLevelStarts()
     {
         string folder = Prepared((player, save) =>
         {
@@ -129,7 +129,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J09_BlockedLevelIsUnlockedForCrystals()
+    public void BlockedLevelIsUnlockedForCrystals()
     {
         string folder = Prepared((player, save) => player["MaxLevelNumber"] = 6);
         string screen = HostSession.Play(folder, "wait 100\ntap 6\nwait 20\nshow\npress UnlockLevelsWindow OnUnlockClicked\nwait 100\ntap 6\nwait 20\nshow");
@@ -141,7 +141,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J10_TreasureChestGivesCrystalsOnce()
+    public void TreasureChestGivesCrystalsOnce()
     {
         string folder = Prepared((player, save) => player["MaxLevelNumber"] = 5);
         string screen = HostSession.Play(folder, "wait 100\ntap 5\nwait 20\nshow\npress TreasureChestWindow OnChestClicked closedChests1\nwait 100\n"
@@ -154,7 +154,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J11_DailyBonusOnANewDayContinuesTheStreak()
+    public void DailyBonusOnANewDayContinuesTheStreak()
     {
         string folder = Prepared((player, save) =>
         {
@@ -169,7 +169,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J13_LivesAreBoughtForCrystalsAndTheBankOpensWhenShort()
+    public void LivesAreBoughtForCrystalsAndTheBankOpensWhenShort()
     {
         string folder = Prepared((player, save) =>
         {
@@ -188,7 +188,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J14_BankShowsPricesRefusesAnUnpaidPurchaseAndCreditsACompletedOne()
+    public void BankShowsPricesRefusesAnUnpaidPurchaseAndCreditsACompletedOne()
     {
         string screen = HostSession.Play("screen 768 1024\nwait 100\npress CountersPanel OnAddCrystals\nwait 50\n"
             + "press CrystalShopWindow OnBuyButton items1\nwait 20\nshow");
@@ -207,7 +207,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J15_StoreLoadsTheProductsAndReportsTheDeclinedPurchaseAsFailed()
+    public void StoreLoadsTheProductsAndReportsTheDeclinedPurchaseAsFailed()
     {
         HostSession.Play("screen 768 1024\nwait 100\npress CountersPanel OnAddCrystals\nwait 50\npress CrystalShopWindow OnBuyButton items3\nwait 20");
 
@@ -219,7 +219,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J16_SpecialOfferAndMorePacksArePricedRefusedAndACompletedPackApplied()
+    public void SpecialOfferAndMorePacksArePricedRefusedAndACompletedPackApplied()
     {
         string screen = HostSession.Play("screen 768 1024\nwait 100\npress MapInterface OnSpecialOffersClicked\nwait 50\nshow\n"
             + "press SpecialOfferWindow OnClick BuyButton\nwait 20\npress SpecialOfferWindow OnPacksClicked\nwait 30\nshow\n"
@@ -243,7 +243,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J17_BoosterShopGivesOneForAVideoAndSellsForCrystals()
+    public void BoosterShopGivesOneForAVideoAndSellsForCrystals()
     {
         string folder = Prepared((player, save) => player["MaxLevelNumber"] = 3);
         HostSession.Play(folder, "wait 100\ntap 3\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 400\npress BonusBomb Execute\nwait 30\n"
@@ -256,7 +256,7 @@ public class JobsMapTests
     }
 
     [Fact]
-    public void J18_FreeCrystalsForAVideoAndOnceForAVisit()
+    public void FreeCrystalsForAVideoAndOnceForAVisit()
     {
         HostSession.Play("screen 768 1024\nwait 100\npress CountersPanel OnAddCrystals\nwait 50\npress CrystalShopWindow OnGetFreeClicked freeItem\nwait 50\n"
             + "press FreeCrystalsWindow OnButtonClick Template(Clone)#0\nwait 250\npress CountersPanel OnAddCrystals\nwait 50\n"

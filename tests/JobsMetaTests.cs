@@ -50,7 +50,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J19_VideoGivesFiveShotsAndTheExitVideoPlays()
+    public void VideoGivesFiveShotsAndTheExitVideoPlays()
     {
         // Level 2 stands in for a level at MinLevelExitAutoAds (20) and beyond: the storyline has six levels.
         string folder = EarlierSession(s =>
@@ -69,7 +69,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J20_BannerOpensTheBankOnceAndNotAgainAfterTheClick()
+    public void BannerOpensTheBankOnceAndNotAgainAfterTheClick()
     {
         string folder = GameBoot.NewFolder();
         string screen = HostSession.Play(folder, "wait 100\npress InterstitialWindow OnBannerClicked\nwait 30\nshow\n");
@@ -84,7 +84,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J21_CollectorStarReachedPaysDoubleAfterTheVideo()
+    public void CollectorStarReachedPaysDoubleAfterTheVideo()
     {
         // 190 crystals held; the promo's 20 take the Collector achievement past its first star (200).
         string folder = EarlierSession(s => PlayerInfo(s)["currency"]["currency"] = 190);
@@ -100,7 +100,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J21_SignedInShareGoesToTheFeed()
+    public void SignedInShareGoesToTheFeed()
     {
         // 190 crystals held; the first login's 50 take the Collector achievement past its first star (200).
         string folder = EarlierSession(s => PlayerInfo(s)["currency"]["currency"] = 190);
@@ -113,7 +113,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J23_FirstLoginPaysOnceAndIsSaved()
+    public void FirstLoginPaysOnceAndIsSaved()
     {
         string folder = GameBoot.NewFolder();
         string screen = HostSession.Play(folder, OnMap + LogIn + "show\npress MapInterface OnPauseClicked\nwait 30\n"
@@ -127,7 +127,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J24_AskFriendsForALifeThenTakeTheGiftAndAnswerTheAsk()
+    public void AskFriendsForALifeThenTakeTheGiftAndAnswerTheAsk()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["livesCount"] = 3);
         // The player's name has a quote and an accent, which the push to the friend carries as they are.
@@ -154,7 +154,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J27_OptionsToggleMusicAndLeavingALevelCostsALife()
+    public void OptionsToggleMusicAndLeavingALevelCostsALife()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
         string screen = HostSession.Play(folder, OnMap + "press MapInterface OnPauseClicked\nwait 30\ntype OptionsWindow music false\n"
@@ -172,7 +172,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J22_TopListRanksThePlayerAmongFriendsBesideTheFailedLevel()
+    public void TopListRanksThePlayerAmongFriendsBesideTheFailedLevel()
     {
         string folder = EarlierSession(s =>
         {
@@ -197,7 +197,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J22_LoginTeaserOnATabletLogsIn()
+    public void LoginTeaserOnATabletLogsIn()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
         string screen = HostSession.Play(folder, "screen 768 1024\n" + OnMap + Level2OutOfShots
@@ -210,7 +210,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J25_InviteFriendsFromTheMap()
+    public void InviteFriendsFromTheMap()
     {
         HostSession.Play(OnMap + LogIn + "press MapInterface OnInviteClicked\nwait 30\npress InviteFriends OnCheckAllClicked\n"
             + "press InviteFriends OnInviteButtonClicked\nwait 30\n");
@@ -219,7 +219,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J26_RewardLeftOnTheMapFliesToTheCounter()
+    public void RewardLeftOnTheMapFliesToTheCounter()
     {
         // The last session quit while level 1's reward was still lying on the map.
         string folder = EarlierSession(s => s["genericDataStorage"]["Storage"]["Drops"] = JObject.Parse(LeftDrop));
@@ -233,7 +233,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J28_RateMeOnTheChosenLevelOpensTheStore()
+    public void RateMeOnTheChosenLevelOpensTheStore()
     {
         // A crystal drop left on the map by the last session holds back the tap on level 4 until it lands.
         string folder = EarlierSession(s =>
@@ -249,7 +249,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J29_LikeThePromoForCrystalsOnce()
+    public void LikeThePromoForCrystalsOnce()
     {
         string screen = HostSession.Play(OnMap + "press GarreTiaButton OnButtonClick\nwait 30\npress GarreTiaWindow OnLikeButtonClick\nwait 30\n"
             + "show\npress GetReward OnGetClicked\nwait 200\npress GarreTiaButton OnButtonClick\nwait 30\nshow\n");
@@ -261,7 +261,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J30_NotificationsScheduledOnPauseAndPushedToAskedFriends()
+    public void NotificationsScheduledOnPauseAndPushedToAskedFriends()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["livesCount"] = 3);
         HostSession.Play(folder, OnMap + "pause\nwait 5\nresume\nwait 5\n" + LogIn + "press CountersPanel OnAddLifes\nwait 30\n"
@@ -274,7 +274,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J31_NewBoosterAndNewElementPopupsOnTheirLevel()
+    public void NewBoosterAndNewElementPopupsOnTheirLevel()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
         string screen = HostSession.Play(folder, OnMap + "tap 2\nwait 20\npress LevelEntryWindow OnPlayClicked\nwait 300\nshow\n"
@@ -296,7 +296,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J31_NewPlayersWelcomeStepPointsAtLevel1AndEndsOnItsTap()
+    public void NewPlayersWelcomeStepPointsAtLevel1AndEndsOnItsTap()
     {
         string screen = HostSession.Play("wait 100\nshow\ntap 1\nwait 20\nshow\n");
 
@@ -308,7 +308,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J32_NoInternetNoticeAndTheEditorsInputAndMessageBoxes()
+    public void NoInternetNoticeAndTheEditorsInputAndMessageBoxes()
     {
         string folder = EarlierSession(s => PlayerInfo(s)["MaxLevelNumber"] = 2);
         string screen = HostSession.Play(folder, OnMap + "network off\npress MapInterface OnInviteClicked\nwait 30\nshow\npress NoInternetWindow Close\n"
@@ -332,7 +332,7 @@ public class JobsMetaTests
     }
 
     [Fact]
-    public void J03_TwoDevicesOnOneServerShareTheSignedInPlayersSave()
+    public void TwoDevicesOnOneServerShareTheSignedInPlayersSave()
     {
         string server = GameBoot.NewFolder(), a = GameBoot.NewFolder(), b = GameBoot.NewFolder();
         // A likes the promo (20 crystals) and signs in: the server holds A's save.
