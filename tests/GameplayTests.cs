@@ -3,8 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Boosters run in a level (J40), match series (J37), achievements reaching their stars (J21) and the difficulty
-/// modes (J35).
+/// Boosters run in a level, match series, achievements reaching their stars and the difficulty modes.
 /// </summary>
 public class GameplayTests
 {

@@ -4,9 +4,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// The core jobs run from the start as a player (or a level designer) reaches them: boot (J01), the saved profile
-/// (J02), lives (J04), a level's start (J33), shooting (J34), matching and scoring (J37), targets and stars (J38),
-/// the level editor (J47) and its autoplayer (J48).
+/// The game's core, run from the start as a player (or a level designer) reaches it: boot, the saved profile,
+/// lives, a level's start, shooting, matching and scoring, targets and stars, the level editor and its autoplayer.
 /// </summary>
 public class JobsCoreTests : IDisposable
 {

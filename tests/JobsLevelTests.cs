@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// The jobs inside a level (J35-J46, J50), each played from the start through the host's commands.
+/// What a level does, each part played from the start through the host's commands.
 /// </summary>
 public class JobsLevelTests
 {

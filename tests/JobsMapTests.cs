@@ -7,9 +7,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The map's jobs played from the start (J05-J11, J13-J18): each test gives a player's commands to the started
-/// game and checks the job's own result. Where a job needs an earlier session's progress, a first session leaves
-/// the save and it is edited as that progress (or time passing) would leave it.
+/// The map and its windows played from the start: each test gives a player's commands to the started game and
+/// checks what they lead to. Where a test needs an earlier session's progress, a first session leaves the save and
+/// it is edited as that progress (or time passing) would leave it.
 /// </summary>
 public class JobsMapTests
 {

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// The meta jobs run from the start as a player reaches them (J03, J19-J32): videos, banners, achievements, the
+/// What lies around the levels, run from the start as a player reaches it: videos, banners, achievements, the
 /// social login and its lists, gifts, invites, drops, options, rate me, the promo, notifications, tutorials, dialogs.
 /// </summary>
 public class JobsMetaTests

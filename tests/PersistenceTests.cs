@@ -2,8 +2,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// The player's state across restarts (J02), lives coming back over time (J04) and saved timers resumed from the
-/// system clock.
+/// The player's state across restarts, lives coming back over time and saved timers resumed from the system clock.
 /// </summary>
 public class PersistenceTests
 {

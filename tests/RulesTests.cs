@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on: scores, level files and targets, progress, transactions, bonuses and lives,
+/// The rules the game rests on: scores, level files and targets, progress, transactions, bonuses and lives,
 /// booster availability, free items, the daily bonus and purchases.
 /// </summary>
 public class RulesTests

@@ -6,8 +6,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Windows opened by their starters (J13, J17), scene changes under the loading view, and the tutorial's stages
-/// run in the start's scenes in their order (J31).
+/// Windows opened by their starters, scene changes under the loading view, and the tutorial's stages run in the
+/// start's scenes in their order.
 /// </summary>
 public class WindowsAndScenesTests
 {
