@@ -8,7 +8,7 @@ using Xunit;
 /// What lies around the levels, run from the start as a player reaches it: videos, banners, achievements, the
 /// social login and its lists, gifts, invites, drops, options, rate me, the promo, notifications, tutorials, dialogs.
 /// </summary>
-public class JobsMetaTests
+public class MetaTests
 {
     /// <summary>The map is up; the bank's banner that covers it on a first start is closed.</summary>
     private const string OnMap = "wait 100\npress InterstitialWindow OnCloseClicked\n";

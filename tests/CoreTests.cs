@@ -7,7 +7,7 @@ using Xunit;
 /// The game's core, run from the start as a player (or a level designer) reaches it: boot, the saved profile,
 /// lives, a level's start, shooting, matching and scoring, targets and stars, the level editor and its autoplayer.
 /// </summary>
-public class JobsCoreTests : IDisposable
+public class CoreTests : IDisposable
 {
     /// <summary>
     /// The editor changes the level model it edits, which is the cached one; a new process starts with none cached.

@@ -6,7 +6,7 @@ using Xunit;
 /// <summary>
 /// What a level does, each part played from the start through the host's commands.
 /// </summary>
-public class JobsLevelTests
+public class LevelTests
 {
     private static string template;
 

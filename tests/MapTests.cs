@@ -11,7 +11,7 @@ using Xunit;
 /// checks what they lead to. Where a test needs an earlier session's progress, a first session leaves the save and
 /// it is edited as that progress (or time passing) would leave it.
 /// </summary>
-public class JobsMapTests
+public class MapTests
 {
     /// <summary>
     /// A save folder after a first short session, its player edited (PlayerInfo, and the whole save); the tutorial's
