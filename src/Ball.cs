@@ -117,7 +117,7 @@ public class Ball : MonoBehaviourEx
 
 	public event Action<Ball> OnNoMatch;
 
-	public static int AllTypesCount => 5 + TargetBall.TypesCount + SpecialFlowerBall.TypesCount + MushroomBall.TypesCount + SpiderBall.TypesCount + BonusContainerBall.TypesCount;
+	public static int AllTypesCount => FlowerBall.TypesCount + TargetBall.TypesCount + SpecialFlowerBall.TypesCount + MushroomBall.TypesCount + SpiderBall.TypesCount + BonusContainerBall.TypesCount;
 
 	public Collider2D[] Colliders => colliders;
 
@@ -174,12 +174,11 @@ public class Ball : MonoBehaviourEx
 		board = BoardsController.GetBoard(boardType);
 		InitVision();
 		colliders = GetComponents<Collider2D>();
-		// Assumes the first collider is a CircleCollider2D. The radius is forced to 24, matching
-		// circleRadius.
+		// Assumes the first collider is a CircleCollider2D. The radius is forced to circleRadius.
 		if (colliders.Length != 0)
 		{
 			CircleCollider2D circleCollider2D = colliders[0] as CircleCollider2D;
-			circleCollider2D.radius = 24f;
+			circleCollider2D.radius = circleRadius;
 		}
 	}
 
@@ -339,53 +338,52 @@ public class Ball : MonoBehaviourEx
 		// Reparents to the board first so that localPosition is expressed in board space, the same
 		// space as orgLocalPos and the grid steps.
 		cachedTransform.parent = board.transform;
-		Vector2 vector = cachedTransform.localPosition;
+		Vector2 snapped = cachedTransform.localPosition;
 		// Snaps the local position to the nearest row and column of the hex grid. Odd rows, in
 		// either sign, are shifted by half a step. For example, y = 120 gives row 2 (120 / 57.156
 		// rounds to 2), so y becomes 114.312 with no x shift.
-		int num = Mathf.RoundToInt(vector.y / 57.156f);
-		int num2 = Mathf.RoundToInt(vector.x / 66f + board.transform.localPosition.x);
-		vector.y = (float)num * 57.156f;
-		vector.x = (float)num2 * 66f + ((Mathf.Abs(num) % 2 != 1) ? 0f : 33f);
-		Vector2 a = vector;
-		Vector2 vector2 = vector;
-		float num3 = float.MaxValue;
+		int row = Mathf.RoundToInt(snapped.y / stepY);
+		int column = Mathf.RoundToInt(snapped.x / stepX + board.transform.localPosition.x);
+		snapped.y = (float)row * stepY;
+		snapped.x = (float)column * stepX + ((Mathf.Abs(row) % 2 != 1) ? 0f : 33f);
+		Vector2 nearest = snapped;
+		float nearestDistance = float.MaxValue;
 		// Checks the snapped cell and its six hex neighbours. A candidate is kept only if no
 		// mounted ball lies within 33 of it and at least one lies within 66, so it is free but
 		// touching the cluster. Of those, the closest to the ball wins. If none qualify, the
 		// snapped cell is returned as is.
 		for (int i = 0; i < cellOffset.Length; i++)
 		{
-			Vector2 vector3 = a + cellOffset[i];
-			Vector2 vector4 = board.transform.TransformPoint(vector3);
-			float num4 = Vector2.Distance(vector3, cachedTransform.localPosition);
-			bool flag = false;
-			bool flag2 = false;
-			List<Ball> list = board.OverlapCircleAll(vector4, 33f);
+			Vector2 cell = snapped + cellOffset[i];
+			Vector2 cellWorldPosition = board.transform.TransformPoint(cell);
+			float distance = Vector2.Distance(cell, cachedTransform.localPosition);
+			bool isTaken = false;
+			bool isTouching = false;
+			List<Ball> list = board.OverlapCircleAll(cellWorldPosition, 33f);
 			for (int j = 0; j < list.Count; j++)
 			{
 				Ball ball = list[j];
 				if (ball != null && ball != this && ball.isMounted)
 				{
-					flag = true;
+					isTaken = true;
 				}
 			}
-			list = board.OverlapCircleAll(vector4, 66f);
+			list = board.OverlapCircleAll(cellWorldPosition, 66f);
 			for (int k = 0; k < list.Count; k++)
 			{
-				Ball ball2 = list[k];
-				if (ball2 != null && ball2 != this && ball2.isMounted)
+				Ball ball = list[k];
+				if (ball != null && ball != this && ball.isMounted)
 				{
-					flag2 = true;
+					isTouching = true;
 				}
 			}
-			if (num4 < num3 && flag2 && !flag)
+			if (distance < nearestDistance && isTouching && !isTaken)
 			{
-				num3 = num4;
-				vector2 = vector3;
+				nearestDistance = distance;
+				nearest = cell;
 			}
 		}
-		return vector2;
+		return nearest;
 	}
 
 	public void SetMountedObject(GameObject mounted)
@@ -542,9 +540,9 @@ public class Ball : MonoBehaviourEx
 		{
 			UnityEngine.Object.DestroyImmediate(fieldOfForceMountedObject);
 		}
-		GameObject gameObject = fieldOfForceMountedObject = BallsFactory.Instance.InstantiateFieldOfForceAnimation();
-		gameObject.transform.parent = cachedTransform;
-		gameObject.transform.localPosition = new Vector3(0f, 0f, -2f);
+		fieldOfForceMountedObject = BallsFactory.Instance.InstantiateFieldOfForceAnimation();
+		fieldOfForceMountedObject.transform.parent = cachedTransform;
+		fieldOfForceMountedObject.transform.localPosition = new Vector3(0f, 0f, -2f);
 		if (fieldOfForceMountedObject.GetComponent<IceCrashParticles>() != null)
 		{
 			fieldOfForceMountedObject.GetComponent<IceCrashParticles>().Init();
@@ -572,7 +570,7 @@ public class Ball : MonoBehaviourEx
 		}
 		else if (lockType == LockType.Frozen || lockType == LockType.FrozenDouble)
 		{
-			LTDescr lTDescr = ScaleToOne();
+			LTDescr scaleTween = ScaleToOne();
 			InstancesManager.AudioManager.PlaySoundInGroup("Sounds", "ice_break");
 			AchievementsController.Instance.DoForAllAchieves(AchievementTypes.Icebreaker, delegate(AchieveCounterData e)
 			{
@@ -583,9 +581,9 @@ public class Ball : MonoBehaviourEx
 			// mid-animation.
 			if (lockType == LockType.FrozenDouble)
 			{
-				if (lTDescr != null)
+				if (scaleTween != null)
 				{
-					lTDescr.setOnComplete((Action)delegate
+					scaleTween.setOnComplete((Action)delegate
 					{
 						SetLock(LockType.Frozen);
 					});
@@ -598,9 +596,9 @@ public class Ball : MonoBehaviourEx
 			else
 			{
 				lockType = LockType.None;
-				if (lTDescr != null)
+				if (scaleTween != null)
 				{
-					lTDescr.setOnComplete((Action)MakePixelPerfect);
+					scaleTween.setOnComplete((Action)MakePixelPerfect);
 				}
 			}
 		}
@@ -739,32 +737,32 @@ public class Ball : MonoBehaviourEx
 		Ball.globalTimeStamp++;
 		timeStamp = Ball.globalTimeStamp;
 		reactList.Add(this);
-		int num = 0;
-		int num2 = 1;
-		bool flag = true;
-		while (num < num2)
+		int ringStart = 0;
+		int ringEnd = 1;
+		bool accepted = true;
+		while (ringStart < ringEnd)
 		{
-			for (int i = num; i < num2; i++)
+			for (int i = ringStart; i < ringEnd; i++)
 			{
 				Ball ball = reactList[i];
 				for (int j = 0; j < ball.next.Count; j++)
 				{
 					if (condition != null)
 					{
-						// The flag keeps the result of the last call. With a null condition it
+						// accepted keeps the result of the last call. With a null condition it
 						// stays true, so every reachable neighbour is collected. The start ball is
 						// always in the result, whatever the condition.
-						flag = condition(ball.next[j]);
+						accepted = condition(ball.next[j]);
 					}
-					if (flag && ball.next[j].timeStamp != Ball.globalTimeStamp)
+					if (accepted && ball.next[j].timeStamp != Ball.globalTimeStamp)
 					{
 						ball.next[j].timeStamp = Ball.globalTimeStamp;
 						reactList.Add(ball.next[j]);
 					}
 				}
 			}
-			num = num2;
-			num2 = reactList.Count;
+			ringStart = ringEnd;
+			ringEnd = reactList.Count;
 		}
 	}
 
@@ -876,8 +874,8 @@ public class Ball : MonoBehaviourEx
 
 	public virtual bool IsUnderDarkSector(Vector2 pos)
 	{
-		Board board = BoardsController.GetBoard(Board.BoardType.Top);
-		Ball ballByPos = board.GetBallByPos(pos);
+		Board topBoard = BoardsController.GetBoard(Board.BoardType.Top);
+		Ball ballByPos = topBoard.GetBallByPos(pos);
 		if (ballByPos != null)
 		{
 			DarkSectorBall component = ballByPos.GetComponent<DarkSectorBall>();
@@ -945,23 +943,23 @@ public class Ball : MonoBehaviourEx
 
 	public void StartImpulseAnimation(Transform ballImpulseTransform, List<Ball> ignoreList = null)
 	{
-		float num = 0.135f;
+		float pulseTime = 0.135f;
 		List<Ball> list = new List<Ball>();
 		Ball.globalTimeStamp++;
 		timeStamp = Ball.globalTimeStamp;
 		list.Add(this);
-		int num2 = 0;
-		int num3 = 1;
-		int num4 = 0;
-		int num5 = 6;
-		float num6 = (float)num5 * 64f;
-		float num7 = 21.333334f;
+		int ringStart = 0;
+		int ringEnd = 1;
+		int ring = 0;
+		int maxRing = 6;
+		float falloffDistance = (float)maxRing * spriteSize;
+		float maxImpulse = 21.333334f;
 		// Same stamp-based breadth-first walk as in ReactBaseNoAlloc, but limited to ring 6.
 		// Stamped neighbours are still queued even when a ball itself is skipped, so the ripple
 		// passes through fixed, busy or ignored balls.
-		while (num2 < num3 && num4 <= num5)
+		while (ringStart < ringEnd && ring <= maxRing)
 		{
-			for (int i = num2; i < num3; i++)
+			for (int i = ringStart; i < ringEnd; i++)
 			{
 				Ball ball = list[i];
 				if (ball != null)
@@ -970,22 +968,22 @@ public class Ball : MonoBehaviourEx
 					{
 						// Each ring starts a quarter of the 0.135 s pulse later than the previous
 						// one.
-						float delay = num * ((float)num4 * 0.25f);
-						Vector2 vector = GetImpulseDirection(ballImpulseTransform, ball.cachedTransform);
+						float delay = pulseTime * ((float)ring * 0.25f);
+						Vector2 direction = GetImpulseDirection(ballImpulseTransform, ball.cachedTransform);
 						// Falloff is linear over 6 sprite widths (384), then squared. A ball 192
 						// away gets factor 0.25, giving a push of about 5.33 of the 21.33 maximum.
-						float num8 = (num6 - vector.magnitude) / num6;
-						Vector3 impulse = vector.normalized * num7 * (num8 * num8);
-						ball.ImpulseMoveAnimation(impulse, num).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
+						float falloff = (falloffDistance - direction.magnitude) / falloffDistance;
+						Vector3 impulse = direction.normalized * maxImpulse * (falloff * falloff);
+						ball.ImpulseMoveAnimation(impulse, pulseTime).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
 							.setRepeat(2);
 						if (!ball.IsLocked)
 						{
 							// Bulge shrinks with ring depth: ring 0 gets 1.34 and ring 3 gets
 							// 1.17.
-							float to = 1f + 0.34f * (((float)num5 - (float)num4) / (float)num5);
+							float to = 1f + 0.34f * (((float)maxRing - (float)ring) / (float)maxRing);
 							if (ball.Vision != null)
 							{
-								ball.Vision.TweenScale(to, num).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
+								ball.Vision.TweenScale(to, pulseTime).setDelay(delay).setEase(LeanTweenType.easeInOutSine).setLoopPingPong()
 									.setRepeat(2)
 									.setOnComplete((Action)ball.ScaleToInitialOnComplete);
 							}
@@ -1001,9 +999,9 @@ public class Ball : MonoBehaviourEx
 					}
 				}
 			}
-			num4++;
-			num2 = num3;
-			num3 = list.Count;
+			ring++;
+			ringStart = ringEnd;
+			ringEnd = list.Count;
 		}
 	}
 

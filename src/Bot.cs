@@ -14,13 +14,13 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     float maxAngle;
     float maxShot;
     int petalific = 0;
-    public static int num = 0;
-    float radius = 24;
+    public static int shotsFired = 0;
+    float radius = Ball.circleRadius;
 
     private class ShootResult
     {
         public float angle;
-        public float Num;
+        public float Score;
     }
 
     protected override void Awake()
@@ -46,7 +46,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         // Only the shots fired before the level ends are counted; the flower rain's are not.
         if (!MPGame.inst.IsLevelEnd())
         {
-            num++;
+            shotsFired++;
         }
     }
 
@@ -57,7 +57,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         BoardsController.OnBoardsAppeared -= Calc;
         if (MPGame.inst.IsLevelEnd())
         {
-            LevelEditor.trys.Add(num);
+            LevelEditor.trys.Add(shotsFired);
 
             if (LevelEditor.NumAutoPlay > 0)
             {
@@ -68,7 +68,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 MPGame.StartLevelEditor();
             }
             petalific = 0;
-            num = 0;
+            shotsFired = 0;
             return;
         }
         float step = 0.5f;
@@ -95,13 +95,13 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 // Shots with the swapped ball are stored at angle + 180 so they can be told apart
                 // later. The 0.05 penalty makes an equal score prefer not swapping.
                 res.angle += 180;
-                res.Num -= 0.05f;
+                res.Score -= 0.05f;
                 results.Add(res);
                 dict.Add(180 + i, res);
             }
         }
         // Sorts by score, highest first.
-        results.Sort((x, y) => -1 * x.Num.CompareTo(y.Num));
+        results.Sort((x, y) => -1 * x.Score.CompareTo(y.Score));
         var maxRes = 0;
         for (var i = 0; i < results.Count; i++)
         {
@@ -109,7 +109,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
             // 0 is used.
             if (dict.ContainsKey(results[i].angle - step) && dict.ContainsKey(results[i].angle + step))
             {
-                if (dict[results[i].angle - step].Num == dict[results[i].angle + step].Num)
+                if (dict[results[i].angle - step].Score == dict[results[i].angle + step].Score)
                 {
                     maxRes = i;
                     break;
@@ -118,7 +118,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         }
         // petalific counts consecutive scoring shots. At 5 a short pause is added before the next
         // calculation.
-        if (results[maxRes].Num > 1)
+        if (results[maxRes].Score > 1)
         {
             petalific++;
         }
@@ -234,13 +234,13 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         {
             var hit = Physics2D.CircleCast(pos, radius, dir, Mathf.Infinity, layers);
 
-            var s = hit.collider.gameObject.name;
-            if (s == "Blade")
+            var hitName = hit.collider.gameObject.name;
+            if (hitName == "Blade")
             {
                 // Blade colliders are named after their parent so they act as that wall.
-                s = hit.collider.transform.parent.name;
+                hitName = hit.collider.transform.parent.name;
             }
-            switch (s)
+            switch (hitName)
             {
                 case "Top":
                 case "Right":
@@ -253,7 +253,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                 case "Ground":
                     return new ShootResult()
                     {
-                        Num = 0,
+                        Score = 0,
                         angle = angle
                     };
                 default:
@@ -262,7 +262,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                     {
                         return new ShootResult()
                         {
-                            Num = -1,
+                            Score = -1,
                             angle = angle
                         };
                     }
@@ -273,27 +273,27 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                             reactList = new List<Ball>();
                             var hitballPos = ball.transform.parent.InverseTransformPoint(hit.point).ToVector2();
 
-                            var il = GetNearestMountPoint(ball, hitballPos);
-                            var wpl = BoardsController.GetBoard(Board.BoardType.Main).transform.TransformPoint(il);
+                            var mountPoint = GetNearestMountPoint(ball, hitballPos);
+                            var worldMountPoint = BoardsController.GetBoard(Board.BoardType.Main).transform.TransformPoint(mountPoint);
 
                             // Every locked neighbour within about 55 units adds 0.7. Same-id
                             // unlocked flowers add their chain reaction to the set that would be
                             // removed.
-                            var l = BoardsController.GetBoard(Board.BoardType.Main).OverlapCircleAll(wpl, 54.999996f);
-                            float num = 0;
-                            for(int i = 0; i < l.Count; i++)
+                            var neighbours = BoardsController.GetBoard(Board.BoardType.Main).OverlapCircleAll(worldMountPoint, 54.999996f);
+                            float score = 0;
+                            for(int i = 0; i < neighbours.Count; i++)
                             {
-                                if(l[i].IsUnderFieldOfForce)
+                                if(neighbours[i].IsUnderFieldOfForce)
                                 {
                                     continue;
                                 }
-                                if(l[i].IsLocked)
+                                if(neighbours[i].IsLocked)
                                 {
-                                    num += 0.7f;
+                                    score += 0.7f;
                                 }
-                                if(l[i].isFlower && (l[i] as FlowerBall).flowerId == shellID&& !l[i].IsLocked)
+                                if(neighbours[i].isFlower && (neighbours[i] as FlowerBall).flowerId == shellID&& !neighbours[i].IsLocked)
                                 {
-                                    reactList.AddRange(l[i].React());
+                                    reactList.AddRange(neighbours[i].React());
                                 }
                             }
                             reactList = reactList.Distinct().ToList();
@@ -302,11 +302,11 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                             BoardsController.GetBoard(Board.BoardType.Main).fixedBall.ReactBaseNoAlloc(mountedFunc, ref mountedBalls);
                             // Balls no longer attached to the fixed ball once the reacted set is
                             // excluded count as dropped, one point each.
-                            num += BoardsController.GetBoard(Board.BoardType.Main).balls.Count - mountedBalls.Count;
+                            score += BoardsController.GetBoard(Board.BoardType.Main).balls.Count - mountedBalls.Count;
 
                             return new ShootResult()
                             {
-                                Num = num,
+                                Score = score,
                                 angle = angle
                             };
                         }
@@ -314,7 +314,7 @@ public class Bot : MonoBehaviourExSingleton<Bot>
                         {
                             return new ShootResult()
                             {
-                                Num = 0,
+                                Score = 0,
                                 angle = angle
                             };
                         }
@@ -330,24 +330,22 @@ public class Bot : MonoBehaviourExSingleton<Bot>
     /// </summary>
     protected Vector2 GetNearestMountPoint(Ball target, Vector2 pos)
     {
-        var a = new Vector2(pos.x, pos.y);
-        var esh = 57.156f;
-        var ortoesh = 66f;
-        var b = BoardsController.GetBoard(Board.BoardType.Main);
+        var hitPos = new Vector2(pos.x, pos.y);
+        var board = BoardsController.GetBoard(Board.BoardType.Main);
 
         var offset = new Vector2[7] { new Vector2(0, 0),
-                                          new Vector2(-ortoesh, 0),
-                                          new Vector2(-ortoesh / 2, esh),
-                                          new Vector2(ortoesh / 2, esh),
-                                          new Vector2(ortoesh, 0),
-                                          new Vector2(ortoesh / 2, -esh),
-                                          new Vector2(-ortoesh / 2, -esh)};
+                                          new Vector2(-Ball.stepX, 0),
+                                          new Vector2(-Ball.stepX / 2, Ball.stepY),
+                                          new Vector2(Ball.stepX / 2, Ball.stepY),
+                                          new Vector2(Ball.stepX, 0),
+                                          new Vector2(Ball.stepX / 2, -Ball.stepY),
+                                          new Vector2(-Ball.stepX / 2, -Ball.stepY)};
 
-        var baseY = Mathf.RoundToInt(pos.y / esh);
-        var baseX = Mathf.RoundToInt(pos.x / ortoesh + b.transform.localPosition.x);
+        var baseY = Mathf.RoundToInt(pos.y / Ball.stepY);
+        var baseX = Mathf.RoundToInt(pos.x / Ball.stepX + board.transform.localPosition.x);
 
-        pos.y = (baseY) * esh;
-        pos.x = (baseX) * ortoesh + ((Mathf.Abs(baseY) % 2 == 1) ? ortoesh / 2 : 0);
+        pos.y = (baseY) * Ball.stepY;
+        pos.x = (baseX) * Ball.stepX + ((Mathf.Abs(baseY) % 2 == 1) ? Ball.stepX / 2 : 0);
 
         var best = pos;
         var result = pos;
@@ -356,26 +354,26 @@ public class Bot : MonoBehaviourExSingleton<Bot>
         for (int i = 0; i < offset.Length; i++)
         {
             var mountPoint = best + offset[i];
-            var mountPointWP = b.transform.TransformPoint(mountPoint);
+            var mountPointWP = board.transform.TransformPoint(mountPoint);
 
-            var currentDist = Vector2.Distance(mountPoint, a);
+            var currentDist = Vector2.Distance(mountPoint, hitPos);
 
             var freeSpace = false;
             var existCollider = false;
-            var tmp = b.OverlapCircleAll(mountPointWP, ortoesh / 2);
-            for (int j = 0; j < tmp.Count; j++)
+            var nearBalls = board.OverlapCircleAll(mountPointWP, Ball.stepX / 2);
+            for (int j = 0; j < nearBalls.Count; j++)
             {
-                var ball = tmp[j];
+                var ball = nearBalls[j];
                 if (ball != null && ball != this && ball.isMounted)
                 {
                     freeSpace = true;
                 }
             }
 
-            tmp = b.OverlapCircleAll(mountPointWP, ortoesh);
-            for (int j = 0; j < tmp.Count; j++)
+            nearBalls = board.OverlapCircleAll(mountPointWP, Ball.stepX);
+            for (int j = 0; j < nearBalls.Count; j++)
             {
-                var ball = tmp[j];
+                var ball = nearBalls[j];
                 if (ball != null && ball != this && ball.isMounted)
                 {
                     existCollider = true;

@@ -76,11 +76,11 @@ public class InterstitialView : ViewController
         InstancesManager.OnPause += InstancesManager_OnPause;
 	}
 
-	static void InstancesManager_OnPause (bool obj)
+	static void InstancesManager_OnPause (bool paused)
 	{
 		// On pause, after the banner is ready, the state is reset so the list downloads again on
 		// the next load.
-		if (obj && isDataReady)
+		if (paused && isDataReady)
 		{
 			isListReady = false;
 			isDataReady = false;
@@ -112,7 +112,7 @@ public class InterstitialView : ViewController
             return;
         }
 
-        var bannersData = GameController.Instance.AdsSettings.GetSafeDynamicModelData(InterstitialData.DataTypeName, () => new InterstitialData()) as InterstitialData;
+        var bannersData = GameController.Instance.AdsSettings.GetSafeDynamicModelData(InterstitialData.DataTypeName, () => new InterstitialData());
         
         var banner = bannersData.GetBanner(description.Name);
         if (banner == null)

@@ -33,9 +33,9 @@ public class LevelModel
 
             set 
             {
-                var mSet = BoardToModelPosition(value);
-                x = Mathf.RoundToInt(mSet.x);
-                y = Mathf.RoundToInt(mSet.y);
+                var modelPos = BoardToModelPosition(value);
+                x = Mathf.RoundToInt(modelPos.x);
+                y = Mathf.RoundToInt(modelPos.y);
             }
         }
 
@@ -45,7 +45,7 @@ public class LevelModel
         /// </summary>
         public static Vector2 ModelToBoardPosition(int x, int y)
         {
-            var bPos = new Vector2(x * 66f, y * 57.156f);
+            var bPos = new Vector2(x * Ball.stepX, y * Ball.stepY);
 
             if (Mathf.RoundToInt(Mathf.Abs(y)) % 2 == 1)
             {
@@ -59,8 +59,8 @@ public class LevelModel
         /// </summary>
         public static Vector2 BoardToModelPosition(Vector2 pos)
         {
-            pos.x /= 66f;
-            pos.y /= 57.156f;
+            pos.x /= Ball.stepX;
+            pos.y /= Ball.stepY;
             if (Mathf.RoundToInt(Mathf.Abs(pos.y)) % 2 == 1)
             {
                 pos.x -= 0.5f;
@@ -90,10 +90,10 @@ public class LevelModel
             if (LevelEditor.inst != null)
             {
                 // OverlapPoint gives a single collider or null, so one cell at most gets the ball.
-                var colliders = Physics2D.OverlapPoint(position, 1 << LayerMask.NameToLayer("EditorCell"));
-                if (colliders != null)
+                var cellCollider = Physics2D.OverlapPoint(position, 1 << LayerMask.NameToLayer("EditorCell"));
+                if (cellCollider != null)
                 {
-                    colliders.GetComponent<EditorCell>().SetBall(ball, ball.BoardType);
+                    cellCollider.GetComponent<EditorCell>().SetBall(ball, ball.BoardType);
                 }
             }
         }
@@ -186,7 +186,7 @@ public class LevelModel
             ball.Init();
             EditorInit(ball);
             // Target balls mount offset from their cell by the ball's own Offset.
-            ball.MountToBoard(position + (Vector2)((TargetBall)ball).Offset);
+            ball.MountToBoard(position + (Vector2)ball.Offset);
             ball.UpdateRotation();
             flowerId = ball.id;
             return ball;
@@ -440,9 +440,9 @@ public class LevelModel
     public void OnDeserialized()
     {
         // fills missing flower probabilities of older level files
-        if (flowersShotProbability.Count < 5)
+        if (flowersShotProbability.Count < FlowerBall.TypesCount)
         {
-            for (int i = flowersShotProbability.Count; i < 5; ++i)
+            for (int i = flowersShotProbability.Count; i < FlowerBall.TypesCount; ++i)
             {
                 flowersShotProbability.Add(1);
             }

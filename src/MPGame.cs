@@ -408,7 +408,7 @@ public class MPGame : MonoBehaviourEx
             var res = LoadableResources.Load<GameObject>(LoadableResources.GameBackgrounds + bg);
             if (res != null)
             {
-                backInst = (GameObject)Instantiate(res);
+                backInst = Instantiate(res);
                 backInst.transform.parent = backgrounds.transform;
                 backInst.transform.localPosition = Vector3.zero;
 
@@ -454,10 +454,10 @@ public class MPGame : MonoBehaviourEx
         }
     }
 
-    void OnPause(bool obj)
+    void OnPause(bool pause)
     {
         // A level loaded by file name has no storyline model, so it has no name to report.
-        if (obj && CurrentLevelModel != null)
+        if (pause && CurrentLevelModel != null)
         {
             string sessionPrefix = InstancesManager.FirstSessionAnalyticsPrefix.Replace(":", "_");
             GameAnalytics.NewDesignEvent(sessionPrefix + "Levels:Hiden:" + CurrentLevelModel.Name, player.Crystals);
@@ -940,7 +940,7 @@ public class MPGame : MonoBehaviourEx
         int nextBallsTypeCharge = gun.nextShell != null ? gun.nextShell.id : -1;
 
         // Примечание: по нашему соглашению тип шарика начинается с единицы
-        for (int i = 1; i <= 5; i++)
+        for (int i = 1; i <= FlowerBall.TypesCount; i++)
         {
             int ballsOfTypeInBoardAndGun = board.ballsTypeCount[i].Count;
             // Counts balls of type i still on the board plus the loaded and next shells in the
@@ -1672,9 +1672,9 @@ public class MPGame : MonoBehaviourEx
         Vector3 topBorderPos = camera.WorldToScreenPoint(topBorder.bounds.min);
         // Moves the camera so the targets' lowest point lines up with the top border, rounded to
         // whole units.
-        Vector3 scale = camera.ScreenToWorldPoint(new Vector3(0, Screen.height / 2 + (targetsMinPos.y - topBorderPos.y), 0));
+        Vector3 offset = camera.ScreenToWorldPoint(new Vector3(0, Screen.height / 2 + (targetsMinPos.y - topBorderPos.y), 0));
 
-        camera.transform.localPosition += new Vector3(0.0f, -Mathf.Round(scale.y), 0.0f);
+        camera.transform.localPosition += new Vector3(0.0f, -Mathf.Round(offset.y), 0.0f);
     }
 
     #region Bonus

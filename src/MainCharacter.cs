@@ -204,8 +204,7 @@ public class MainCharacter : MonoBehaviourEx
 
         skeleton.AddSkin(petalString);
 
-        var petalAnimationName = petalString;
-        skeleton.AnimationState.SetAnimation(0, petalAnimationName, false);
+        skeleton.AnimationState.SetAnimation(0, petalString, false);
     }
 
     void OnDeviceOrientationWillBeChanged(WindowsManager.DeviceScreenOrientation current)
@@ -300,7 +299,7 @@ public class MainCharacter : MonoBehaviourEx
 
     private GameObject InstantiateParticleSystem(GameObject prototype, Vector3 position, MonoBehaviourEx parent)
     {
-        var newGO = Instantiate(prototype.gameObject) as GameObject;
+        var newGO = Instantiate(prototype.gameObject);
         newGO.transform.position = position;
         parent.SceneLayer.AddNewGameObject(parent.gameObject, newGO);
 
